@@ -1,0 +1,63 @@
+using LanlaLin;
+using UnityEngine;
+
+public class HandBlasterHelmetController : MonoBehaviour
+{
+    [SerializeField]
+    private AttachableItem attach;
+
+    [SerializeField]
+    private GameObject helmetUI;
+
+    [SerializeField]
+    private GameObject combatStuff;
+
+    private LanlaLin.InteractionHandController handToTurnToGun;
+
+    private void OnEnable()
+    {
+        attach.OnAttach += AddGun;
+        attach.OnDetach += RemoveGun;
+    }
+
+    private void OnDisable()
+    {
+        attach.OnAttach -= AddGun;
+        attach.OnDetach -= RemoveGun;
+    }
+
+    /// <summary>
+    /// The combat setup is created from the prefab only when no CombatController exists yet.
+    /// </summary>
+    private void AddGun(AttachableItem obj, AttachablePoint point)
+    {
+        if (CombatController.Instance == null)
+        {
+            Instantiate(combatStuff);
+        }
+
+        // Drops whatever the hand holds unless it is this helmet itself.
+        if (handToTurnToGun.CurrGrabbedItem != null)
+        {
+            HandBlasterHelmetController otherHelmetGun = handToTurnToGun.CurrGrabbedItem.GetComponent<HandBlasterHelmetController>();
+            if (otherHelmetGun != this)
+            {
+                handToTurnToGun.TryRelease(true);
+            }
+        }
+        handToTurnToGun.GetComponent<HandBlasterAttacherController>().AttachHandBlaster();
+
+        helmetUI.SetActive(true);
+    }
+
+    private void RemoveGun(AttachableItem obj, AttachablePoint point)
+    {
+        // Detaching notifies the first two hands; this needs at least two hands, each with a
+        // HandBlasterAttacherController.
+        var hands = LanlaLinStorage.Instance.MasterHMDAndInputController.Hands;
+        hands[0].GetComponent<HandBlasterAttacherController>().RemoveHandBlaster();
+        hands[1].GetComponent<HandBlasterAttacherController>().RemoveHandBlaster();
+
+        helmetUI.SetActive(false);
+    }
+}

@@ -1,0 +1,11 @@
+namespace LanlaLin
+{
+    using UnityEngine;
+
+    /// <summary>
+    /// Has no members; adding it to an object changes no behaviour.
+    /// </summary>
+    public class ReplicaRenderer : MonoBehaviour
+    {
+    }
+}
