@@ -49,11 +49,11 @@ public class BlastShieldController : MonoBehaviour
 
     void Start()
     {
-        if (PlaySpaceCustomizer.Room.hasActiveConfiguration)
+        if (LanlaLin.PlaySpaceCustomizer.Room.hasActiveConfiguration)
         {
             // In rooms narrower than 2.5 m along x, the portal point moves up 0.08 m in its own
             // frame, once at start.
-            if (PlaySpaceCustomizer.Room.activeRoom.configuration.sizeInMeters.x < 2.5f)
+            if (LanlaLin.PlaySpaceCustomizer.Room.activeRoom.configuration.sizeInMeters.x < 2.5f)
             {
                 portalAttachPoint.transform.Translate(0, 0.08f, 0, Space.Self);
             }

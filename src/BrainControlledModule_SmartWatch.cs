@@ -95,7 +95,7 @@ public class BrainControlledModule_SmartWatch : BrainControlledModule
 
         // first belongs to Hands[0] and second to Hands[1]. Which of them is the left hand depends
         // on Hands[0]'s handedness, and the left hand is preferred when it is active.
-        if (LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[0].Handedness == Handedness.LEFT_HAND)
+        if (LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[0].Handedness == Handedness.Left)
         {
             leftHand = first;
             rightHand = second;

@@ -447,7 +447,7 @@ public class BrainControlledModule_TroyManager : BrainControlledModule
             // Skips destroyed voice modules that are still in the list.
             if(registeredCutoutCharacterVoices[i] != null)
             {
-                registeredCutoutCharacterVoices[i].ShutUp();
+                registeredCutoutCharacterVoices[i].ShutUp(null);
             }
         }
     }

@@ -106,7 +106,7 @@ public class CombinatorCardboardHandler : CombinatorCombinationHandler {
 
             HighlightableMeshController meshController = instantiatedObject.GetComponent<HighlightableMeshController>();
             meshController.MeshFilters = newMeshFilters;
-            meshController.ForceRefreshMeshes(ignoreDrawHighlight: true);
+            meshController.ForceRefreshMeshes(true);
             return instantiatedObject;
         } else
         {

@@ -67,7 +67,7 @@ public class GarageLightVisibilityController : MonoBehaviour
         }
         // Outside those zones, the light follows the portal: off when the portal is closed,
         // otherwise on only while the other side can be seen.
-        if (this.garagePortal.State == PortalState.closed)
+        if (this.garagePortal.State == PortalEntranceState.Closed)
         {
             this.garageLight.enabled = false;
             return;

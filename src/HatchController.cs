@@ -429,10 +429,10 @@ public class HatchController : MonoBehaviour
     /// </summary>
     private void HatchHinge_OnLowerUnlocked(GrabbableHinge obj)
     {
-        if (PlaySpaceCustomizer.Room.hasActiveConfiguration)
+        if (LanlaLin.PlaySpaceCustomizer.Room.hasActiveConfiguration)
         {
             // Nitro/Tape doors
-            if (PlaySpaceCustomizer.Room.activeRoom.configuration.sizeInMeters.x < 2.5 && tapeAndNitroDoors != null)
+            if (LanlaLin.PlaySpaceCustomizer.Room.activeRoom.configuration.sizeInMeters.x < 2.5 && tapeAndNitroDoors != null)
             {
                 for (int i = 0; i < tapeAndNitroDoors.Length; i++)
                 {

@@ -211,11 +211,7 @@ public class LeverControlledTeleporter : MonoBehaviour
         GlobalStorage.Instance.TeleportationController.CanTeleport = true;
 
         TeleportZone toZone = UniqueObjectManager.Instance.GetComponentByUniqueObjectData<TeleportZone>(teleportToData);
-        yield return GlobalStorage.Instance.TeleportationController.Teleport(toZone,
-                                                                             fadeOutDarkness: false,
-                                                                             fadeInDarkness: true,
-                                                                             teleportHmd: true,
-                                                                             fakeHmdTeleport: false);
+        yield return GlobalStorage.Instance.TeleportationController.Teleport(toZone);
         // The source scene is unloaded only after the teleport coroutine has finished.
         if (sceneToUnload != string.Empty)
         {

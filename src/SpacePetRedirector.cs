@@ -71,9 +71,9 @@ public class SpacePetRedirector : MonoBehaviour
     public Vector3 GetRedirectedPoint(Vector3 petPosition)
     {
         // Scale is ignored in both modes. With offset (0,0,0.5) and an unrotated redirector at
-        // (2,0,0), container mode always gives (2,0,0.5). In the other mode a pet at (1,0,1) gets
+        // (2,0,0), redirector mode always gives (2,0,0.5). In the other mode a pet at (1,0,1) gets
         // (1,0,1.5).
-        if(offsetMode == SpacePetRedirectorOffsetMode.RelativeToContainer)
+        if(offsetMode == SpacePetRedirectorOffsetMode.RelativeToRedirector)
         {
             return Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one)
                 .MultiplyPoint3x4(redirectionOffset);

@@ -63,7 +63,7 @@ namespace LanlaLin
             if (controllerButton == ControllerButton.GrabCustom)
             {
 
-                if (state == ButtonStates.Any)
+                if (state == ButtonStates.Current)
                 {
                     res = currentIsGrabbing;
                 }
@@ -71,7 +71,7 @@ namespace LanlaLin
                 if (state == ButtonStates.Down)
                 {
                     // For example, toggled on before frame N: Down is true only in frame N, while
-                    // Any stays true.
+                    // Current stays true.
                     res = currentIsGrabbing && !previousIsGrabbing;
                 }
 

@@ -124,7 +124,7 @@ namespace LanlaLin
         {
             if (isMainRecyclerManager)
             {
-                LanlaLin.GlobalStorage.Instance.SetMainItemRecyclerManager(this);
+                GlobalStorage.Instance.SetMainItemRecyclerManager(this);
             }
 
 

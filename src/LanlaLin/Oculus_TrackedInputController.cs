@@ -81,13 +81,13 @@ namespace LanlaLin
 
         /// <summary>
         /// Touch states read the capacitive sensors and the other states read presses. Any state
-        /// other than Hold, Up or Down logs an error and returns false.
+        /// other than Current, Up or Down logs an error and returns false.
         /// </summary>
         protected override bool GetButtonDetailedControllerIsReady(ControllerButton controllerButton, ButtonStates state, bool isTouch)
         {
             if (!isTouch)
             {
-                if (state == ButtonStates.Hold)
+                if (state == ButtonStates.Current)
                 {
                     return GetButtonInternal(controllerButton);
                 }
@@ -107,7 +107,7 @@ namespace LanlaLin
             }
             else
             {
-                if (state == ButtonStates.Hold)
+                if (state == ButtonStates.Current)
                 {
                     return GetButtonTouchInternal(controllerButton);
                 }

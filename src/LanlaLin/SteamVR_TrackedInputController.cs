@@ -186,7 +186,7 @@ namespace LanlaLin
             //If we're not checking for a touch (meaning we're either checking for a button down, a button up, or a button held down)
             if (!isTouch)
             {
-                if (state == ButtonStates.Held)
+                if (state == ButtonStates.Current)
                     return GetButtonInternal(controllerButton);
                 else if (state == ButtonStates.Up)
                     return GetButtonUpInternal(controllerButton);
@@ -197,7 +197,7 @@ namespace LanlaLin
             }
             else
             {
-                if (state == ButtonStates.Held)
+                if (state == ButtonStates.Current)
                     return GetButtonTouchInternal(controllerButton);
                 else if (state == ButtonStates.Up)
                     return GetButtonTouchUpInternal(controllerButton);

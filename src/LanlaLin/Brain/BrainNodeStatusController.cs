@@ -40,7 +40,7 @@ namespace LanlaLin.Brain {
 		}
 
         /// <summary>
-        /// Indexes of OnStart effects, the only ones Execute starts directly in TimingModeDependent
+        /// Indexes of Normal effects, the only ones Execute starts directly in ExecuteInOrder
         /// mode. An AfterPrevious or WithPrevious effect at index 0 has no predecessor, so in that
         /// mode it never starts.
         /// </summary>
@@ -70,7 +70,7 @@ namespace LanlaLin.Brain {
 				
 				controller.OnEffectCompleted += EffectCompleted;
 
-                if (node.Effects[i].TimingMode == BrainEffect.EffectTimingModes.OnStart) {
+                if (node.Effects[i].TimingMode == BrainEffect.EffectTimingModes.Normal) {
                     indexesThatDontDependOnLinks.Add(i);
                 }
 			}
@@ -137,7 +137,7 @@ namespace LanlaLin.Brain {
 
 
             switch (node.ExecuteType) {
-                case BrainNode.ExecuteTypes.TimingModeDependent:
+                case BrainNode.ExecuteTypes.ExecuteInOrder:
                     for (int i = 0; i < indexesThatDontDependOnLinks.Count; i++) {
                         ExecuteEffectWithDelay(indexesThatDontDependOnLinks[i]);
                     }
