@@ -1,0 +1,8 @@
+// Stand-in for the engine's SpriteRenderer: keeps its sprite; nothing is drawn.
+namespace UnityEngine
+{
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
+}

@@ -1,0 +1,115 @@
+// Stand-in for the engine's UnityEvent and UnityEvent<T0..T3>: listeners added at run time, called in order by Invoke.
+using System;
+
+namespace UnityEngine.Events
+{
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call)
+        {
+            Add(call);
+        }
+
+        public void RemoveListener(UnityAction call)
+        {
+            Remove(call);
+        }
+
+        public void Invoke()
+        {
+            foreach (Delegate d in Listeners())
+            {
+                ((UnityAction)d)();
+            }
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call)
+        {
+            Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0> call)
+        {
+            Remove(call);
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (Delegate d in Listeners())
+            {
+                ((UnityAction<T0>)d)(arg0);
+            }
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1> call)
+        {
+            Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0, T1> call)
+        {
+            Remove(call);
+        }
+
+        public void Invoke(T0 arg0, T1 arg1)
+        {
+            foreach (Delegate d in Listeners())
+            {
+                ((UnityAction<T0, T1>)d)(arg0, arg1);
+            }
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0, T1, T2> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2> call)
+        {
+            Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0, T1, T2> call)
+        {
+            Remove(call);
+        }
+
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+        {
+            foreach (Delegate d in Listeners())
+            {
+                ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
+            }
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0, T1, T2, T3> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0, T1, T2, T3> call)
+        {
+            Add(call);
+        }
+
+        public void RemoveListener(UnityAction<T0, T1, T2, T3> call)
+        {
+            Remove(call);
+        }
+
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
+        {
+            foreach (Delegate d in Listeners())
+            {
+                ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3);
+            }
+        }
+    }
+}
