@@ -131,6 +131,8 @@ namespace UnityEngine
 
         public float startSpeed { get; set; } = 5f;
 
+        public float gravityModifier { get; set; }
+
         public float startSize { get; set; } = 1f;
 
         public Color startColor { get; set; } = Color.white;

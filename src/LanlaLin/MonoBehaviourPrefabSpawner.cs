@@ -1,0 +1,35 @@
+using UnityEngine;
+
+namespace LanlaLin
+{
+    // Spawns the MonoBehaviour prefab that the sibling MonoBehaviourPrefabIniter supplies, in its own place,
+    // and has the initer set it up: on Awake unless spawnOnAwake is off, and on each SpawnPrefab call.
+    public class MonoBehaviourPrefabSpawner : BasePrefabSpawner
+    {
+        [SerializeField]
+        private bool spawnOnAwake = true;
+
+        private MonoBehaviour lastSpawnedPrefab;
+
+        public MonoBehaviour LastSpawnedPrefab { get { return lastSpawnedPrefab; } }
+
+        private void Awake()
+        {
+            MonoBehaviourPrefabIniter initer = GetComponent<MonoBehaviourPrefabIniter>();
+            if (spawnOnAwake && initer != null && initer.GetPrefab() != null)
+            {
+                SpawnPrefab();
+            }
+        }
+
+        public override GameObject SpawnPrefab()
+        {
+            MonoBehaviourPrefabIniter initer = GetComponent<MonoBehaviourPrefabIniter>();
+            lastSpawnedPrefab = Instantiate(initer.GetPrefab(), transform.position, transform.rotation);
+            lastSpawnedPrefabGO = lastSpawnedPrefab.gameObject;
+            DoPostSpawnOperations();
+            initer.Init(lastSpawnedPrefab);
+            return lastSpawnedPrefabGO;
+        }
+    }
+}
