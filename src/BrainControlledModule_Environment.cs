@@ -1,5 +1,4 @@
 using LanlaLin;
-using LanlaLin.AdvObjects;
 using LanlaLin.Audio;
 using LanlaLin.Brain;
 using System.Collections;

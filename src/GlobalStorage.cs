@@ -2,7 +2,6 @@ using System.Collections;
 using LanlaLin;
 using LanlaLin.SceneManagement;
 using LanlaLin.Teleportation;
-using LanlaLin.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using LanlaLin;
 using LanlaLin.Teleportation;
-using LanlaLin.Player;
 
 /// <summary>
 /// Placing the helmet on the player's hat point starts the scene event once and turns off

@@ -1,5 +1,4 @@
 using LanlaLin.Audio;
-using LanlaLin.Player;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LanlaLin.Audio;
-using LanlaLin.Player;
 
 namespace LanlaLin
 {

@@ -66,7 +66,7 @@ namespace UnityEngine
 
         static GameObject CreateShell(GameObject source, Dictionary<Object, Object> map, List<GameObject> created)
         {
-            GameObject go = new GameObject(source.name);
+            GameObject go = source.transform is RectTransform ? new GameObject(source.name, typeof(RectTransform)) : new GameObject(source.name);
             go.tag = source.tag;
             go.layer = source.layer;
             go.isStatic = source.isStatic;
@@ -76,6 +76,10 @@ namespace UnityEngine
             map[source] = go;
             map[source.transform] = go.transform;
             go.transform.CopyLocalFrom(source.transform);
+            if (go.transform is RectTransform)
+            {
+                CopyFields(source.transform, go.transform, map);
+            }
             foreach (Component c in source.components)
             {
                 if (c is Transform || c.isDestroyed)
@@ -83,7 +87,6 @@ namespace UnityEngine
                     continue;
                 }
                 Component copy = go.CreateComponentSilently(c.GetType());
-                copy.name = go.name;
                 if (c is Behaviour)
                 {
                     ((Behaviour)copy).SetEnabledSilently(((Behaviour)c).enabled);

@@ -107,7 +107,6 @@ namespace UnityEngine
         {
             Component c = (Component)Activator.CreateInstance(type, true);
             c.attachedGameObject = this;
-            c.name = name;
             components.Add(c);
             if (c is Transform)
             {

@@ -15,10 +15,26 @@ namespace UnityEngine
         [NonSerialized] internal bool destroyPending;
         [NonSerialized] string objectName = "";
 
+        // A component's name is its GameObject's name, as in the engine.
         public string name
         {
-            get { return objectName; }
-            set { objectName = value ?? ""; }
+            get
+            {
+                Component c = this as Component;
+                return c != null && c.attachedGameObject != null ? c.attachedGameObject.name : objectName;
+            }
+            set
+            {
+                Component c = this as Component;
+                if (c != null && c.attachedGameObject != null)
+                {
+                    c.attachedGameObject.name = value;
+                }
+                else
+                {
+                    objectName = value ?? "";
+                }
+            }
         }
 
         public HideFlags hideFlags { get; set; }

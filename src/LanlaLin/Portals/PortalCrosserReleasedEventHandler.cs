@@ -1,0 +1,4 @@
+namespace LanlaLin.Portals
+{
+    public delegate void PortalCrosserReleasedEventHandler(PortalCrosser crosser);
+}

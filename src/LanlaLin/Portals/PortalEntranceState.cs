@@ -1,0 +1,10 @@
+namespace LanlaLin.Portals
+{
+    public enum PortalEntranceState
+    {
+        Closed,
+        Opening,
+        Open,
+        Closing
+    }
+}

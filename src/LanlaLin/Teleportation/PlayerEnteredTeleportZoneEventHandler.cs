@@ -1,0 +1,4 @@
+namespace LanlaLin.Teleportation
+{
+    public delegate void PlayerEnteredTeleportZoneEventHandler(TeleportZone zone);
+}
