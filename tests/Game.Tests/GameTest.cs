@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +13,8 @@ namespace Game.Tests
         protected GameTest()
         {
             EngineLoop.Reset();
+            // Each test saves into a PlayerPrefs file of its own.
+            Environment.SetEnvironmentVariable("GAME_PLAYERPREFS", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid() + ".txt"));
         }
     }
 }

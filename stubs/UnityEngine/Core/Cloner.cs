@@ -131,6 +131,43 @@ namespace UnityEngine
             }
         }
 
+        // The engine's serializer never leaves a serialized string, array, list or [Serializable] class of a
+        // script null: it makes an empty one. Done when a script or data asset is created.
+        internal static void InitSerializedDefaults(object target, int depth = 0)
+        {
+            if (target.GetType().Assembly == engineAssembly || depth > 7)
+            {
+                return;
+            }
+            foreach (FieldInfo f in FieldsOf(target.GetType()))
+            {
+                if (f.GetValue(target) != null)
+                {
+                    continue;
+                }
+                Type t = f.FieldType;
+                if (t == typeof(string))
+                {
+                    f.SetValue(target, "");
+                }
+                else if (t.IsArray && t.GetArrayRank() == 1)
+                {
+                    f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+                }
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    f.SetValue(target, Activator.CreateInstance(t));
+                }
+                else if (t.IsClass && !t.IsAbstract && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t)
+                    && !typeof(Delegate).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false))
+                {
+                    object value = t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : RuntimeHelpers.GetUninitializedObject(t);
+                    InitSerializedDefaults(value, depth + 1);
+                    f.SetValue(target, value);
+                }
+            }
+        }
+
         internal static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {
             foreach (FieldInfo f in FieldsOf(source.GetType()))

@@ -62,7 +62,7 @@ namespace UnityEngine
             }
             else
             {
-                Console.Error.WriteLine(type + ": " + text);
+                Console.Error.WriteLine(type + ": " + text + (string.IsNullOrEmpty(stackTrace) ? "" : Environment.NewLine + stackTrace));
             }
             Application.RaiseLog(text, stackTrace ?? "", type);
         }

@@ -107,6 +107,7 @@ namespace UnityEngine
         {
             Component c = (Component)Activator.CreateInstance(type, true);
             c.attachedGameObject = this;
+            Cloner.InitSerializedDefaults(c);
             components.Add(c);
             if (c is Transform)
             {

@@ -14,6 +14,7 @@ namespace UnityEngine
         {
             ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = "";
+            Cloner.InitSerializedDefaults(so);
             EngineLoop.WakeAsset(so);
             return so;
         }

@@ -187,6 +187,7 @@ namespace UnityEngine
                 {
                     Fill(component ?? (object)asset, fields);
                 }
+                Cloner.InitSerializedDefaults(component ?? (object)asset);
                 if (asset is ScriptableObject)
                 {
                     EngineLoop.WakeAsset((ScriptableObject)asset);
@@ -366,6 +367,7 @@ namespace UnityEngine
             object value = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
             Fill(value, v);
+            Cloner.InitSerializedDefaults(value);
             return value;
         }
     }
