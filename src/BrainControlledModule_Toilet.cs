@@ -14,5 +14,6 @@ public class BrainControlledModule_Toilet : BrainControlledModule
     {
         // Tells the toilet controller to skip the plunger and megaseed steps.
         toiletController.SkipPlungerAndMegaseed();
+        Complete(requestingEffect);
     }
 }

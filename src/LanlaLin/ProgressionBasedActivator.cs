@@ -21,7 +21,7 @@ namespace LanlaLin
             ProgressionManager.Instance.OnProgressionIndexChanged += OnProgressionIndexChanged;
         }
 
-        private void Destroy()
+        private void OnDestroy()
         {
             if (ProgressionManager.no_instantiate_instance != null)
             {
@@ -65,7 +65,7 @@ namespace LanlaLin
             ProgressionManager.Instance.OnProgressionIndexChanged += OnProgressionIndexChanged;
         }
 
-        private void Destroy()
+        private void OnDestroy()
         {
             if (ProgressionManager.no_instantiate_instance != null)
             {

@@ -168,6 +168,7 @@ namespace LanlaLin.Brain
             {
                 Debug.LogError("attachPointData didn't have a AttachablePoint on it OR prefab isn't a attachableItem");
             }
+            this.Complete(requestingEffect);
         }
     }
 
