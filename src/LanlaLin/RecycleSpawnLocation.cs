@@ -30,6 +30,11 @@ namespace LanlaLin
         {
             this.uniqueObjectData = uniqueObjectData;
             this.isDefault = isDefault;
+            // The fallback is taken when no listed location fits, so the item is simply put there.
+            if (isDefault)
+            {
+                spawnType = LocationSpawnTypes.AlwaysDropAtPosition;
+            }
         }
 
         public UniqueObjectData UniqueObjectData { get { return uniqueObjectData; } }

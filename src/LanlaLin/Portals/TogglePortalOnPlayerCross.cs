@@ -35,7 +35,7 @@ namespace LanlaLin.Portals
 
             if (onOutgoing)
             {
-                portalToListenTo.OnPlayerCrossedIncoming += PlayerCrossed;
+                portalToListenTo.OnPlayerCrossedOutgoing += PlayerCrossed;
             }
         }
 
@@ -48,7 +48,7 @@ namespace LanlaLin.Portals
 
             if (onOutgoing)
             {
-                portalToListenTo.OnPlayerCrossedIncoming -= PlayerCrossed;
+                portalToListenTo.OnPlayerCrossedOutgoing -= PlayerCrossed;
             }
         }
 

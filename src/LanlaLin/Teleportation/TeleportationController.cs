@@ -380,8 +380,10 @@ namespace LanlaLin.Teleportation
 			// Reads as (CanTeleport && idle) || forceTeleport. A refused request returns null.
 			if (CanTeleport && teleportCoroutine == null || forceTeleport)
             {
-				teleportCoroutine = StartCoroutine(TeleportAsync(zone, ninjaMode, registerEvent, playTeleportAudio));
-				return teleportCoroutine;
+				Coroutine routine = StartCoroutine(TeleportAsync(zone, ninjaMode, registerEvent, playTeleportAudio));
+				// A ninja teleport ends inside StartCoroutine, so its handle is not kept.
+				teleportCoroutine = ninjaMode ? null : routine;
+				return routine;
             }
 			return null;
         }

@@ -1,4 +1,6 @@
 // Stand-in for the engine's Camera: settings kept, view and projection matrices computed for real; nothing is rendered.
+using System.Linq;
+
 namespace UnityEngine
 {
     public sealed class Camera : Behaviour
@@ -103,15 +105,31 @@ namespace UnityEngine
             }
         }
 
-        // The camera that is rendering right now; nothing renders here, so there is none.
+        static Camera rendering;
+
+        // The camera that is rendering right now (only during Render).
         public static Camera current
         {
-            get { return null; }
+            get { return rendering; }
         }
 
-        // Rendering draws nothing here and sends no render messages.
+        // Draws nothing, but sends what the engine sends while a camera renders: OnPreCull and OnPreRender to the
+        // camera's scripts, OnWillRenderObject to the scripts of each enabled renderer in its culling mask, OnPostRender.
         public void Render()
         {
+            Camera previous = rendering;
+            rendering = this;
+            EngineLoop.SendEngineMessage(gameObject, "OnPreCull", null);
+            EngineLoop.SendEngineMessage(gameObject, "OnPreRender", null);
+            foreach (GameObject go in EngineLoop.LiveGameObjects().ToArray())
+            {
+                if (go.activeInHierarchy && (cullingMask & (1 << go.layer)) != 0 && go.components.Exists(c => c is Renderer && ((Renderer)c).enabled))
+                {
+                    EngineLoop.SendEngineMessage(go, "OnWillRenderObject", null);
+                }
+            }
+            EngineLoop.SendEngineMessage(gameObject, "OnPostRender", null);
+            rendering = previous;
         }
 
         // Kept for the renders that would use it.
