@@ -36,8 +36,9 @@ public class HandBlasterHelmetController : MonoBehaviour
             Instantiate(combatStuff);
         }
 
-        // Drops whatever the hand holds unless it is this helmet itself.
-        if (handToTurnToGun.CurrGrabbedItem != null)
+        // Drops whatever the hand holds unless it is this helmet itself. Nothing sets the hand since
+        // HandWeaponManager turns the hands into weapons, so without one this part is skipped.
+        if (handToTurnToGun != null && handToTurnToGun.CurrGrabbedItem != null)
         {
             HandBlasterHelmetController otherHelmetGun = handToTurnToGun.CurrGrabbedItem.GetComponent<HandBlasterHelmetController>();
             if (otherHelmetGun != this)
@@ -45,7 +46,10 @@ public class HandBlasterHelmetController : MonoBehaviour
                 handToTurnToGun.TryRelease(true);
             }
         }
-        handToTurnToGun.GetComponent<HandBlasterAttacherController>().AttachHandBlaster();
+        if (handToTurnToGun != null)
+        {
+            handToTurnToGun.GetComponent<HandBlasterAttacherController>().AttachHandBlaster();
+        }
 
         helmetUI.SetActive(true);
     }

@@ -69,6 +69,11 @@ public class HitScanBullet : DamageInstigator
 
 	private void Update()
 	{
+		// A finished bullet waits for its release and neither moves nor hits again.
+		if (finished)
+		{
+			return;
+		}
 		if (distanceTravelled <= range)
 		{
 			// At 60 fps with speed 2, this is 2 * 0.0167 * 50, about 1.67 units per frame.
@@ -132,6 +137,7 @@ public class HitScanBullet : DamageInstigator
 
 	private void Finished()
 	{
+		finished = true;
 		StartCoroutine(DelayedFinished());
 	}
 

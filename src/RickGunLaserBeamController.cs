@@ -97,7 +97,8 @@ public class RickGunLaserBeamController : DamageInstigator {
 
         if (raycastHit.collider != null)
         {
-            // This direct call sets isHit, so later physics trigger contacts are ignored.
+            // This direct call hurts the target and sets isHit, so later physics trigger contacts are
+            // ignored.
             OnTriggerEnter(raycastHit.collider);
 
 
@@ -108,12 +109,6 @@ public class RickGunLaserBeamController : DamageInstigator {
             mainParticle.transform.localPosition = new Vector3(-raycastHit.distance/2f, 0, 0);
             mainParticle.transform.localScale = new Vector3(1, 1, raycastHit.distance);
             mainParticle.Play();
-
-            var hurtTarget = raycastHit.collider.GetComponent<HurtTarget>();
-            if (hurtTarget != null)
-            {
-                hurtTarget.Hit(damage, raycastHit.point, this);
-            }
         }
         else
         {

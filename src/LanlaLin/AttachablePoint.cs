@@ -57,9 +57,10 @@ namespace LanlaLin
 
         public bool IsRefilling { get { return refillTimes.Count > 0; } }
 
+        // Null when nothing sits in that slot.
         public AttachableItem GetAttachedObject(int index)
         {
-            return attachedItems[index];
+            return index < attachedItems.Count ? attachedItems[index] : null;
         }
 
         // Attaches one item from the prefabs after the refill delay, if there is room then.

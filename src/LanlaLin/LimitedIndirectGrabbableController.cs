@@ -49,9 +49,10 @@ namespace LanlaLin
 
         public float NormalizedAxisValue { get { return normalizedValue; } }
 
-        public bool IsLowerLocked { get { return lockedAt == LockingPosition.Lower && isHardLocked; } }
+        // Locked at that end, softly or hard, e.g. a door that starts shut (its initial lock).
+        public bool IsLowerLocked { get { return lockedAt == LockingPosition.Lower; } }
 
-        public bool IsUpperLocked { get { return lockedAt == LockingPosition.Upper && isHardLocked; } }
+        public bool IsUpperLocked { get { return lockedAt == LockingPosition.Upper; } }
 
         public bool IsLowerSoftLocked { get { return lockedAt == LockingPosition.Lower && !isHardLocked; } }
 
@@ -164,13 +165,15 @@ namespace LanlaLin
                 normalizedValue = UpperLimit != LowerLimit ? Mathf.Clamp01(-LowerLimit / (UpperLimit - LowerLimit)) : 0f;
             }
             ApplyRaw(Raw);
+            // Locked from the start, so others' Start can read it; the initial lock is reported at Start.
+            lockedAt = initialLock;
         }
 
         protected virtual void Start()
         {
-            if (initialLock != LockingPosition.None)
+            if (initialLock != LockingPosition.None && lockedAt == initialLock)
             {
-                Lock(initialLock, false, true, true);
+                RaiseLocked(initialLock, true);
             }
         }
 

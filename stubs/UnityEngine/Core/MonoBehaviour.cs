@@ -18,7 +18,8 @@ namespace UnityEngine
             {
                 throw new NullReferenceException("routine is null");
             }
-            if (!isActiveAndEnabled)
+            // As in the engine, a disabled script on an active object can still start one.
+            if (!gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;

@@ -1,0 +1,375 @@
+using System.Collections.Generic;
+using System.Reflection;
+using LanlaLin;
+using LanlaLin.Audio;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class J35_HandCannonTests : GameTest
+    {
+        MasterHMDAndInputController rig;
+        WorldItemData visorData = ScriptableObject.CreateInstance<WorldItemData>();
+        AttachablePoint glassesPoint;
+        BodyPartDetectionZone leftZone, rightZone;
+        GameObject combatPrefab, weapon;
+        HandBlasterController blaster;
+        AudioSourceHelper blasterAudio;
+        HurtTarget hurtTarget;
+        AudioClip fireClip = AudioClip.Create("Fire", 4410, 1, 44100, false);
+        AudioClip cantFireClip = AudioClip.Create("CantFire", 4410, 1, 44100, false);
+        List<string> errors = new List<string>();
+
+        // The scene: the head's glasses slot, a weapon on each hand, and the two hand platforms.
+        void BuildArena(bool withHelmet = true)
+        {
+            rig = FirstScene.Create();
+            Application.logMessageReceived += (text, stack, type) => { if (type != LogType.Log) errors.Add(text + stack); };
+            Transform head = rig.Head.transform;
+            glassesPoint = Child(head, "Glasses").AddComponent<AttachablePoint>();
+            HeadDecoManager deco = rig.Head.gameObject.AddComponent<HeadDecoManager>();
+            Set(deco, "glassesAttachPoint", glassesPoint);
+            Set(deco, "hatAttachPoint", Child(head, "Hat").AddComponent<AttachablePoint>());
+            foreach (HandController hand in rig.Hands)
+            {
+                AddWeapon(hand);
+            }
+
+            Transform prefabs = new GameObject("Prefabs").transform;
+            prefabs.gameObject.SetActive(false);
+            GameObject visor = Child(prefabs, "Visor");
+            visor.AddComponent<Rigidbody>().isKinematic = true;
+            Set(visor.AddComponent<WorldItem>(), "data", visorData);
+            visor.AddComponent<PickupableItem>();
+            AttachableItem attachable = visor.AddComponent<AttachableItem>();
+            if (withHelmet)
+            {
+                combatPrefab = Child(prefabs, "CombatStuff");
+                combatPrefab.AddComponent<CombatController>();
+                Set(combatPrefab.GetComponent<CombatController>(), "coverParent", Child(combatPrefab.transform, "Cover").transform);
+                Set(combatPrefab.GetComponent<CombatController>(), "enemiesParent", Child(combatPrefab.transform, "Enemies").transform);
+                HandBlasterHelmetController helmet = visor.AddComponent<HandBlasterHelmetController>();
+                Set(helmet, "attach", attachable);
+                GameObject ui = Child(visor.transform, "HelmetUI");
+                ui.SetActive(false);
+                Set(helmet, "helmetUI", ui);
+                Set(helmet, "combatStuff", combatPrefab);
+                foreach (HandController hand in rig.Hands)
+                {
+                    hand.gameObject.AddComponent<HandBlasterAttacherController>();
+                }
+            }
+
+            GameObject platform = new GameObject("HandCannonPlatform");
+            platform.SetActive(false);
+            leftZone = Zone(platform.transform, new Vector3(-0.4f, 1f, 1f));
+            rightZone = Zone(platform.transform, new Vector3(0.4f, 1f, 1f));
+            GameObjectPrefabSpawner spawner = Child(platform.transform, "VisorSpawner").AddComponent<GameObjectPrefabSpawner>();
+            Set(spawner, "prefab", visor);
+            Set(spawner, "spawnOnAwake", false);
+            HandCannonPlatformController controller = platform.AddComponent<HandCannonPlatformController>();
+            Set(controller, "leftBodyPartDetector", leftZone);
+            Set(controller, "rightBodyPartDetector", rightZone);
+            Set(controller, "visorSpawner", spawner);
+            platform.SetActive(true);
+            EngineLoop.RunFrames(2);
+        }
+
+        // The hand prefab's parts: its model, and the weapon that replaces it while the visor is worn.
+        void AddWeapon(HandController hand)
+        {
+            GameObject model = Child(hand.transform, "HandModel");
+            HandBlasterController gun = Blaster(hand.transform);
+            HandWeaponManager manager = hand.gameObject.AddComponent<HandWeaponManager>();
+            Set(manager, "handRoot", model);
+            Set(manager, "handWeaponRoot", gun.gameObject);
+            Set(manager, "VisorData", visorData);
+            Set(manager, "handController", hand.InteractionHandController);
+            if (hand.Handedness == Handedness.Right)
+            {
+                weapon = gun.gameObject;
+                blaster = gun;
+                blasterAudio = gun.transform.Find("Audio1").GetComponent<AudioSourceHelper>();
+            }
+        }
+
+        // An inactive blaster with two rounds, a quarter second apart.
+        HandBlasterController Blaster(Transform parent)
+        {
+            GameObject root = Child(parent, "Weapon");
+            root.SetActive(false);
+            HandBlasterController gun = root.AddComponent<HandBlasterController>();
+            Set(gun, "bulletOrigin", Child(root.transform, "BulletOrigin").transform);
+            Set(gun, "materializer", Child(root.transform, "Materializer").AddComponent<MaterializeEffect>());
+            Set(gun, "bulletPrefab", BulletPrefab());
+            GameObjectPrefabSpawner flash = Child(root.transform, "MuzzleFlashSpawner").AddComponent<GameObjectPrefabSpawner>();
+            GameObject flashPrefab = Child(PrefabHolder(), "MuzzleFlash");
+            flashPrefab.AddComponent<ParticleSystem>().playOnAwake = false;
+            Set(flash, "prefab", flashPrefab);
+            Set(flash, "spawnOnAwake", false);
+            Set(gun, "muzzleFlashSpawner", flash);
+            Set(gun, "audioSourceHelper1", Child(root.transform, "Audio1").AddComponent<AudioSourceHelper>());
+            Set(gun, "audioSourceHelper2", Child(root.transform, "Audio2").AddComponent<AudioSourceHelper>());
+            Set(gun, "fireClips", new[] { fireClip });
+            Set(gun, "cantFireAudioClip", cantFireClip);
+            Set(gun, "firingMechanic", 1);
+            Set(gun, "maxAmmo", 2);
+            Set(gun, "rateOfFire", 0.25f);
+            Set(gun, "safetyMask", (LayerMask)(~0));
+            return gun;
+        }
+
+        HitScanBullet BulletPrefab()
+        {
+            GameObject bullet = Child(PrefabHolder(), "Bullet");
+            HitScanBullet hitScan = bullet.AddComponent<HitScanBullet>();
+            Set(hitScan, "bulletRenderer", bullet.AddComponent<LineRenderer>());
+            Set(hitScan, "impactFx", Child(bullet.transform, "Impact").AddComponent<ParticleSystem>());
+            Set(hitScan, "layerMask", (LayerMask)(~0));
+            Set(hitScan, "triggerInteraction", QueryTriggerInteraction.Ignore);
+            Set(hitScan, "range", 20f);
+            Set(hitScan, "speed", 2f);
+            return hitScan;
+        }
+
+        Transform holder;
+
+        Transform PrefabHolder()
+        {
+            if (holder == null)
+            {
+                holder = new GameObject("WeaponPrefabs").transform;
+                holder.gameObject.SetActive(false);
+            }
+            return holder;
+        }
+
+        static BodyPartDetectionZone Zone(Transform parent, Vector3 position)
+        {
+            GameObject zone = Child(parent, "Platform");
+            zone.transform.position = position;
+            zone.AddComponent<BoxCollider>().isTrigger = true;
+            zone.GetComponent<BoxCollider>().size = Vector3.one * 0.2f;
+            return zone.AddComponent<BodyPartDetectionZone>();
+        }
+
+        static GameObject Child(Transform parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null)
+                {
+                    f.SetValue(target, f.FieldType.IsEnum ? System.Enum.ToObject(f.FieldType, value) : value);
+                    return;
+                }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+
+        void PutHandsOnPlatforms()
+        {
+            rig.Hands[0].transform.position = leftZone.transform.position;
+            rig.Hands[1].transform.position = rightZone.transform.position;
+            EngineLoop.RunFrames(3);
+        }
+
+        // A target at an offset from the right hand's weapon; its hits are counted.
+        List<DamageInstigator> Target(Vector3 offset)
+        {
+            GameObject target = new GameObject("Target");
+            target.transform.position = blaster.transform.position + offset;
+            target.AddComponent<BoxCollider>().size = Vector3.one;
+            target.AddComponent<Rigidbody>().isKinematic = true;
+            hurtTarget = target.AddComponent<HurtTarget>();
+            List<DamageInstigator> hits = new List<DamageInstigator>();
+            hurtTarget.OnTargetHit += (damage, point, by) => hits.Add(by);
+            return hits;
+        }
+
+        void PullTrigger()
+        {
+            Debug_TrackedInputController input = rig.Hands[1].GetComponent<Debug_TrackedInputController>();
+            input.isGrabbing = true;
+            EngineLoop.RunFrames(10);
+            input.isGrabbing = false;
+            EngineLoop.RunFrames(10);
+        }
+
+        [Fact]
+        public void HandsOnBothPlatformsPutOnTheVisorAndTheHandsShoot()
+        {
+            BuildArena();
+            PutHandsOnPlatforms();
+
+            Assert.Same(visorData, glassesPoint.AttachedItems[0].GetComponent<WorldItem>().Data);
+            Assert.True(weapon.activeSelf);
+            Assert.False(rig.Hands[1].transform.Find("HandModel").gameObject.activeSelf);
+            Assert.True(CombatController.Instance);
+            Assert.True(glassesPoint.AttachedItems[0].transform.Find("HelmetUI").gameObject.activeSelf);
+            EngineLoop.RunSeconds(2.5f);
+
+            List<DamageInstigator> hits = Target(new Vector3(0f, 0f, 4f));
+            PullTrigger();
+
+            Assert.Single(hits);
+            Assert.IsType<HitScanBullet>(hits[0]);
+            Assert.Same(fireClip, blasterAudio.Clip);
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+        }
+
+        [Fact]
+        public void OneHandOnOnePlatformOrAHandReenteringGivesNoFurtherVisor()
+        {
+            BuildArena();
+            rig.Hands[1].transform.position = rightZone.transform.position;
+            EngineLoop.RunFrames(3);
+            Assert.False(glassesPoint.HasContents);
+
+            PutHandsOnPlatforms();
+            rig.Hands[0].transform.position = Vector3.zero;
+            EngineLoop.RunFrames(3);
+            PutHandsOnPlatforms();
+
+            Assert.Single(Object.FindObjectsOfType<HandBlasterHelmetController>());
+        }
+
+        [Fact]
+        public void AimingAtASafetyTargetBlocksTheShotWithAClick()
+        {
+            WorldItemData pet = ScriptableObject.CreateInstance<WorldItemData>();
+            BuildArena();
+            Set(blaster, "safetyTargets", new[] { pet });
+            PutHandsOnPlatforms();
+            EngineLoop.RunSeconds(2.5f);
+            List<DamageInstigator> hits = Target(new Vector3(0f, 0f, 4f));
+            Set(hurtTarget.gameObject.AddComponent<WorldItem>(), "data", pet);
+
+            // The click comes once the trigger has been let go since the last blocked shot.
+            PullTrigger();
+            Assert.Null(blasterAudio.Clip);
+            PullTrigger();
+            Assert.Empty(hits);
+            Assert.Same(cantFireClip, blasterAudio.Clip);
+
+            Set(hurtTarget.GetComponent<WorldItem>(), "data", visorData);
+            PullTrigger();
+            Assert.Single(hits);
+        }
+
+        [Fact]
+        public void AnEmptyClipReloadsBeforeTheNextShot()
+        {
+            BuildArena();
+            PutHandsOnPlatforms();
+            EngineLoop.RunSeconds(2.5f);
+            List<DamageInstigator> hits = Target(new Vector3(0f, 0f, 4f));
+
+            PullTrigger();
+            PullTrigger();
+            PullTrigger();
+            Assert.Equal(2, hits.Count);
+            Assert.Same(cantFireClip, blasterAudio.Clip);
+
+            EngineLoop.RunSeconds(1.6f);
+            PullTrigger();
+            Assert.Equal(3, hits.Count);
+        }
+
+        [Fact]
+        public void ABlasterOutsideAHandWarnsAndReadsNoInput()
+        {
+            BuildArena();
+            HandBlasterController loose = Blaster(new GameObject("Table").transform);
+            AudioSourceHelper audio = loose.GetComponentInChildren<AudioSourceHelper>(true);
+            loose.gameObject.SetActive(true);
+            EngineLoop.RunSeconds(2.5f);
+
+            Assert.Contains(errors, e => e.StartsWith("HandWeaponController is designed to only function  as an alternative to a hand"));
+            Assert.NotSame(fireClip, audio.Clip);
+        }
+
+        [Fact]
+        public void DeathEndsTheCombatAndTheNextTeleportTakesTheVisorOff()
+        {
+            BuildArena();
+            PutHandsOnPlatforms();
+            CombatController combat = CombatController.Instance;
+
+            DeathController.Instance.PlayerDeath();
+            EngineLoop.RunFrames(2);
+            Assert.False(combat);
+            Assert.True(weapon.activeSelf);
+
+            GlobalStorage.Instance.TeleportationController.TeleportHead(null, false);
+            Assert.False(glassesPoint.HasContents);
+            Assert.False(weapon.activeSelf);
+            Assert.True(rig.Hands[1].transform.Find("HandModel").gameObject.activeSelf);
+
+            // The platforms hand out a new visor, and with it a new combat setup.
+            rig.Hands[0].transform.position = Vector3.zero;
+            EngineLoop.RunFrames(3);
+            PutHandsOnPlatforms();
+            Assert.True(weapon.activeSelf);
+            Assert.True(CombatController.Instance);
+        }
+
+        [Fact]
+        public void TheBlasterOverheatsAndCoolsDownBeforeFiringAgain()
+        {
+            BuildArena();
+            MeshRenderer meter = new GameObject("HeatMeter").AddComponent<MeshRenderer>();
+            meter.material = new Material((Shader)null);
+            Color cold = meter.material.GetColor("_EmissionColor");
+            Set(blaster, "renderersToHeatUp", new[] { meter });
+            Set(blaster, "overheatedMeterColor", Color.red);
+            Set(blaster, "firingMechanic", 0);
+            Set(blaster, "bulletHeatCost", 60f);
+            PutHandsOnPlatforms();
+            EngineLoop.RunSeconds(2.5f);
+            List<DamageInstigator> hits = Target(new Vector3(0f, 0f, 4f));
+
+            PullTrigger();
+            PullTrigger();
+            Assert.Equal(Color.red * 1.5f, meter.material.GetColor("_EmissionColor"));
+            PullTrigger();
+            Assert.Equal(2, hits.Count);
+
+            EngineLoop.RunSeconds(1.6f);
+            Assert.Equal(cold, meter.material.GetColor("_EmissionColor"));
+            PullTrigger();
+            Assert.Equal(3, hits.Count);
+        }
+
+        [Fact]
+        public void TheLastEnemyEndsTheCombatAndRunningOutOfCoverKillsThePlayer()
+        {
+            BuildArena();
+            Child(combatPrefab.transform.Find("Cover"), "Crate");
+            Child(combatPrefab.transform.Find("Cover"), "Barrel");
+            Child(combatPrefab.transform.Find("Enemies"), "Alien");
+            PutHandsOnPlatforms();
+
+            CombatController.Instance.EnemyKilled();
+            EngineLoop.RunFrames(1);
+            Assert.False(CombatController.Instance);
+
+            CombatController combat = Object.Instantiate(combatPrefab).GetComponent<CombatController>();
+            EngineLoop.RunFrames(1);
+            combat.ModifyHealth(1);
+            Assert.False(DeathController.Instance.PlayerIsDead);
+            combat.ModifyHealth(1);
+            Assert.True(DeathController.Instance.PlayerIsDead);
+            EngineLoop.RunFrames(1);
+            Assert.False(combat);
+        }
+    }
+}
