@@ -41,9 +41,10 @@ public class BrainControlledModule_Lighting : BrainControlledModule
         Color directionalLightColor, 
         Color ambientLightColor)
     {
-        // A request during a running fade is dropped, and its effect is not completed here.
+        // A request during a running fade is dropped; its effect still completes.
         if (isFading)
         {
+            Complete(requestingEffect);
             return;
         }
 
@@ -69,6 +70,7 @@ public class BrainControlledModule_Lighting : BrainControlledModule
     {
         if (isFading)
         {
+            Complete(requestingEffect);
             return;
         }
 
@@ -93,5 +95,6 @@ public class BrainControlledModule_Lighting : BrainControlledModule
         // ends.
         sceneDirectionalLight.color = originalSceneColor;
         ambientLight = originalAmbientColor;
+        Complete(requestingEffect);
     }
 }

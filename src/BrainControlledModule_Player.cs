@@ -69,7 +69,7 @@ public class BrainControlledModule_Player : BrainControlledModule
         {
             LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[0].GetComponent<WristOpener>().OpenWrist();
         }
-        else if (hand == LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[1])
+        else if (hand == LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[1].InteractionHandController)
         {
             LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[0].GetComponent<WristOpener>().OpenWrist();
         }

@@ -6,9 +6,10 @@ namespace LanlaLin
 {
     // Grab, hold and release for one hand. The hand finds what it can grab through trigger overlaps
     // with colliders of grabbable items (or of InteractableColliderPointers naming one); a grab takes
-    // the nearest. The held item follows the hand itself. On release the hand throws it with the
-    // hand's recent velocity. The hand takes items out of the other hand, and keeps a held item from
-    // colliding with the other hand and what that hand holds.
+    // the nearest, which an empty hand keeps selected (highlighted). The held item follows the hand
+    // itself. On release the hand throws it with the hand's recent velocity. The hand takes items out
+    // of the other hand, and keeps a held item from colliding with the other hand and what that hand
+    // holds.
     //
     // The hand and the item hand over in this order: the hand first updates its own state, then
     // calls the item (item.Grab(this), item.Release(this, velocity, angularVelocity,
@@ -24,6 +25,7 @@ namespace LanlaLin
         private HandController handController;
         private InteractionHandController otherHand;
         private GrabbableItem currGrabbedItem;
+        private GrabbableItem hoveredItem;
 
         private readonly List<Collider> collidersInRange = new List<Collider>();
         private bool isInRangeOfInteractable;
@@ -155,6 +157,16 @@ namespace LanlaLin
                 return;
             }
 
+            GrabbableItem nearest = Nearest(handToNotTakeFrom);
+            if (nearest != null)
+            {
+                ReGrabGrabbable(nearest);
+            }
+        }
+
+        // The nearest enabled grabbable in range, leaving out items held by handToNotTakeFrom.
+        private GrabbableItem Nearest(InteractionHandController handToNotTakeFrom)
+        {
             GrabbableItem nearest = null;
             float nearestDistance = float.MaxValue;
             for (int i = collidersInRange.Count - 1; i >= 0; i--)
@@ -176,11 +188,7 @@ namespace LanlaLin
                     nearestDistance = distance;
                 }
             }
-
-            if (nearest != null)
-            {
-                ReGrabGrabbable(nearest);
-            }
+            return nearest;
         }
 
         // Grabs the given item whether in range or not: the hand lets go of what it holds, takes the
@@ -361,6 +369,8 @@ namespace LanlaLin
                 }
             }
             SetInRangeOfInteractable(inRange);
+            // An empty hand highlights the item it would grab.
+            Hover(currGrabbedItem == null ? Nearest(null) : null);
 
             if (IsGrabInputButtonDown())
             {
@@ -411,6 +421,24 @@ namespace LanlaLin
         private void OnDisable()
         {
             DeactivateHandInteractions();
+            Hover(null);
+        }
+
+        private void Hover(GrabbableItem item)
+        {
+            if (hoveredItem == item)
+            {
+                return;
+            }
+            if (hoveredItem != null)
+            {
+                hoveredItem.InteractableItem.SetSelected(false);
+            }
+            hoveredItem = item;
+            if (item != null)
+            {
+                item.InteractableItem.SetSelected(true);
+            }
         }
 
         private void Forget()

@@ -38,11 +38,16 @@ namespace LanlaLin
             ModelRenderer.enabled = isEnabled;
         }
 
-        // A container made without art gets a plain mesh renderer.
+        // A container made without art gets a plain mesh renderer, hidden until selected as the outline prefab's is.
         private Renderer FindRenderer()
         {
             Renderer found = GetComponentInChildren<Renderer>(true);
-            return found != null ? found : gameObject.AddComponent<MeshRenderer>();
+            if (found == null)
+            {
+                found = gameObject.AddComponent<MeshRenderer>();
+                found.enabled = false;
+            }
+            return found;
         }
     }
 }

@@ -133,11 +133,16 @@ namespace UnityEngine
         // Destroys every object and clears the clock, so that a test starts from an empty world.
         public static void Reset()
         {
-            foreach (GameObject go in gameObjects.ToArray())
+            // Twice: objects that the first pass's OnDisable/OnDestroy handlers create (e.g. a timer runner) go too.
+            for (int pass = 0; pass < 2; pass++)
             {
-                if (go && go.transform.parent == null)
+                foreach (GameObject go in gameObjects.ToArray())
                 {
-                    DestroyNow(go);
+                    // Loaded assets stay for the life of the program, as in the engine, like the data assets that point at them.
+                    if (go && go.transform.parent == null && !Resources.IsAssetRoot(go))
+                    {
+                        DestroyNow(go);
+                    }
                 }
             }
             gameObjects.Clear();

@@ -28,6 +28,11 @@ namespace UnityEngine
         };
         static GameObject prefabRoot;
 
+        internal static bool IsAssetRoot(GameObject go)
+        {
+            return ReferenceEquals(go, prefabRoot);
+        }
+
         // GAME_RESOURCES may name another folder, e.g. for tests.
         static string Root
         {

@@ -1,0 +1,316 @@
+using System.Collections.Generic;
+using LanlaLin;
+using LanlaLin.Audio;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.J18SceneData;
+
+namespace Game.Tests
+{
+    public class J24_HandsTests : GameTest
+    {
+        // The rig's hand as the scene holds it: with hand passing through an auto-grab trigger around the hand.
+        static HandPassingController AddHandPassing(HandController hand, bool withTrigger = true, List<WorldItemData> ignored = null)
+        {
+            hand.gameObject.SetActive(false);
+            HandPassingController passing = hand.gameObject.AddComponent<HandPassingController>();
+            if (withTrigger)
+            {
+                GameObject trigger = new GameObject("AutoGrabTrigger");
+                trigger.transform.SetParent(hand.transform, false);
+                trigger.AddComponent<SphereCollider>().isTrigger = true;
+                trigger.GetComponent<SphereCollider>().radius = 0.15f;
+                Set(passing, "autoGrabTrigger", trigger.AddComponent<RigidbodyEnterExitTriggerEvents>());
+            }
+            Set(passing, "canPerformAutoSwapWithOppositeHand", true);
+            Set(passing, "ignoredAutoGrabs", ignored ?? new List<WorldItemData>());
+            hand.gameObject.SetActive(true);
+            return passing;
+        }
+
+        // The left hand takes what is at it, then carries it to the right hand, whose grab is held.
+        static void PassLeftToRight(MasterHMDAndInputController rig)
+        {
+            HandController left = rig.Hands[0], right = rig.Hands[1];
+            EngineLoop.RunFrames(2);
+            SetGrabbing(left, true);
+            SetGrabbing(right, true);
+            EngineLoop.RunFrames(3);
+            left.transform.position = right.transform.position + new Vector3(-0.05f, 0f, 0f);
+            EngineLoop.RunFrames(3);
+        }
+
+        [Fact]
+        public void AnItemBroughtToTheOtherHandWhileItsGrabIsHeldIsTakenByIt()
+        {
+            MasterHMDAndInputController rig = FirstScene.Create();
+            AddHandPassing(rig.Hands[0]);
+            HandPassingController right = AddHandPassing(rig.Hands[1]);
+            int autograbs = 0;
+            right.ItemAutograbbed += p => autograbs++;
+            GrabbableItem cup = Item("Cup", rig.Hands[0].transform.position).GetComponent<GrabbableItem>();
+
+            PassLeftToRight(rig);
+
+            Assert.Equal(1, autograbs);
+            Assert.Equal(cup, rig.Hands[1].InteractionHandController.CurrGrabbedItem);
+            Assert.Null(rig.Hands[0].InteractionHandController.CurrGrabbedItem);
+            EngineLoop.RunFrames(10);
+            Assert.Equal(cup, rig.Hands[1].InteractionHandController.CurrGrabbedItem);
+        }
+
+        [Fact]
+        public void WithoutATriggerOrForAnIgnoredItemNoHandPassingHappens()
+        {
+            MasterHMDAndInputController rig = FirstScene.Create();
+            WorldItemData ticketData = Asset<WorldItemData>("Ticket");
+            AddHandPassing(rig.Hands[0]);
+            Assert.Equal(new[] { "No auto-grab trigger assigned. Hand passing will not work if you don't have one." }, Logged(LogType.Error, () => AddHandPassing(rig.Hands[1], false)));
+            GrabbableItem cup = Item("Cup", rig.Hands[0].transform.position).GetComponent<GrabbableItem>();
+            PassLeftToRight(rig);
+            Assert.Equal(cup, rig.Hands[0].InteractionHandController.CurrGrabbedItem);
+
+            EngineLoop.Reset();
+            rig = FirstScene.Create();
+            AddHandPassing(rig.Hands[0]);
+            AddHandPassing(rig.Hands[1], true, new List<WorldItemData> { ticketData });
+            GrabbableItem ticket = Item("Ticket", rig.Hands[0].transform.position, ticketData).GetComponent<GrabbableItem>();
+            PassLeftToRight(rig);
+            Assert.Equal(ticket, rig.Hands[0].InteractionHandController.CurrGrabbedItem);
+        }
+
+        [Fact]
+        public void AHighFiveOnlyWhenAllowedPlaysOpensTheWristAndIsRaisedOnce()
+        {
+            MasterHMDAndInputController rig = FirstScene.Create();
+            HandController hand = rig.Hands[1];
+            WristOpener wrist = AddWristOpener(hand);
+            AudioSourceHelper slap = null;
+            HighFiveController highFive = Build("RickHand", new Vector3(0f, 1.2f, 1.5f), go =>
+            {
+                go.AddComponent<SphereCollider>().isTrigger = true;
+                slap = go.AddComponent<AudioSourceHelper>();
+                HighFiveController controller = go.AddComponent<HighFiveController>();
+                Set(controller, "handTrigger", go.AddComponent<BodyPartDetectionZone>());
+                Set(controller, "highFiveAudioSource", slap);
+            }).GetComponent<HighFiveController>();
+            slap.Clip = Clip("Slap");
+            List<string> raised = new List<string>();
+            System.Action<WorldItemData, string, WorldItemData, float> onEvent = (i, verb, i2, a) => raised.Add(verb);
+            WorldEventsManager.Instance.OnEventOccurred += onEvent;
+
+            Slap(hand, highFive);
+            Assert.False(slap.IsPlaying);
+            highFive.CanHighFive = true;
+            Slap(hand, highFive);
+            Slap(hand, highFive);
+            WorldEventsManager.Instance.OnEventOccurred -= onEvent;
+
+            Assert.Equal(new[] { "HIGH_FIVED" }, raised);
+            Assert.True(slap.IsPlaying);
+            Assert.True(wrist.IsOpen);
+            Assert.False(highFive.CanHighFive);
+        }
+
+        static void Slap(HandController hand, HighFiveController highFive)
+        {
+            Vector3 rest = hand.transform.position;
+            hand.transform.position = highFive.transform.position;
+            EngineLoop.RunFrames(2);
+            hand.transform.position = rest;
+            EngineLoop.RunFrames(2);
+        }
+
+        // The wrist under the hand, with its closed model and the open-wrist prefab.
+        static WristOpener AddWristOpener(HandController hand)
+        {
+            hand.gameObject.SetActive(false);
+            WristOpener wrist = hand.gameObject.AddComponent<WristOpener>();
+            GameObject model = new GameObject("WristModel");
+            model.transform.SetParent(hand.transform, false);
+            Set(wrist, "WristModel", model);
+            Set(wrist, "WristOpenPrefab", new GameObject("WristOpen"));
+            Set(wrist, "PrefabSpawnLocation", hand.transform);
+            hand.gameObject.SetActive(true);
+            return wrist;
+        }
+
+        [Fact]
+        public void OpenWristOpensTheHandNotWearingTheWatch()
+        {
+            MasterHMDAndInputController rig = FirstScene.Create();
+            WristOpener leftWrist = AddWristOpener(rig.Hands[0]), rightWrist = AddWristOpener(rig.Hands[1]);
+            UniqueObjectData watchData = Asset<UniqueObjectData>("SmartWatch");
+            GameObject watch = Build("SmartWatch", Vector3.zero, go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", watchData));
+            // The watch as the scene leaves it: worn on the right hand. Its own behaviour is not part of this job.
+            watch.SetActive(false);
+            Set(watch.AddComponent<SmartWatchController>(), "_attachedHand", rig.Hands[1].InteractionHandController);
+            BrainControlledModule_Player player = null;
+            Build("PlayerBrain", Vector3.zero, go => Set(player = go.AddComponent<BrainControlledModule_Player>(), "smartWatch", watchData));
+            int completed = 0;
+
+            player.OpenWrist(Effect(player, () => completed++));
+
+            Assert.True(leftWrist.IsOpen);
+            Assert.False(rightWrist.IsOpen);
+            Assert.Equal(1, completed);
+        }
+
+        [Fact]
+        public void PlayerEffectsDropWhatTheHandsHoldAndSetInvincibility()
+        {
+            MasterHMDAndInputController rig = FirstScene.Create();
+            GrabbableItem cup = Item("Cup", rig.Hands[0].transform.position).GetComponent<GrabbableItem>();
+            GrabbableItem plate = Item("Plate", rig.Hands[1].transform.position).GetComponent<GrabbableItem>();
+            BrainControlledModule_Player player = null;
+            Build("PlayerBrain", Vector3.zero, go => player = go.AddComponent<BrainControlledModule_Player>());
+            EngineLoop.RunFrames(2);
+            SetGrabbing(rig.Hands[0], true);
+            SetGrabbing(rig.Hands[1], true);
+            EngineLoop.RunFrames(2);
+            Assert.True(cup.IsCurrInHand && plate.IsCurrInHand);
+            int completed = 0;
+
+            player.DropHeldAndWornItems(Effect(player, () => completed++));
+            player.ToggleInvincibility(Effect(player, () => completed++), true);
+
+            Assert.False(cup.IsCurrInHand);
+            Assert.False(plate.IsCurrInHand);
+            Assert.True(DeathController.Instance.PlayerInvincible);
+            Assert.Equal(2, completed);
+        }
+
+        [Fact]
+        public void TheGooFollowsTheHandsSpeedWhileItIsInside()
+        {
+            MasterHMDAndInputController rig = FirstScene.Create();
+            HandController hand = rig.Hands[0];
+            GameObject parent = new GameObject("GooAudio");
+            AudioSourceHelper squelch = new GameObject("Squelch").AddComponent<AudioSourceHelper>();
+            squelch.transform.SetParent(parent.transform, false);
+            squelch.Clip = Clip("Squelch", 10f);
+            squelch.Loop = true;
+            AudioClip plop = Clip("Plop");
+            Build("Goo", new Vector3(-0.25f, 0.5f, 0.3f), go =>
+            {
+                go.AddComponent<BoxCollider>().isTrigger = true;
+                GooInsertionController goo = go.AddComponent<GooInsertionController>();
+                Set(goo, "originalParent", parent);
+                Set(goo, "bodyPartDetectionZone", go.AddComponent<BodyPartDetectionZone>());
+                Set(goo, "leftHandLorvevelAudioSource", squelch);
+                Set(goo, "rightHandLorvevelAudioSource", new GameObject("Other").AddComponent<AudioSourceHelper>());
+                Set(goo, "gooEntranceClip", plop);
+            });
+            Vector3 inside = new Vector3(-0.25f, 0.5f, 0.3f), outside = hand.transform.position;
+
+            hand.transform.position = inside;
+            EngineLoop.RunFrames(3);
+            Assert.Equal(hand.transform, squelch.transform.parent);
+            Assert.True(squelch.IsPlaying);
+            Assert.Equal(0f, squelch.Volume, 2);
+            for (int i = 0; i < 3; i++)
+            {
+                hand.transform.position += new Vector3(0f, 0f, 0.025f);
+                EngineLoop.RunFrames(1);
+            }
+            Assert.Equal(0.5f, squelch.Volume, 1);
+            Assert.Equal(1.1f, squelch.Pitch, 1);
+
+            hand.transform.position = outside;
+            EngineLoop.RunSeconds(0.3f);
+            Assert.Equal(parent.transform, squelch.transform.parent);
+            Assert.False(squelch.IsPlaying);
+            hand.transform.position = inside;
+            EngineLoop.RunFrames(3);
+            Assert.True(IsPlaying(plop));
+        }
+
+        [Fact]
+        public void DestroyedHandsHideStopGrabbingThenRegrow()
+        {
+            MasterHMDAndInputController rig = FirstScene.Create();
+            HandController hand = rig.Hands[0];
+            GameObject model = new GameObject("HandModel"), stump = new GameObject("Stump");
+            model.transform.SetParent(hand.transform, false);
+            stump.SetActive(false);
+            hand.gameObject.SetActive(false);
+            HandDestruction destruction = hand.gameObject.AddComponent<HandDestruction>();
+            Set(destruction, "handRoot", model);
+            Set(destruction, "handDestructionAnim", stump);
+            Set(destruction, "animator", stump.AddComponent<Animator>());
+            hand.gameObject.SetActive(true);
+
+            destruction.DestroyHands(1f);
+            EngineLoop.RunFrames(1);
+            Assert.False(model.activeSelf);
+            Assert.True(stump.activeSelf);
+            Assert.False(hand.InteractionHandController.enabled);
+            EngineLoop.RunSeconds(1.1f);
+
+            Assert.True(model.activeSelf);
+            Assert.False(stump.activeSelf);
+            Assert.True(hand.InteractionHandController.enabled);
+        }
+    
+        // Counts the collisions its object's body reports.
+        class CollisionCounter : MonoBehaviour
+        {
+            public int Count;
+
+            private void OnCollisionEnter(Collision collision)
+            {
+                Count++;
+            }
+        }
+
+        [Fact]
+        public void WhatAYouseeksHandHoldsPassesThroughItsHeadUntilLetGo()
+        {
+            GameObject headObject = Build("YouseeksHead", new Vector3(0f, 1f, 0f), go =>
+            {
+                go.AddComponent<SphereCollider>().radius = 0.1f;
+                Rigidbody body = go.AddComponent<Rigidbody>();
+                body.useGravity = false;
+                go.AddComponent<CollisionCounter>();
+            });
+            // The Youseeks' head and hand controllers only hold the head colliders and the hand collider here; their
+            // own behaviour belongs to the Youseeks job.
+            GameObject youseeksData = new GameObject("YouseeksData");
+            youseeksData.SetActive(false);
+            YouseeksHeadController head = youseeksData.AddComponent<YouseeksHeadController>();
+            Set(head, "headColliders", new Collider[] { headObject.GetComponent<Collider>() });
+            YouseeksHandController handData = youseeksData.AddComponent<YouseeksHandController>();
+            Set(handData, "handColliderGO", new GameObject("HandCollider"));
+            Set(handData, "headController", head);
+            HandController hand = Build("YouseeksHand", new Vector3(1f, 1f, 0f), go =>
+            {
+                go.AddComponent<HapticsController>();
+                go.AddComponent<Debug_TrackedInputController>();
+                go.AddComponent<Rigidbody>().isKinematic = true;
+                go.AddComponent<SphereCollider>().isTrigger = true;
+                go.AddComponent<HandController>();
+                IgnoreGrabbableWithHeadColliders ignore = go.AddComponent<IgnoreGrabbableWithHeadColliders>();
+                Set(ignore, "interactionHandController", go.AddComponent<InteractionHandController>());
+                Set(ignore, "handController", handData);
+            }).GetComponent<HandController>();
+            GameObject pie = Item("Pie", hand.transform.position);
+            EngineLoop.RunFrames(2);
+            SetGrabbing(hand, true);
+            EngineLoop.RunFrames(2);
+            Assert.True(pie.GetComponent<GrabbableItem>().IsCurrInHand);
+
+            hand.transform.position = headObject.transform.position;
+            EngineLoop.RunFrames(3);
+            Assert.Equal(0, headObject.GetComponent<CollisionCounter>().Count);
+            hand.transform.position = new Vector3(1f, 1f, 0f);
+            EngineLoop.RunFrames(2);
+            SetGrabbing(hand, false);
+            EngineLoop.RunFrames(2);
+            pie.GetComponent<Rigidbody>().isKinematic = true;
+            pie.transform.position = headObject.transform.position;
+            EngineLoop.RunFrames(3);
+
+            Assert.Equal(1, headObject.GetComponent<CollisionCounter>().Count);
+        }
+    }
+}
