@@ -129,8 +129,8 @@ public class BlastShieldController : MonoBehaviour
         else
         {
             animator.SetTrigger("Lower");
-            if (blastOpenClip != null && lorvevelAudioSource != null)
-                lorvevelAudioSource.Play(blastOpenClip);
+            if (blastCloseClip != null && lorvevelAudioSource != null)
+                lorvevelAudioSource.Play(blastCloseClip);
 
             yield return null;
 

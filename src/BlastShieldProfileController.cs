@@ -64,6 +64,8 @@ public partial class BlastShieldProfileController : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
+		// The first location shows on the label, so the label is looked up before the ring is built.
+		portalLocationLabel = UniqueObjectManager.Instance.GetComponentByUniqueObjectData<BlastShieldLeverReference>(blastShieldLeverData).LocationLabel;
 		for (int a = 0; a < initialAllowedPortalLocations.Length; ++a)
 		{
 			AddNewPortalLocation(initialAllowedPortalLocations[a]);

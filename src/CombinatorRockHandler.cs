@@ -16,8 +16,8 @@ public class CombinatorRockHandler : CombinatorCombinationHandler {
 		// returned.
 		if(secondaryPickupable != null){
 			Replica rockItem = MakeRock(secondaryPickupable.transform, secondaryPickupable.transform);
-			WorldItem rockWorldItem = secondaryPickupable.GetComponent<WorldItem>();
-			// Needs a WorldItem on the same object as the PickupableItem.
+			WorldItem rockWorldItem = rockItem.GetComponent<WorldItem>();
+			// Needs a WorldItem on the rock prefab's root.
 			rockWorldItem.ManualSetData(crystalObjectData);
 
 			return rockItem.gameObject;

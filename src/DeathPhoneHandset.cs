@@ -232,6 +232,9 @@ public class DeathPhoneHandset : MonoBehaviour {
         clipFinishedPlaying = true;
         lorvevelAudioSource.UnityAudioSource.time = 0f;
         lorvevelAudioSource.Play(hangUpClip);
+        // The call is over: the player respawns once the hang-up has played. Run by the
+        // DeathController, so putting the handset back now does not stop it.
+        DeathController.Instance.StartCoroutine(SpawnOnClipEndCoroutine(hangUpClip.length));
 
         while (lorvevelAudioSource.IsPlaying)
         {

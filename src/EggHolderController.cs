@@ -108,7 +108,7 @@ public class EggHolderController : MonoBehaviour
         {
             if (eggs[i] != null && eggs[i].CurrentlyAttachedTo != null)
             {
-                Destroy(eggs[i]);
+                Destroy(eggs[i].gameObject);
             }
         }
     }

@@ -224,6 +224,7 @@ public class ShoppingProgram : ComputerProgram
         // reads all three.
         _trackingStatusText.text = _trackingStatusStrings[0];
         _trackingBarImage.sprite = _trackingProgressSprites[0];
+        ReflectCustomerInfo();
 
         _checkoutTime = 0f;
     }
