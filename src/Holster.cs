@@ -100,8 +100,9 @@ public class Holster : MonoBehaviour {
         }
 
         // The hand is forced to let go before the item snaps back to the spawner's pose.
-        grabbable.CurrInteractableHand.TryRelease(true, true);
-        grabbable.CurrInteractableHand.ManuallyReleaseJoint();
+        InteractionHandController hand = grabbable.CurrInteractableHand;
+        hand.TryRelease(true, true);
+        hand.ManuallyReleaseJoint();
 
         holsteredItem.transform.position = spawner.transform.position;
         holsteredItem.transform.rotation = spawner.transform.rotation;

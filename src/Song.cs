@@ -69,7 +69,7 @@ public class Song
     /// </summary>
     public IEnumerator StartSong(AudioSourceHelperLegacy leftSpeaker, AudioSourceHelperLegacy rightSpeaker)
     {
-        currentSectionIndex = Random.Range(0, _songSections.Length - 1);
+        currentSectionIndex = Random.Range(0, _songSections.Length);
 
         while (keepPlayingSong)
         {
@@ -77,7 +77,7 @@ public class Song
             int sectionRepeatTime = Random.Range(2, 2 * (CurrentSection.sectionVariations.Length - 1));
             for (int i = 1; i <= sectionRepeatTime; i++)
             {
-                currentVar = Random.Range(0, CurrentSection.sectionVariations.Length - 1);
+                currentVar = Random.Range(0, CurrentSection.sectionVariations.Length);
                 SpeakerSet(CurrentSection.sectionVariations[currentVar], leftSpeaker, rightSpeaker);
                 SpeakerPlay(leftSpeaker, rightSpeaker);
 

@@ -69,6 +69,7 @@ namespace LanlaLin
 			else
 			{
 				Debug.LogWarning("No Grabbable Hinge or Slider set on Sound Controller " + this.name);
+				return;
 			}
 
 			this.grabbableItem.OnGrabbedUpdate += this.OnGrabbedUpdate;
@@ -78,6 +79,10 @@ namespace LanlaLin
 
 		private void OnDisable()
 		{
+			if (this.grabbableItem == null)
+			{
+				return;
+			}
 			this.grabbableItem.OnGrabbedUpdate -= this.OnGrabbedUpdate;
 			this.grabbableItem.OnGrabbed -= this.OnGrabbed;
 			this.grabbableItem.OnReleased -= this.OnReleased;

@@ -25,7 +25,7 @@ namespace LanlaLin
 
             // Places the lever to match the current mode. The handlers below ignore initial locks,
             // so this does not change the mode.
-            if (!LanlaLinStorage.no_instantiate_instance.SpectatorInterfaceController.IsSpectating) {
+            if (LanlaLinStorage.no_instantiate_instance.SpectatorInterfaceController == null || !LanlaLinStorage.no_instantiate_instance.SpectatorInterfaceController.IsSpectating) {
                 spectatorHinge.Unlock(true, false);
                 spectatorHinge.LockUpper(false, true);
             } else {
