@@ -6,7 +6,7 @@ public class UniversalRemote : MonoBehaviour {
     [SerializeField] private Transform FirePoint;
     [SerializeField] private PushableButton remoteButton;
 
-    private int layerMask;
+    private int layerMask = Physics.DefaultRaycastLayers;
 
     /// <summary>
     /// Only while held: casts from FirePoint along the remote's forward and raises POINTED_AT from
