@@ -44,10 +44,12 @@ public class BreakOnGrab : MonoBehaviour {
 
     private void OnEnable() {
         grabbable.OnGrabbed += Grabbed;
+        grabbable.OnReleased += Released;
     }
 
     private void OnDisable() {
         grabbable.OnGrabbed -= Grabbed;
+        grabbable.OnReleased -= Released;
     }
 
     private void Awake() {
