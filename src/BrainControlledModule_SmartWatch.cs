@@ -76,6 +76,11 @@ public class BrainControlledModule_SmartWatch : BrainControlledModule
 
             StartCoroutine(WaitForHandEnabledAndAttach(requestingEffect, rightHandPoint, leftHandPoint));
         }
+        else
+        {
+            // Already on something other than the stand (a wrist): it stays there.
+            Complete(requestingEffect);
+        }
     }
 
 	/// <summary>

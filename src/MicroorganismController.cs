@@ -53,7 +53,7 @@ public class MicroorganismController : MonoBehaviour {
 
   private void OnEnable() {
     collectionZone.OnItemsInCollectionAdded += ItemAdded;
-    collectionZone.OnItemsInCollectionAdded += ItemRemoved;
+    collectionZone.OnItemsInCollectionRemoved += ItemRemoved;
 
     startLever.OnUpperLocked += UpperLocked;
     startLever.OnLowerLocked += LowerLocked;
@@ -61,7 +61,7 @@ public class MicroorganismController : MonoBehaviour {
 
   private void OnDisable() {
     collectionZone.OnItemsInCollectionAdded -= ItemAdded;
-    collectionZone.OnItemsInCollectionAdded -= ItemRemoved;
+    collectionZone.OnItemsInCollectionRemoved -= ItemRemoved;
 
     startLever.OnUpperLocked -= UpperLocked;
     startLever.OnLowerLocked -= LowerLocked;
@@ -128,7 +128,7 @@ public class MicroorganismController : MonoBehaviour {
   }
 
   private void ItemRemoved(ItemCollectionZone zone, PickupableItem item) {
-    swarmController.AddEdibleItem(item);
+    swarmController.RemoveEdibleItem(item);
   }
 
   private void UpperLocked(GrabbableHinge hinge, bool isInitial) {

@@ -8,7 +8,19 @@ public static class MultiSceneGameObjectExtensions
 {
     public static SceneController GetSceneController(this GameObject gameObject)
     {
-        return gameObject.transform.root.GetComponent<SceneController>();
+        SceneController controller = gameObject.transform.root.GetComponent<SceneController>();
+        if (controller == null)
+        {
+            // An object at the top level of a scene (e.g. let go of by the point it hung on) belongs to that scene's root.
+            foreach (SceneController root in Object.FindObjectsOfType<SceneController>())
+            {
+                if (root.gameObject.scene == gameObject.scene)
+                {
+                    return root;
+                }
+            }
+        }
+        return controller;
     }
 
     public static SceneController GetSceneController(this Component component)

@@ -97,15 +97,18 @@ public class YouseeksBallController : MonoBehaviour
             pickupable.CurrInteractableHand.TryRelease(true, true);
         }
 
+        // Without a box there is no preloaded copy to clone.
+        if(youseeksBox == null)
+        {
+            return;
+        }
+
         // The box's preloaded copy is inactive, so the clone is activated next. Adding down * y
         // puts the spawn at height zero, so a ball at (2, 1.5, 3) spawns the helper at (2, 0, 3).
         GameObject youseeks = Instantiate(youseeksBox.PreloadedYouseeksPrefab, transform.position + Vector3.down * transform.position.y, Quaternion.identity, this.GetTransientSceneRoot()) as GameObject;
         youseeks.SetActive(true);
         YouseeksController youseeksController = youseeks.GetComponent<YouseeksController>();
-        if(youseeksBox != null)
-        {
-            youseeksBox.YouseeksSpawned(this, youseeksController);
-        }
+        youseeksBox.YouseeksSpawned(this, youseeksController);
         // The audio source is moved out of the ball so it survives the ball's Destroy and can play
         // the whole clip. It is destroyed after teleportClip.length.
         teleportLorvevelAudioSource.transform.SetParent(this.GetTransientSceneRoot(), true);

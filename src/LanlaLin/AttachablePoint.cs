@@ -165,6 +165,13 @@ namespace LanlaLin
             GameObject prefab = prefabsToPopulateWith[nextPrefab++ % prefabsToPopulateWith.Length];
             GameObject spawned = Instantiate(prefab, transform.position, transform.rotation);
             spawned.SetActive(true);
+            // A prefab initer (a spawner) stands for the item it has spawned.
+            BasePrefabSpawner spawner = spawned.GetComponent<BasePrefabSpawner>();
+            if (spawner != null && spawner.LastSpawnedPrefabGO != null)
+            {
+                Destroy(spawned);
+                spawned = spawner.LastSpawnedPrefabGO;
+            }
             AttachableItem item = spawned.GetComponent<AttachableItem>();
             if (item == null)
             {
