@@ -220,7 +220,7 @@ public class SpacePetEnvironment : UnityEngine.MonoBehaviour {
     }
 
     public void UnregisterPointOfInterest(SpacePetPointOfInterest pointOfInterest) {
-
+        pointsOfInterest.Remove(pointOfInterest);
     }
 
     /// <summary>

@@ -157,6 +157,7 @@ public class SpacePetIntelligence : SimpleStateMachine<SpacePetState>
     private List<SpacePetHoverNode> hoverPath;
     private bool stayAtEndOfPath;
     private int pathNodeIndex;
+    private float sleepDuration;
 
     public bool HasPathToFollow
     {
@@ -335,6 +336,7 @@ public class SpacePetIntelligence : SimpleStateMachine<SpacePetState>
 
     public void GoToSleep(float duration)
     {
+        sleepDuration = duration;
         ChangeState(SpacePetState.Sleeping);
     }
 
@@ -899,7 +901,7 @@ public class SpacePetIntelligence : SimpleStateMachine<SpacePetState>
         pet.HoverAtTarget(transform);
         pet.LookInDirection(Vector3.down);
 
-        yield return pet.Sleep(Random.Range(minSleepDuration, maxSleepDuration));
+        yield return pet.Sleep(sleepDuration > 0.0f ? sleepDuration : Random.Range(minSleepDuration, maxSleepDuration));
 
         ChangeState(SpacePetState.Idling);
     }

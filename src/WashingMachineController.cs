@@ -40,6 +40,7 @@ public class WashingMachineController : MonoBehaviour
     private PoofController poofControl;
 
     private bool isRunning;
+    private Coroutine shakeRoutine;
 
     [SerializeField]
     private float worldItem_HeatedToDegrees = 100.0f;
@@ -165,7 +166,8 @@ public class WashingMachineController : MonoBehaviour
 
     private void ItemRemoved(ItemCollectionZone zone, PickupableItem item)
     {
-        WorldItem worldItem_item = item.InteractableItem.WorldItem;
+        // Read from the item itself: an item destroyed inside (CloseAndDeleteContents) leaves as well.
+        WorldItem worldItem_item = item.GetComponent<WorldItem>();
         LaundryItem laundryItem = item.GetComponent<LaundryItem>();
         if (worldItem_item && laundryItem)
         {
@@ -257,7 +259,7 @@ public class WashingMachineController : MonoBehaviour
             }
 
             lorvevelAudioSource.UnityAudioSource.loop = false;
-            StartCoroutine(ShakeRoutine());
+            shakeRoutine = StartCoroutine(ShakeRoutine());
         }
     }
 
@@ -349,7 +351,12 @@ public class WashingMachineController : MonoBehaviour
 
     public void CloseAndDeleteContents()
     {
-        StopCoroutine(ShakeRoutine());
+        if (isRunning)
+        {
+            // Stopped, the cycle no longer makes the door grabbable again at its end.
+            StopCoroutine(shakeRoutine);
+            doorHinge.Grabbable.enabled = true;
+        }
         StopWashing();
 
         if (!doorClosed)
