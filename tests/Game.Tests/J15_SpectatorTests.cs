@@ -20,7 +20,7 @@ namespace Game.Tests
         public J15_SpectatorTests()
         {
             rig = FirstScene.Create();
-            StartZone(Vector3.zero);
+            Zone(Resources.Load<UniqueObjectData>("Start/StartZone"), Vector3.zero);
             GameObject external = Inactive("ExternalCamera");
             externalCamera = external.AddComponent<Camera>();
             external.AddComponent<ExternalCameraController>();
@@ -37,23 +37,6 @@ namespace Game.Tests
         void OnLog(string condition, string stackTrace, LogType type)
         {
             log.Add(type + ": " + condition);
-        }
-
-        // The start zone as the scene holds it, with the marker parts its clear-state check colours.
-        static TeleportZone StartZone(Vector3 at)
-        {
-            GameObject go = Inactive("StartZone");
-            go.transform.position = at;
-            TeleportZone zone = go.AddComponent<TeleportZone>();
-            Set(zone, "uniqueObject", Unique(go, Resources.Load<UniqueObjectData>("Start/StartZone")));
-            Set(zone, "worldItem", Item(go, Asset<WorldItemData>("StartZone")));
-            MeshRenderer spot = Child<MeshRenderer>(go, "Spot");
-            spot.material = Mat();
-            Set(zone, "spotRenderer", spot);
-            Set(zone, "spotPFX", Child<ParticleSystem>(go, "SpotPFX"));
-            Set(zone, "teleportMarker", Inactive("Marker", go.transform).transform);
-            go.SetActive(true);
-            return zone;
         }
 
         T Part<T>(GameObject root, string name) where T : Component

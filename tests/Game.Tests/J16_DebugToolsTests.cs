@@ -47,23 +47,6 @@ namespace Game.Tests
             log.Add(type + ": " + condition);
         }
 
-        // The start zone as the scene holds it, with the marker parts its clear-state check colours.
-        static TeleportZone StartZone(Vector3 at)
-        {
-            GameObject go = Inactive("StartZone");
-            go.transform.position = at;
-            TeleportZone zone = go.AddComponent<TeleportZone>();
-            Set(zone, "uniqueObject", Unique(go, Resources.Load<UniqueObjectData>("Start/StartZone")));
-            Set(zone, "worldItem", Item(go, Asset<WorldItemData>("StartZone")));
-            MeshRenderer spot = Child<MeshRenderer>(go, "Spot");
-            spot.material = Mat();
-            Set(zone, "spotRenderer", spot);
-            Set(zone, "spotPFX", Child<ParticleSystem>(go, "SpotPFX"));
-            Set(zone, "teleportMarker", Inactive("Marker", go.transform).transform);
-            go.SetActive(true);
-            return zone;
-        }
-
         T Part<T>(GameObject root, string name) where T : Component
         {
             T part = Child<T>(root, name);
@@ -134,7 +117,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(1);
             if (withZone)
             {
-                StartZone(zoneAt);
+                Zone(Resources.Load<UniqueObjectData>("Start/StartZone"), zoneAt);
             }
             EngineLoop.RunSeconds(0.6f);
         }
