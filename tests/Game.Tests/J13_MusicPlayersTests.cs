@@ -99,7 +99,7 @@ namespace Game.Tests
             AudioClip verse = Clip("verse", 30f);
             Set(headphones.AddComponent<HeadphonesMusicController>(), "puzzleSong", MakeSong(new[] { verse }), "leftMusicAudioSrc", left, "rightMusicAudioSrc", right, "spatializedMixer", mixer);
             headphones.SetActive(true);
-            AttachablePoint hat = Point("HatPoint", new Vector3(0f, 2f, 0f), ScriptableObject.CreateInstance<AttachablePointData>());
+            AttachablePoint hat = rig.Head.GetComponent<HeadDecoManager>().HatAttachPoint;
 
             Grab(0);
             EngineLoop.RunSeconds(1f);
@@ -187,7 +187,7 @@ namespace Game.Tests
             AudioClip theme = Clip("theme", 60f);
             Set(goggles.AddComponent<GogglesMusicController>(), "goggleLorvevelAudioSource", speaker, "pickupableMusic", theme, "spatializedMixer", mixer);
             goggles.SetActive(true);
-            AttachablePoint face = Point("FacePoint", new Vector3(0f, 1.7f, 2f), ScriptableObject.CreateInstance<AttachablePointData>());
+            AttachablePoint face = rig.Head.GetComponent<HeadDecoManager>().GlassesAttachPoint;
 
             Grab(1);
             Assert.True(speaker.IsPlaying && speaker.Clip == theme && speaker.UnityAudioSource.spatialize);
@@ -213,12 +213,11 @@ namespace Game.Tests
             AudioSourceHelperLegacy left, right;
             GameObject headphones = Wearable("Headphones", 0, out left, out right);
             AudioClip[] lefts = { Clip("songA_L", 2f), Clip("songB_L", 2f) }, rights = { Clip("songA_R", 2f), Clip("songB_R", 2f) };
-            AttachablePointData hatData = ScriptableObject.CreateInstance<AttachablePointData>();
-            Set(headphones.AddComponent<MusicHeadphonesController>(), "hatAttachPoint", hatData, "pickupable", headphones.GetComponent<PickupableItem>(), "attachable", headphones.GetComponent<AttachableItem>(),
+            AttachablePoint hat = rig.Head.GetComponent<HeadDecoManager>().HatAttachPoint;
+            Set(headphones.AddComponent<MusicHeadphonesController>(), "hatAttachPoint", Resources.Load<AttachablePointData>("Start/HatPoint"), "pickupable", headphones.GetComponent<PickupableItem>(), "attachable", headphones.GetComponent<AttachableItem>(),
                 "leftMusicAudioSrc", left, "rightMusicAudioSrc", right, "spatializedMixer", mixer, "leftSongClips", lefts, "rightSongClips", rights);
             headphones.SetActive(true);
             AttachablePoint shelf = Point("Shelf", new Vector3(2f, 1f, 0f), ScriptableObject.CreateInstance<AttachablePointData>());
-            AttachablePoint hat = Point("HatPoint", new Vector3(0f, 2f, 0f), hatData);
 
             Grab(0);
             AudioClip first = left.Clip;

@@ -205,14 +205,7 @@ namespace Game.Tests
         {
             MasterHMDAndInputController rig = FirstScene.Create();
             AudioClip grow = Clip("Grow");
-            Animator[] models = new Animator[2];
-            for (int i = 0; i < 2; i++)
-            {
-                // The hand model under each hand of the rig.
-                GameObject model = new GameObject("HandModel");
-                model.transform.SetParent(rig.Hands[i].transform, false);
-                models[i] = model.AddComponent<Animator>();
-            }
+            Animator[] models = { rig.Hands[0].transform.Find("HandModel").GetComponent<Animator>(), rig.Hands[1].transform.Find("HandModel").GetComponent<Animator>() };
             GameObject held = Item("Cup", rig.Hands[0].transform.position);
             EdibleItem glob = Food("Glob", rig.Hands[1].transform.position, null, 1, go =>
             {

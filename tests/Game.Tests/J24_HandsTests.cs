@@ -9,25 +9,6 @@ namespace Game.Tests
 {
     public class J24_HandsTests : GameTest
     {
-        // The rig's hand as the scene holds it: with hand passing through an auto-grab trigger around the hand.
-        static HandPassingController AddHandPassing(HandController hand, bool withTrigger = true, List<WorldItemData> ignored = null)
-        {
-            hand.gameObject.SetActive(false);
-            HandPassingController passing = hand.gameObject.AddComponent<HandPassingController>();
-            if (withTrigger)
-            {
-                GameObject trigger = new GameObject("AutoGrabTrigger");
-                trigger.transform.SetParent(hand.transform, false);
-                trigger.AddComponent<SphereCollider>().isTrigger = true;
-                trigger.GetComponent<SphereCollider>().radius = 0.15f;
-                Set(passing, "autoGrabTrigger", trigger.AddComponent<RigidbodyEnterExitTriggerEvents>());
-            }
-            Set(passing, "canPerformAutoSwapWithOppositeHand", true);
-            Set(passing, "ignoredAutoGrabs", ignored ?? new List<WorldItemData>());
-            hand.gameObject.SetActive(true);
-            return passing;
-        }
-
         // The left hand takes what is at it, then carries it to the right hand, whose grab is held.
         static void PassLeftToRight(MasterHMDAndInputController rig)
         {
@@ -44,8 +25,7 @@ namespace Game.Tests
         public void AnItemBroughtToTheOtherHandWhileItsGrabIsHeldIsTakenByIt()
         {
             MasterHMDAndInputController rig = FirstScene.Create();
-            AddHandPassing(rig.Hands[0]);
-            HandPassingController right = AddHandPassing(rig.Hands[1]);
+            HandPassingController right = rig.Hands[1].GetComponent<HandPassingController>();
             int autograbs = 0;
             right.ItemAutograbbed += p => autograbs++;
             GrabbableItem cup = Item("Cup", rig.Hands[0].transform.position).GetComponent<GrabbableItem>();
@@ -64,16 +44,17 @@ namespace Game.Tests
         {
             MasterHMDAndInputController rig = FirstScene.Create();
             WorldItemData ticketData = Asset<WorldItemData>("Ticket");
-            AddHandPassing(rig.Hands[0]);
-            Assert.Equal(new[] { "No auto-grab trigger assigned. Hand passing will not work if you don't have one." }, Logged(LogType.Error, () => AddHandPassing(rig.Hands[1], false)));
+            // A hand whose auto-grab trigger is missing.
+            rig.Hands[1].gameObject.SetActive(false);
+            Set(rig.Hands[1].GetComponent<HandPassingController>(), "autoGrabTrigger", null);
+            Assert.Equal(new[] { "No auto-grab trigger assigned. Hand passing will not work if you don't have one." }, Logged(LogType.Error, () => rig.Hands[1].gameObject.SetActive(true)));
             GrabbableItem cup = Item("Cup", rig.Hands[0].transform.position).GetComponent<GrabbableItem>();
             PassLeftToRight(rig);
             Assert.Equal(cup, rig.Hands[0].InteractionHandController.CurrGrabbedItem);
 
             EngineLoop.Reset();
             rig = FirstScene.Create();
-            AddHandPassing(rig.Hands[0]);
-            AddHandPassing(rig.Hands[1], true, new List<WorldItemData> { ticketData });
+            Set(rig.Hands[1].GetComponent<HandPassingController>(), "ignoredAutoGrabs", new List<WorldItemData> { ticketData });
             GrabbableItem ticket = Item("Ticket", rig.Hands[0].transform.position, ticketData).GetComponent<GrabbableItem>();
             PassLeftToRight(rig);
             Assert.Equal(ticket, rig.Hands[0].InteractionHandController.CurrGrabbedItem);
@@ -84,7 +65,7 @@ namespace Game.Tests
         {
             MasterHMDAndInputController rig = FirstScene.Create();
             HandController hand = rig.Hands[1];
-            WristOpener wrist = AddWristOpener(hand);
+            WristOpener wrist = hand.GetComponent<WristOpener>();
             AudioSourceHelper slap = null;
             HighFiveController highFive = Build("RickHand", new Vector3(0f, 1.2f, 1.5f), go =>
             {
@@ -121,25 +102,11 @@ namespace Game.Tests
             EngineLoop.RunFrames(2);
         }
 
-        // The wrist under the hand, with its closed model and the open-wrist prefab.
-        static WristOpener AddWristOpener(HandController hand)
-        {
-            hand.gameObject.SetActive(false);
-            WristOpener wrist = hand.gameObject.AddComponent<WristOpener>();
-            GameObject model = new GameObject("WristModel");
-            model.transform.SetParent(hand.transform, false);
-            Set(wrist, "WristModel", model);
-            Set(wrist, "WristOpenPrefab", new GameObject("WristOpen"));
-            Set(wrist, "PrefabSpawnLocation", hand.transform);
-            hand.gameObject.SetActive(true);
-            return wrist;
-        }
-
         [Fact]
         public void OpenWristOpensTheHandNotWearingTheWatch()
         {
             MasterHMDAndInputController rig = FirstScene.Create();
-            WristOpener leftWrist = AddWristOpener(rig.Hands[0]), rightWrist = AddWristOpener(rig.Hands[1]);
+            WristOpener leftWrist = rig.Hands[0].GetComponent<WristOpener>(), rightWrist = rig.Hands[1].GetComponent<WristOpener>();
             UniqueObjectData watchData = Asset<UniqueObjectData>("SmartWatch");
             GameObject watch = Build("SmartWatch", Vector3.zero, go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", watchData));
             // The watch as the scene leaves it: worn on the right hand. Its own behaviour is not part of this job.
@@ -230,15 +197,9 @@ namespace Game.Tests
         {
             MasterHMDAndInputController rig = FirstScene.Create();
             HandController hand = rig.Hands[0];
-            GameObject model = new GameObject("HandModel"), stump = new GameObject("Stump");
-            model.transform.SetParent(hand.transform, false);
-            stump.SetActive(false);
-            hand.gameObject.SetActive(false);
-            HandDestruction destruction = hand.gameObject.AddComponent<HandDestruction>();
-            Set(destruction, "handRoot", model);
-            Set(destruction, "handDestructionAnim", stump);
-            Set(destruction, "animator", stump.AddComponent<Animator>());
-            hand.gameObject.SetActive(true);
+            GameObject model = hand.transform.Find("HandModel").gameObject, stump = hand.transform.Find("Stump").gameObject;
+            HandDestruction destruction = hand.GetComponent<HandDestruction>();
+            EngineLoop.RunFrames(2);
 
             destruction.DestroyHands(1f);
             EngineLoop.RunFrames(1);

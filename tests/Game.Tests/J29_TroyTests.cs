@@ -16,7 +16,7 @@ namespace Game.Tests
         readonly List<string> events;
         readonly UniqueObjectData managerData = JobScene.Asset<UniqueObjectData>("TroyManager"), roomA = JobScene.Asset<UniqueObjectData>("Nursery"),
             roomB = JobScene.Asset<UniqueObjectData>("School"), machineData = JobScene.Asset<UniqueObjectData>("TroyMachine");
-        readonly AttachablePointData hatData = JobScene.Asset<AttachablePointData>("HatPoint"), restData = JobScene.Asset<AttachablePointData>("HelmetRest");
+        readonly AttachablePointData hatData = Resources.Load<AttachablePointData>("Start/HatPoint"), restData = JobScene.Asset<AttachablePointData>("HelmetRest");
         BrainControlledModule_TroyManager manager;
         Light light;
         TextMeshPro label;
@@ -85,11 +85,10 @@ namespace Game.Tests
             return scroll;
         }
 
-        // The helmet on its rest point, and the player's head with its hat point.
+        // The helmet on its rest point; the player's head holds the hat point.
         TroyHelmetController BuildHelmet(out AttachablePoint hat, out AttachablePoint rest)
         {
-            GameObject head = rig.Head.gameObject;
-            Add<HeadDecoManager>(head, "hatAttachPoint", hat = Point(head, "Hat", new Vector3(0f, 0.2f, 0f), hatData), "glassesAttachPoint", Point(head, "Glasses", Vector3.forward * 0.1f));
+            hat = rig.Head.GetComponent<HeadDecoManager>().HatAttachPoint;
             rest = Point(null, "HelmetRest", new Vector3(1f, 1f, 1f), restData);
             GameObject helmet = Item("TroyHelmet", rest.transform.position);
             TroyHelmetController controller = Add<TroyHelmetController>(helmet, "attachableItem", helmet.AddComponent<AttachableItem>(), "pickupableItem", helmet.GetComponent<PickupableItem>(),
@@ -109,6 +108,8 @@ namespace Game.Tests
             TroyHelmetController helmet = BuildHelmet(out AttachablePoint hat, out AttachablePoint rest);
             Grab(rig, helmet.gameObject);
             MoveHand(rig, hat.transform.position);
+            // Held still there, so that it is not thrown off when let go.
+            EngineLoop.RunFrames(5);
             Release(rig);
             Assert.True(hat.IsOccupied);
             Assert.Contains("TroyHelmet PUT_ON", events);

@@ -10,31 +10,27 @@ namespace Game.Tests
     public class J35_HandCannonTests : GameTest
     {
         MasterHMDAndInputController rig;
-        WorldItemData visorData = ScriptableObject.CreateInstance<WorldItemData>();
+        WorldItemData visorData = Resources.Load<WorldItemData>("Start/Visor");
         AttachablePoint glassesPoint;
         BodyPartDetectionZone leftZone, rightZone;
         GameObject combatPrefab, weapon;
         HandBlasterController blaster;
         AudioSourceHelper blasterAudio;
         HurtTarget hurtTarget;
-        AudioClip fireClip = AudioClip.Create("Fire", 4410, 1, 44100, false);
-        AudioClip cantFireClip = AudioClip.Create("CantFire", 4410, 1, 44100, false);
+        AudioClip fireClip = Resources.Load<AudioClip>("Start/BlasterFire");
+        AudioClip cantFireClip = Resources.Load<AudioClip>("Start/BlasterEmpty");
         List<string> errors = new List<string>();
 
-        // The scene: the head's glasses slot, a weapon on each hand, and the two hand platforms.
-        void BuildArena(bool withHelmet = true)
+        // The scene: the two hand platforms and the visor they hand out; the rig holds the head's glasses slot and the
+        // weapon on each hand.
+        void BuildArena()
         {
             rig = FirstScene.Create();
             Application.logMessageReceived += (text, stack, type) => { if (type != LogType.Log) errors.Add(text + stack); };
-            Transform head = rig.Head.transform;
-            glassesPoint = Child(head, "Glasses").AddComponent<AttachablePoint>();
-            HeadDecoManager deco = rig.Head.gameObject.AddComponent<HeadDecoManager>();
-            Set(deco, "glassesAttachPoint", glassesPoint);
-            Set(deco, "hatAttachPoint", Child(head, "Hat").AddComponent<AttachablePoint>());
-            foreach (HandController hand in rig.Hands)
-            {
-                AddWeapon(hand);
-            }
+            glassesPoint = rig.Head.GetComponent<HeadDecoManager>().GlassesAttachPoint;
+            weapon = rig.Hands[1].transform.Find("Weapon").gameObject;
+            blaster = weapon.GetComponent<HandBlasterController>();
+            blasterAudio = weapon.transform.Find("Audio1").GetComponent<AudioSourceHelper>();
 
             Transform prefabs = new GameObject("Prefabs").transform;
             prefabs.gameObject.SetActive(false);
@@ -43,23 +39,16 @@ namespace Game.Tests
             Set(visor.AddComponent<WorldItem>(), "data", visorData);
             visor.AddComponent<PickupableItem>();
             AttachableItem attachable = visor.AddComponent<AttachableItem>();
-            if (withHelmet)
-            {
-                combatPrefab = Child(prefabs, "CombatStuff");
-                combatPrefab.AddComponent<CombatController>();
-                Set(combatPrefab.GetComponent<CombatController>(), "coverParent", Child(combatPrefab.transform, "Cover").transform);
-                Set(combatPrefab.GetComponent<CombatController>(), "enemiesParent", Child(combatPrefab.transform, "Enemies").transform);
-                HandBlasterHelmetController helmet = visor.AddComponent<HandBlasterHelmetController>();
-                Set(helmet, "attach", attachable);
-                GameObject ui = Child(visor.transform, "HelmetUI");
-                ui.SetActive(false);
-                Set(helmet, "helmetUI", ui);
-                Set(helmet, "combatStuff", combatPrefab);
-                foreach (HandController hand in rig.Hands)
-                {
-                    hand.gameObject.AddComponent<HandBlasterAttacherController>();
-                }
-            }
+            combatPrefab = Child(prefabs, "CombatStuff");
+            combatPrefab.AddComponent<CombatController>();
+            Set(combatPrefab.GetComponent<CombatController>(), "coverParent", Child(combatPrefab.transform, "Cover").transform);
+            Set(combatPrefab.GetComponent<CombatController>(), "enemiesParent", Child(combatPrefab.transform, "Enemies").transform);
+            HandBlasterHelmetController helmet = visor.AddComponent<HandBlasterHelmetController>();
+            Set(helmet, "attach", attachable);
+            GameObject ui = Child(visor.transform, "HelmetUI");
+            ui.SetActive(false);
+            Set(helmet, "helmetUI", ui);
+            Set(helmet, "combatStuff", combatPrefab);
 
             GameObject platform = new GameObject("HandCannonPlatform");
             platform.SetActive(false);
@@ -74,75 +63,6 @@ namespace Game.Tests
             Set(controller, "visorSpawner", spawner);
             platform.SetActive(true);
             EngineLoop.RunFrames(2);
-        }
-
-        // The hand prefab's parts: its model, and the weapon that replaces it while the visor is worn.
-        void AddWeapon(HandController hand)
-        {
-            GameObject model = Child(hand.transform, "HandModel");
-            HandBlasterController gun = Blaster(hand.transform);
-            HandWeaponManager manager = hand.gameObject.AddComponent<HandWeaponManager>();
-            Set(manager, "handRoot", model);
-            Set(manager, "handWeaponRoot", gun.gameObject);
-            Set(manager, "VisorData", visorData);
-            Set(manager, "handController", hand.InteractionHandController);
-            if (hand.Handedness == Handedness.Right)
-            {
-                weapon = gun.gameObject;
-                blaster = gun;
-                blasterAudio = gun.transform.Find("Audio1").GetComponent<AudioSourceHelper>();
-            }
-        }
-
-        // An inactive blaster with two rounds, a quarter second apart.
-        HandBlasterController Blaster(Transform parent)
-        {
-            GameObject root = Child(parent, "Weapon");
-            root.SetActive(false);
-            HandBlasterController gun = root.AddComponent<HandBlasterController>();
-            Set(gun, "bulletOrigin", Child(root.transform, "BulletOrigin").transform);
-            Set(gun, "materializer", Child(root.transform, "Materializer").AddComponent<MaterializeEffect>());
-            Set(gun, "bulletPrefab", BulletPrefab());
-            GameObjectPrefabSpawner flash = Child(root.transform, "MuzzleFlashSpawner").AddComponent<GameObjectPrefabSpawner>();
-            GameObject flashPrefab = Child(PrefabHolder(), "MuzzleFlash");
-            flashPrefab.AddComponent<ParticleSystem>().playOnAwake = false;
-            Set(flash, "prefab", flashPrefab);
-            Set(flash, "spawnOnAwake", false);
-            Set(gun, "muzzleFlashSpawner", flash);
-            Set(gun, "audioSourceHelper1", Child(root.transform, "Audio1").AddComponent<AudioSourceHelper>());
-            Set(gun, "audioSourceHelper2", Child(root.transform, "Audio2").AddComponent<AudioSourceHelper>());
-            Set(gun, "fireClips", new[] { fireClip });
-            Set(gun, "cantFireAudioClip", cantFireClip);
-            Set(gun, "firingMechanic", 1);
-            Set(gun, "maxAmmo", 2);
-            Set(gun, "rateOfFire", 0.25f);
-            Set(gun, "safetyMask", (LayerMask)(~0));
-            return gun;
-        }
-
-        HitScanBullet BulletPrefab()
-        {
-            GameObject bullet = Child(PrefabHolder(), "Bullet");
-            HitScanBullet hitScan = bullet.AddComponent<HitScanBullet>();
-            Set(hitScan, "bulletRenderer", bullet.AddComponent<LineRenderer>());
-            Set(hitScan, "impactFx", Child(bullet.transform, "Impact").AddComponent<ParticleSystem>());
-            Set(hitScan, "layerMask", (LayerMask)(~0));
-            Set(hitScan, "triggerInteraction", QueryTriggerInteraction.Ignore);
-            Set(hitScan, "range", 20f);
-            Set(hitScan, "speed", 2f);
-            return hitScan;
-        }
-
-        Transform holder;
-
-        Transform PrefabHolder()
-        {
-            if (holder == null)
-            {
-                holder = new GameObject("WeaponPrefabs").transform;
-                holder.gameObject.SetActive(false);
-            }
-            return holder;
         }
 
         static BodyPartDetectionZone Zone(Transform parent, Vector3 position)
@@ -273,22 +193,24 @@ namespace Game.Tests
             EngineLoop.RunSeconds(2.5f);
             List<DamageInstigator> hits = Target(new Vector3(0f, 0f, 4f));
 
-            PullTrigger();
-            PullTrigger();
-            PullTrigger();
-            Assert.Equal(2, hits.Count);
+            // Six rounds, then a click.
+            for (int i = 0; i < 7; i++)
+            {
+                PullTrigger();
+            }
+            Assert.Equal(6, hits.Count);
             Assert.Same(cantFireClip, blasterAudio.Clip);
 
             EngineLoop.RunSeconds(1.6f);
             PullTrigger();
-            Assert.Equal(3, hits.Count);
+            Assert.Equal(7, hits.Count);
         }
 
         [Fact]
         public void ABlasterOutsideAHandWarnsAndReadsNoInput()
         {
             BuildArena();
-            HandBlasterController loose = Blaster(new GameObject("Table").transform);
+            HandBlasterController loose = Object.Instantiate(weapon, new GameObject("Table").transform).GetComponent<HandBlasterController>();
             AudioSourceHelper audio = loose.GetComponentInChildren<AudioSourceHelper>(true);
             loose.gameObject.SetActive(true);
             EngineLoop.RunSeconds(2.5f);

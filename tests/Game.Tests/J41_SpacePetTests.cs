@@ -30,9 +30,6 @@ namespace Game.Tests
             rig = FirstScene.Create();
             hand = new PlayerHand(rig);
             Zone(Resources.Load<UniqueObjectData>("Start/StartZone"), Vector3.zero);
-            // The rig prefab's head carries the point the pet's sucker lands on.
-            GameObject point = Part(rig.Head.gameObject, "PetAttachPoint", new Vector3(0f, 0.1f, 0f));
-            Set(rig.Head.gameObject.AddComponent<AttachPointAccessor>(), "point", point.AddComponent<AttachablePoint>());
             events = Events();
             // (The start zone of JobScene has no art to recolour; its OnEnable logs that.)
             errors = Logs(LogType.Exception);

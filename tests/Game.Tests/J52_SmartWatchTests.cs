@@ -26,12 +26,6 @@ namespace Game.Tests
         {
             rig = FirstScene.Create();
             events = JobScene.Events();
-            // The rig prefab's wrist points, one on each hand.
-            foreach (HandController hand in rig.Hands)
-            {
-                AttachablePoint wrist = Point(hand.gameObject, "WatchPoint", Vector3.zero);
-                JobScene.Set(hand.gameObject.AddComponent<SmartWatchAttachPointPointer>(), "_attachPoint", wrist);
-            }
         }
 
         static GameObject Part(GameObject parent, string name, Vector3 at)

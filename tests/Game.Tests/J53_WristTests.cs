@@ -9,51 +9,17 @@ namespace Game.Tests
     public class J53_WristTests : GameTest
     {
         readonly MasterHMDAndInputController rig;
-        readonly AudioClip squirt = JobScene.Clip("Squirt", 1f), snap = JobScene.Clip("TendonBreak", 1f);
+        readonly AudioClip squirt = Resources.Load<AudioClip>("Start/Squirt"), snap = Resources.Load<AudioClip>("Start/TendonBreak");
         readonly GameObject wristModel;
         readonly WristOpener opener;
 
-        // The left hand as the rig's prefab holds it: the wrist model, a spawn point and the opener; the open-wrist
-        // prefab holds the tethered chip (grabbable and attachable) with its tendon.
+        // The left hand of the rig, with its wrist model and opener; the open-wrist prefab holds the tethered chip
+        // (grabbable and attachable) with its tendon.
         public J53_WristTests()
         {
             rig = FirstScene.Create();
-            GameObject hand = rig.Hands[0].gameObject;
-            AnimatedHandController animated = JobScene.Child<AnimatedHandController>(hand, "HandModel");
-            wristModel = new GameObject("Wrist");
-            wristModel.transform.SetParent(animated.transform, false);
-            Transform spawn = new GameObject("WristSpawn").transform;
-            spawn.SetParent(animated.transform, false);
-
-            GameObject prefab = JobScene.Prefab("OpenWrist");
-            OpenWristInteractionHandler handler = prefab.AddComponent<OpenWristInteractionHandler>();
-            GameObject chip = new GameObject("Chip");
-            chip.transform.SetParent(prefab.transform, false);
-            chip.AddComponent<BoxCollider>().size = Vector3.one * 0.03f;
-            chip.AddComponent<Rigidbody>().isKinematic = true;
-            PickupableItem pickup = chip.AddComponent<PickupableItem>();
-            GameObject tendon = new GameObject("Tendon");
-            tendon.transform.SetParent(prefab.transform, false);
-            Transform tendonEnd = new GameObject("TendonEnd").transform;
-            tendonEnd.SetParent(tendon.transform, false);
-            ReplaceOnBreak tether = prefab.AddComponent<ReplaceOnBreak>();
-            JobScene.Set(tether, "disableGrab", pickup);
-            JobScene.Set(tether, "chipObject", chip);
-            JobScene.Set(tether, "tendon", tendon);
-            JobScene.Set(tether, "tendonStart", tendon.transform);
-            JobScene.Set(tether, "tendonEnd", tendonEnd);
-            JobScene.Set(tether, "maxDist", 0.6f);
-            JobScene.Set(tether, "item", chip.AddComponent<AttachableItem>());
-            JobScene.Set(tether, "wristInteractionHandler", handler);
-            JobScene.Set(tether, "tendonBreakClip", snap);
-
-            opener = hand.AddComponent<WristOpener>();
-            JobScene.Set(opener, "animatedHandController", animated);
-            JobScene.Set(opener, "WristModel", wristModel);
-            JobScene.Set(opener, "WristOpenPrefab", prefab);
-            JobScene.Set(opener, "PrefabSpawnLocation", spawn);
-            JobScene.Set(opener, "squirtSoundClip", squirt);
-            JobScene.Set(opener, "wireframeMaterial", JobScene.Mat());
+            opener = rig.Hands[0].GetComponent<WristOpener>();
+            wristModel = opener.transform.Find("HandModel/Wrist").gameObject;
             EngineLoop.RunFrames(2);
         }
 

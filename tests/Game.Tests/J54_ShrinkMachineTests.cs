@@ -161,11 +161,6 @@ namespace Game.Tests
             sky.AddComponent<RenderSliceView>();
             sky.SetActive(true);
 
-            // The player's head prefab carries the glasses and hat points that a shrink clears.
-            HeadDecoManager deco = rig.Head.gameObject.AddComponent<HeadDecoManager>();
-            JobScene.Set(deco, "glassesAttachPoint", JobScene.Child<AttachablePoint>(rig.Head.gameObject, "Glasses"));
-            JobScene.Set(deco, "hatAttachPoint", JobScene.Child<AttachablePoint>(rig.Head.gameObject, "Hat"));
-
             GameObject go = JobScene.Inactive("ShrinkMachine");
             hidden = new[] { new GameObject("Shelf"), new GameObject("Boxes") };
             hidden[1].SetActive(false);
