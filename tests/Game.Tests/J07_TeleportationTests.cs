@@ -20,26 +20,6 @@ namespace Game.Tests
             errors = JobScene.Logs(LogType.Error, LogType.Exception);
         }
 
-        // The VR controller's trackpad, which the plug-in stand-ins (no headset) never report pressed.
-        class TrackpadController : TrackedController
-        {
-            public bool held;
-
-            void Start()
-            {
-                isControllerReady = true;
-            }
-
-            public override void TriggerHapticPulse(float usDurationMicroSec)
-            {
-            }
-
-            protected override bool GetButtonDetailedControllerIsReady(ControllerButton button, ButtonStates state, bool isTouch)
-            {
-                return button == ControllerButton.Trackpad && state == ButtonStates.Current && held;
-            }
-        }
-
         static GameObject Child(GameObject parent, string name, bool active = true)
         {
             GameObject child = new GameObject(name);
@@ -115,7 +95,6 @@ namespace Game.Tests
         }
 
         MasterHMDAndInputController rig;
-        TrackpadController trackpad;
         TeleportationController teleporter;
         TeleportZone start;
         TeleportZone garage;
@@ -124,8 +103,7 @@ namespace Game.Tests
         void StartGame()
         {
             rig = FirstScene.Create();
-            UnityEngine.Object.DestroyImmediate(rig.Hands[1].GetDebugTrackedController());
-            trackpad = rig.Hands[1].gameObject.AddComponent<TrackpadController>();
+            JobScene.UseTouchController(rig.Hands[1]);
             WorldEventsManager.Instance.OnEventOccurred += (item, name, item2, amount) => events.Add(name + (item2 != null ? " " + item2.name : ""));
             teleporter = GlobalStorage.Instance.TeleportationController;
             start = PlaceZone("Start", Vector3.zero, Resources.Load<UniqueObjectData>("Start/StartZone"));
@@ -161,10 +139,10 @@ namespace Game.Tests
             Vector3 cupBefore = cup.transform.position;
 
             AimRightHandAtGarage();
-            trackpad.held = true;
+            OVRInput.SetButton(OVRInput.Button.One, OVRInput.Controller.RTouch, true);
             EngineLoop.RunSeconds(0.5f);
             Assert.True(garage.IsSelected);
-            trackpad.held = false;
+            OVRInput.SetButton(OVRInput.Button.One, OVRInput.Controller.RTouch, false);
             EngineLoop.RunSeconds(0.3f);
 
             Assert.Same(garage, teleporter.CurrentZone);
@@ -184,21 +162,21 @@ namespace Game.Tests
             StartGame();
             AimRightHandAtGarage();
 
-            trackpad.held = true;
+            OVRInput.SetButton(OVRInput.Button.One, OVRInput.Controller.RTouch, true);
             EngineLoop.RunSeconds(0.2f);
             Assert.True(garage.IsSelected);
-            trackpad.held = false;
+            OVRInput.SetButton(OVRInput.Button.One, OVRInput.Controller.RTouch, false);
             EngineLoop.RunSeconds(0.3f);
             Assert.False(garage.IsSelected);
             Assert.Same(start, teleporter.CurrentZone);
 
             BrainControlledModule_TeleportSystem brain = new GameObject("Brain").AddComponent<BrainControlledModule_TeleportSystem>();
             brain.SetPlayerCanTeleport(Effect(), false);
-            trackpad.held = true;
+            OVRInput.SetButton(OVRInput.Button.One, OVRInput.Controller.RTouch, true);
             EngineLoop.RunSeconds(0.5f);
             Assert.False(garage.IsSelected);
             Assert.Null(teleporter.Teleport(garage));
-            trackpad.held = false;
+            OVRInput.SetButton(OVRInput.Button.One, OVRInput.Controller.RTouch, false);
             EngineLoop.RunSeconds(0.3f);
             Assert.Same(start, teleporter.CurrentZone);
             Assert.DoesNotContain("TELEPORTED", events);

@@ -7,36 +7,7 @@ namespace Game.Tests
 {
     public class J56_FrebsMenuTests : GameTest
     {
-        // The VR controller's Menu button, which the non-VR rig's debug controller never reports.
-        class MenuButtonController : TrackedController
-        {
-            public bool held;
-            bool current, previous;
-
-            void Start()
-            {
-                isControllerReady = true;
-            }
-
-            void Update()
-            {
-                previous = current;
-                current = held;
-            }
-
-            public override void TriggerHapticPulse(float usDurationMicroSec)
-            {
-            }
-
-            protected override bool GetButtonDetailedControllerIsReady(ControllerButton button, ButtonStates state, bool isTouch)
-            {
-                bool on = state == ButtonStates.Current ? current : state == ButtonStates.Down ? current && !previous : !current && previous;
-                return button == ControllerButton.Menu && on;
-            }
-        }
-
         readonly MasterHMDAndInputController rig;
-        readonly MenuButtonController menu;
         readonly Material green = JobScene.Mat(), red = JobScene.Mat();
         readonly AudioClip openClip = JobScene.Clip("Open", 1f), stinger = JobScene.Clip("Stinger", 3f), fff = JobScene.Clip("FFF", 1f);
         MeshRenderer highlight;
@@ -48,8 +19,7 @@ namespace Game.Tests
         public J56_FrebsMenuTests()
         {
             rig = FirstScene.Create();
-            Object.DestroyImmediate(rig.Hands[0].GetDebugTrackedController());
-            menu = rig.Hands[0].gameObject.AddComponent<MenuButtonController>();
+            JobScene.UseTouchController(rig.Hands[0]);
             EngineLoop.RunFrames(1);
         }
 
@@ -100,10 +70,10 @@ namespace Game.Tests
 
         void HoldAndRelease()
         {
-            menu.held = true;
+            OVRInput.SetButton(OVRInput.Button.Start, OVRInput.Controller.LTouch, true);
             EngineLoop.RunFrames(3);
             Assert.True(highlight.enabled);
-            menu.held = false;
+            OVRInput.SetButton(OVRInput.Button.Start, OVRInput.Controller.LTouch, false);
             EngineLoop.RunFrames(2);
             Assert.False(highlight.enabled);
         }
@@ -147,7 +117,7 @@ namespace Game.Tests
         public void ASpotThatBecomesBlockedTurnsThePreviewRedAndOpensNothing()
         {
             Build();
-            menu.held = true;
+            OVRInput.SetButton(OVRInput.Button.Start, OVRInput.Controller.LTouch, true);
             EngineLoop.RunFrames(3);
             Assert.Equal(green, highlight.sharedMaterial);
             GameObject wall = new GameObject("Wall");
@@ -155,7 +125,7 @@ namespace Game.Tests
             wall.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 0.1f);
             EngineLoop.RunFrames(2);
             Assert.Equal(red, highlight.sharedMaterial);
-            menu.held = false;
+            OVRInput.SetButton(OVRInput.Button.Start, OVRInput.Controller.LTouch, false);
             EngineLoop.RunFrames(2);
             Assert.False(window.activeSelf);
             Assert.False(JobScene.IsPlaying(openClip));
