@@ -143,18 +143,47 @@ namespace Game.Tests
             content.transform.position = screen;
             GameObject speaker = Child(tower, "Speaker", Vector3.zero);
             speaker.AddComponent<AudioSource>();
-            return Add<ComputerController>(tower, "_contentRootCamera", cam, "_contentRoot", content.transform, "_osPrefab", os, "_audio", speaker.AddComponent<ComputerSpeaker>());
+            ComputerController computer = Add<ComputerController>(tower, "_contentRootCamera", cam, "_contentRoot", content.transform, "_osPrefab", os, "_audio", speaker.AddComponent<ComputerSpeaker>());
+            // The desk mouse beside the tower: 2000 cursor pixels a metre.
+            GameObject mouse = Child(tower, "Mouse", new Vector3(0.5f, 0f, 0f));
+            mouse.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+            mouse.AddComponent<Rigidbody>().isKinematic = true;
+            Add<ComputerMouse>(mouse, "_computer", computer);
+            return computer;
         }
 
-        // The player moves the mouse onto the element and clicks.
+        // The player slides the cursor to the screen's corner and then onto the element, and clicks.
         public static void Click(ComputerController computer, Component c)
         {
             Vector3 p = c.transform.position - computer.ContentRootCamera.transform.position;
-            Vector2 pixel = new Vector2(p.x + 500f, p.y + 500f);
-            computer.MouseMove(pixel);
-            computer.MouseDown(pixel);
-            computer.MouseUp(pixel);
-            EngineLoop.RunFrames(1);
+            MoveMouse(computer, true, new Vector2(-2000f, -2000f), new Vector2(p.x + 500f, p.y + 500f));
+        }
+
+        // The player takes the desk mouse in the left hand (given a Touch controller at the start), slides it by each number of cursor
+        // pixels in turn (2000 a metre), clicks with the index trigger if asked, and lets go.
+        public static void MoveMouse(ComputerController computer, bool click, params Vector2[] slides)
+        {
+            HandController hand = LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[0];
+            hand.transform.position = computer.GetComponentInChildren<ComputerMouse>().transform.position;
+            EngineLoop.RunFrames(2);
+            Press(OVRInput.Button.PrimaryHandTrigger, true);
+            foreach (Vector2 pixels in slides)
+            {
+                hand.transform.position += computer.transform.rotation * new Vector3(pixels.x, 0f, pixels.y) / 2000f;
+                EngineLoop.RunFrames(2);
+            }
+            if (click)
+            {
+                Press(OVRInput.Button.PrimaryIndexTrigger, true);
+                Press(OVRInput.Button.PrimaryIndexTrigger, false);
+            }
+            Press(OVRInput.Button.PrimaryHandTrigger, false);
+        }
+
+        static void Press(OVRInput.Button button, bool down)
+        {
+            OVRInput.SetButton(button, OVRInput.Controller.LTouch, down);
+            EngineLoop.RunFrames(2);
         }
     }
 }

@@ -33,6 +33,7 @@ namespace Game.Tests
         public J27_ComputerTests()
         {
             rig = FirstScene.Create();
+            JobScene.UseTouchController(rig.Hands[0]);
             events = JobScene.Events();
         }
 
@@ -104,9 +105,8 @@ namespace Game.Tests
             AnimationClip rise = new AnimationClip { name = "MonitorRise" };
             rise.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             monitor.clip = rise;
-            GameObject mouseGo = Child(tower, "Mouse", new Vector3(0.5f, 0f, 0f));
-            mouseGo.AddComponent<Rigidbody>().isKinematic = true;
-            mouse = mouseGo.AddComponent<GrabbableItem>();
+            GameObject mouseGo = tower.transform.Find("Mouse").gameObject;
+            mouse = mouseGo.GetComponent<GrabbableItem>();
             mouse.enabled = false;
             hidden = Child(tower, "DeskCover", Vector3.zero);
             fried = Child(tower, "Smoke", Vector3.zero).AddComponent<ParticleSystem>();
@@ -184,7 +184,7 @@ namespace Game.Tests
         public void AnInfectedDesktopOpensItsPopupsThenShowsTheBlueScreenAndCrashes()
         {
             Build();
-            JobScene.RunEffect(module, "TurnOnImmediate");
+            JobScene.RunEffect(module, "RevealImmediate");
             EngineLoop.RunFrames(2);
             JobScene.EffectRun infect = JobScene.RunEffect(module, "SetInfected", true);
             JobScene.RunEffect(module, "Reboot");

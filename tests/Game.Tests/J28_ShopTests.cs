@@ -21,7 +21,7 @@ namespace Game.Tests
 
         public J28_ShopTests()
         {
-            FirstScene.Create();
+            JobScene.UseTouchController(FirstScene.Create().Hands[0]);
             events = JobScene.Events();
         }
 
@@ -225,7 +225,7 @@ namespace Game.Tests
             Build();
             Click(Box(seeds).AddButton);
             EngineLoop.RunSeconds(100f);
-            computer.MouseMove(new Vector2(10f, 10f));
+            J25Scene.MoveMouse(computer, false, new Vector2(10f, 10f));
             EngineLoop.RunSeconds(100f);
             Assert.True(Showing("Checkout"));
 

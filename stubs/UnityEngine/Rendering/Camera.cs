@@ -41,6 +41,17 @@ namespace UnityEngine
 
         public float stereoSeparation { get; set; } = 0.022f;
 
+        // The viewport's size in pixels: the target's (the screen or targetTexture) times the viewport rect.
+        public int pixelWidth
+        {
+            get { return Mathf.RoundToInt(TargetWidth() * rect.width); }
+        }
+
+        public int pixelHeight
+        {
+            get { return Mathf.RoundToInt(TargetHeight() * rect.height); }
+        }
+
         // Width over height of the target (the screen or targetTexture) times the viewport rect, unless set.
         public float aspect
         {
