@@ -40,9 +40,20 @@ public class UniversalRemote : MonoBehaviour {
         }
     }
 
+    private void OnEnable()
+    {
+        remoteButton.OnButtonPushed += OnRemoteButtonPushed;
+    }
+
+    private void OnDisable()
+    {
+        remoteButton.OnButtonPushed -= OnRemoteButtonPushed;
+    }
+
     void OnRemoteButtonPushed(PushableButton obj)
     {
         print("Pushed");
+        PushButton();
     }
 
 	// Use this for initialization

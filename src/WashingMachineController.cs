@@ -149,7 +149,7 @@ public class WashingMachineController : MonoBehaviour
 			// if the omega soap is in the machine, put this in clean
 			if (hasOmegaDetergent && laundryItem.state != LaundryState.Clean)
             {
-				laundryItem.ChangeState(LaundryState.Clean);
+				laundryItem.ChangeState(LaundryState.Clean, true);
 				poofControl.createPoof(laundryItem.transform.position);
                 WorldEventsManager.Instance.EventOccurredNoItem("OMEGA_WASHED");
 			}
@@ -204,7 +204,7 @@ public class WashingMachineController : MonoBehaviour
 				LaundryItem laundryItem = itemCollectionZone.ItemsInCollection[i].GetComponent<LaundryItem>();
 				if (laundryItem && laundryItem.state != LaundryState.Clean)
 				{
-					laundryItem.ChangeState(LaundryState.Clean);
+					laundryItem.ChangeState(LaundryState.Clean, true);
 					poofControl.createPoof(laundryItem.transform.position);
                     WorldEventsManager.Instance.EventOccurredNoItem("OMEGA_WASHED");
 				}

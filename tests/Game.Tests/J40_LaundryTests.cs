@@ -162,12 +162,16 @@ namespace Game.Tests
             washerFluid.ApplyParticleQuantity(omega, 10f, 20f);
             Assert.Equal(new[] { "DirtySock ADDED_TO Washer", "OmegaDetergent ADDED_TO Washer", "OMEGA_WASHED" }, events);
             Assert.Equal(LaundryState.Clean, first.state);
+            Assert.Same(clean, first.GetComponent<WorldItem>().Data);
+            Assert.True(first.transform.Find("Clean").gameObject.activeSelf);
+            Assert.False(first.transform.Find("Dirty").gameObject.activeSelf);
             Assert.True(washer.transform.Find("OmegaEffect").gameObject.activeSelf);
 
             LaundryItem second = Sock(washer.transform.position + Vector3.right * 0.2f);
             EngineLoop.RunFrames(2);
             hand.Press(washerButton);
             Assert.Equal(LaundryState.Clean, second.state);
+            Assert.Same(clean, second.GetComponent<WorldItem>().Data);
             Assert.Equal(2, Count("OMEGA_WASHED"));
         }
 

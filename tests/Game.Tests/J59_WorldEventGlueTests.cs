@@ -128,18 +128,30 @@ namespace Game.Tests
             JobScene.Item(tv, tvData);
             GameObject remote = Body("Remote", JobScene.Asset<WorldItemData>("Remote"), rig.Hands[1].transform.position);
             remote.SetActive(false);
+            PushableButton button = Parts.Button(remote, "Button", new Vector3(0f, 0.15f, 0f));
             UniversalRemote controller = remote.AddComponent<UniversalRemote>();
             JobScene.Set(controller, "FirePoint", remote.transform);
+            JobScene.Set(controller, "remoteButton", button);
             remote.SetActive(true);
             EngineLoop.RunFrames(2);
 
-            controller.PushButton();
+            // The left hand presses the remote's button, first while it lies there, then while the right hand holds it.
+            PressWithLeftHand(button);
             Assert.Empty(events);
             rig.Hands[1].GetDebugTrackedController().isGrabbing = true;
             EngineLoop.RunFrames(2);
             Assert.True(remote.GetComponent<PickupableItem>().IsCurrInHand);
-            controller.PushButton();
+            PressWithLeftHand(button);
             Assert.Equal(new[] { "Remote POINTED_AT TV" }, events);
+        }
+
+        void PressWithLeftHand(PushableButton button)
+        {
+            Vector3 rest = rig.Hands[0].transform.position;
+            rig.Hands[0].transform.position = button.transform.position;
+            EngineLoop.RunFrames(5);
+            rig.Hands[0].transform.position = rest;
+            EngineLoop.RunFrames(5);
         }
 
         [Fact]
