@@ -3,7 +3,8 @@ using UnityEngine;
 namespace LanlaLin
 {
     // Spawns the MonoBehaviour prefab that the sibling MonoBehaviourPrefabIniter supplies, in its own place,
-    // and has the initer set it up: on Awake unless spawnOnAwake is off, and on each SpawnPrefab call.
+    // and has the initer set it up before the spawned object wakes: on Awake unless spawnOnAwake is off,
+    // and on each SpawnPrefab call.
     public class MonoBehaviourPrefabSpawner : BasePrefabSpawner
     {
         [SerializeField]
@@ -25,10 +26,15 @@ namespace LanlaLin
         public override GameObject SpawnPrefab()
         {
             MonoBehaviourPrefabIniter initer = GetComponent<MonoBehaviourPrefabIniter>();
+            GameObject prefabGO = initer.GetPrefab().gameObject;
+            bool prefabActive = prefabGO.activeSelf;
+            prefabGO.SetActive(false);
             lastSpawnedPrefab = Instantiate(initer.GetPrefab(), transform.position, transform.rotation);
+            prefabGO.SetActive(prefabActive);
+            initer.Init(lastSpawnedPrefab);
+            lastSpawnedPrefab.gameObject.SetActive(prefabActive);
             lastSpawnedPrefabGO = lastSpawnedPrefab.gameObject;
             DoPostSpawnOperations();
-            initer.Init(lastSpawnedPrefab);
             return lastSpawnedPrefabGO;
         }
     }

@@ -30,7 +30,7 @@ namespace Game.Tests
 
         // The zone prefab as the scene's prefab holds it: spot, marker, mimic, dividers, side walls, and a
         // collider on the teleport layer whose pointer names the zone. It lives under an inactive root.
-        static TeleportZone BuildZonePrefab(UniqueObjectData data)
+        static TeleportZone BuildZonePrefab()
         {
             GameObject holder = new GameObject("Prefabs");
             holder.SetActive(false);
@@ -43,7 +43,6 @@ namespace Game.Tests
             go.AddComponent<DirectTeleportZonePointer>().pointToTeleportZone = zone;
             JobScene.Set(zone, "worldItem", go.AddComponent<WorldItem>());
             UniqueObject unique = go.AddComponent<UniqueObject>();
-            JobScene.Set(unique, "uniqueObjectData", data);
             JobScene.Set(zone, "uniqueObject", unique);
             MeshRenderer spot = Child(go, "Spot").AddComponent<MeshRenderer>();
             spot.sharedMaterial = new Material((Shader)null);
@@ -63,14 +62,6 @@ namespace Game.Tests
             return zone;
         }
 
-        // A zone placed straight in the scene, with its data serialized.
-        static TeleportZone PlaceZone(string name, Vector3 position, UniqueObjectData data)
-        {
-            TeleportZone zone = UnityEngine.Object.Instantiate(BuildZonePrefab(data), position, Quaternion.identity);
-            zone.name = name;
-            return zone;
-        }
-
         // A zone spawned by the scene's TeleportZonePrefabIniter, which gives it its item and unique data.
         static TeleportZone SpawnZone(string name, Vector3 position, WorldItemData item, UniqueObjectData data, UniqueObjectData sky = null, TeleportCoilController coil = null)
         {
@@ -78,7 +69,7 @@ namespace Game.Tests
             spawner.SetActive(false);
             spawner.transform.position = position;
             TeleportZonePrefabIniter initer = spawner.AddComponent<TeleportZonePrefabIniter>();
-            JobScene.Set(initer, "prefab", BuildZonePrefab(null));
+            JobScene.Set(initer, "prefab", BuildZonePrefab());
             JobScene.Set(initer, "worldItemData", item);
             JobScene.Set(initer, "uniqueObjectData", data);
             JobScene.Set(initer, "skyData", sky);
@@ -99,14 +90,14 @@ namespace Game.Tests
         TeleportZone start;
         TeleportZone garage;
 
-        // The first scene, the start zone placed in it and a garage zone 4 m away; the right hand's controller has a trackpad.
+        // The first scene, the start zone spawned in it and a garage zone 4 m away; the right hand's controller has a trackpad.
         void StartGame()
         {
             rig = FirstScene.Create();
             JobScene.UseTouchController(rig.Hands[1]);
             WorldEventsManager.Instance.OnEventOccurred += (item, name, item2, amount) => events.Add(name + (item2 != null ? " " + item2.name : ""));
             teleporter = GlobalStorage.Instance.TeleportationController;
-            start = PlaceZone("Start", Vector3.zero, Resources.Load<UniqueObjectData>("Start/StartZone"));
+            start = SpawnZone("Start", Vector3.zero, null, Resources.Load<UniqueObjectData>("Start/StartZone"));
             garage = SpawnZone("Garage", new Vector3(4f, 0f, 0f), JobScene.Asset<WorldItemData>("GarageZone"), JobScene.Asset<UniqueObjectData>("Garage"));
             EngineLoop.RunFrames(2);
         }
@@ -219,6 +210,9 @@ namespace Game.Tests
             JobScene.Set(skyGo.AddComponent<UniqueObject>(), "uniqueObjectData", skyData);
             skyGo.SetActive(true);
             TeleportCoilController coil = new GameObject("Coil").AddComponent<TeleportCoilController>();
+            MeshRenderer cone = coil.gameObject.AddComponent<MeshRenderer>();
+            cone.sharedMaterial = new Material((Shader)null);
+            JobScene.Set(coil, "coneRenderer", cone);
             TeleportSparkFX spark = new GameObject("Spark").AddComponent<TeleportSparkFX>();
             ParticleSystem smoke = spark.gameObject.AddComponent<ParticleSystem>();
             JobScene.Set(spark, "anim", spark.gameObject.AddComponent<Animation>());
