@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using LanlaLin;
 using LanlaLin.Brain;
 using UnityEngine;
@@ -11,16 +10,6 @@ namespace Game.Tests
     // Brain data as a designer's asset holds it, and the brain objects a scene would hold (J01-J05).
     internal static class Brains
     {
-        public static void Set(object target, string field, object value)
-        {
-            Type t = target.GetType();
-            while (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) == null)
-            {
-                t = t.BaseType;
-            }
-            t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).SetValue(target, value);
-        }
-
         public static BrainEffect Effect<TModule>(string function, params object[] args) where TModule : BrainControlledModule
         {
             BrainEffect effect = new BrainEffect();
@@ -82,7 +71,7 @@ namespace Game.Tests
         {
             GameObject go = new GameObject(name);
             go.SetActive(false);
-            Set(go.AddComponent<BrainControlledObjectInstance>(), "data", data);
+            JobScene.Set(go.AddComponent<BrainControlledObjectInstance>(), "data", data);
             foreach (Type module in modules)
             {
                 go.AddComponent(module);
@@ -229,7 +218,7 @@ namespace Game.Tests
         {
             UniqueObjectData mortyData = ScriptableObject.CreateInstance<UniqueObjectData>();
             GameObject morty = Brains.Object("Morty", null, typeof(BrainControlledModule_GameObject));
-            Brains.Set(morty.AddComponent<UniqueObject>(), "uniqueObjectData", mortyData);
+            JobScene.Set(morty.AddComponent<UniqueObject>(), "uniqueObjectData", mortyData);
             morty.SetActive(true);
             BrainEffect hide = Brains.Effect<BrainControlledModule_GameObject>("SetActiveSelf", false);
             hide.EditorSetContextIsSelf(false);

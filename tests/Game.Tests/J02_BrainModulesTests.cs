@@ -42,8 +42,8 @@ namespace Game.Tests
                 typeof(BrainControlledModule_Movement), typeof(BrainControlledModule_GameObject));
             Animator animator = rick.AddComponent<Animator>();
             AudioSourceHelper mouth = rick.AddComponent<AudioSourceHelper>();
-            Brains.Set(rick.GetComponent<BrainControlledModule_Animation>(), "animator", animator);
-            Brains.Set(rick.GetComponent<BrainControlledModule_Audio>(), "sourceHelper", mouth);
+            JobScene.Set(rick.GetComponent<BrainControlledModule_Animation>(), "animator", animator);
+            JobScene.Set(rick.GetComponent<BrainControlledModule_Audio>(), "sourceHelper", mouth);
             rick.SetActive(true);
 
             EngineLoop.RunSeconds(0.5f);
@@ -67,15 +67,15 @@ namespace Game.Tests
             AnimationClip burpAnimation = new AnimationClip { name = "rick_burp" };
             burpAnimation.SetCurve("", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0f, 0f, 1f, 0f));
             RuntimeAnimatorController controller = new RuntimeAnimatorController();
-            Brains.Set(controller, "m_AnimationClips", new[] { burpAnimation });
+            JobScene.Set(controller, "m_AnimationClips", new[] { burpAnimation });
             GameObject rick = Brains.Object("Rick", Brains.Data("Burp", Brains.Node(0,
                 Brains.Effect<BrainControlledModule_Animation>("PlayAnimationWithVoiceSameName", burp), Brains.Log("burped").With(Timing.AfterPrevious))),
                 typeof(BrainControlledModule_Voice), typeof(BrainControlledModule_Animation));
             Animator animator = rick.AddComponent<Animator>();
             animator.runtimeAnimatorController = controller;
             AudioSourceHelper mouth = rick.AddComponent<AudioSourceHelper>();
-            Brains.Set(rick.GetComponent<BrainControlledModule_Animation>(), "animator", animator);
-            Brains.Set(rick.GetComponent<BrainControlledModule_Voice>(), "voiceLorvevelAudioSource", mouth);
+            JobScene.Set(rick.GetComponent<BrainControlledModule_Animation>(), "animator", animator);
+            JobScene.Set(rick.GetComponent<BrainControlledModule_Voice>(), "voiceLorvevelAudioSource", mouth);
             rick.SetActive(true);
 
             EngineLoop.RunSeconds(0.5f);
@@ -165,7 +165,7 @@ namespace Game.Tests
             GameObject hook = new GameObject("Hook");
             hook.SetActive(false);
             AttachablePoint point = hook.AddComponent<AttachablePoint>();
-            Brains.Set(hook.AddComponent<UniqueObject>(), "uniqueObjectData", hookData);
+            JobScene.Set(hook.AddComponent<UniqueObject>(), "uniqueObjectData", hookData);
             hook.SetActive(true);
             GameObject prefab = new GameObject("Battery");
             prefab.SetActive(false);
@@ -190,7 +190,7 @@ namespace Game.Tests
                 Brains.Effect<BrainControlledModule_Audio>("FadeOut", false, 0f).With(Timing.AfterPrevious), Brains.Log("out").With(Timing.AfterPrevious))),
                 typeof(BrainControlledModule_Audio));
             AudioSourceHelper speaker = radio.AddComponent<AudioSourceHelper>();
-            Brains.Set(radio.GetComponent<BrainControlledModule_Audio>(), "sourceHelper", speaker);
+            JobScene.Set(radio.GetComponent<BrainControlledModule_Audio>(), "sourceHelper", speaker);
             radio.SetActive(true);
 
             EngineLoop.RunSeconds(0.5f);
@@ -230,13 +230,13 @@ namespace Game.Tests
                 typeof(BrainControlledModule_Toilet), typeof(BrainControlledModule_MortyMechBuilder));
             GameObject megaseed = new GameObject("Megaseed");
             ToiletController controller = toilet.AddComponent<ToiletController>();
-            Brains.Set(controller, "plunger", new GameObject("Plunger").AddComponent<GrabbableSlider>());
-            Brains.Set(controller, "megaseed", megaseed);
+            JobScene.Set(controller, "plunger", new GameObject("Plunger").AddComponent<GrabbableSlider>());
+            JobScene.Set(controller, "megaseed", megaseed);
             MortyMechBuilderController builder = toilet.AddComponent<MortyMechBuilderController>();
-            Brains.Set(builder, "bodyZone", new GameObject("Body").AddComponent<ItemCollectionZone>());
-            Brains.Set(builder, "headZone", new GameObject("Head").AddComponent<ItemCollectionZone>());
-            Brains.Set(toilet.GetComponent<BrainControlledModule_Toilet>(), "toiletController", controller);
-            Brains.Set(toilet.GetComponent<BrainControlledModule_MortyMechBuilder>(), "mechBuilder", builder);
+            JobScene.Set(builder, "bodyZone", new GameObject("Body").AddComponent<ItemCollectionZone>());
+            JobScene.Set(builder, "headZone", new GameObject("Head").AddComponent<ItemCollectionZone>());
+            JobScene.Set(toilet.GetComponent<BrainControlledModule_Toilet>(), "toiletController", controller);
+            JobScene.Set(toilet.GetComponent<BrainControlledModule_MortyMechBuilder>(), "mechBuilder", builder);
             toilet.SetActive(true);
 
             EngineLoop.RunFrames(5);

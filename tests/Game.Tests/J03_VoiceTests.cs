@@ -29,8 +29,8 @@ namespace Game.Tests
         {
             GameObject go = Brains.Object(name, brain, typeof(BrainControlledModule_Voice));
             BrainControlledModule_Voice voice = go.GetComponent<BrainControlledModule_Voice>();
-            Brains.Set(voice, "voiceLorvevelAudioSource", go.AddComponent<AudioSourceHelper>());
-            Brains.Set(voice, "animator", go.AddComponent<Animator>());
+            JobScene.Set(voice, "voiceLorvevelAudioSource", go.AddComponent<AudioSourceHelper>());
+            JobScene.Set(voice, "animator", go.AddComponent<Animator>());
             return voice;
         }
 
@@ -45,18 +45,18 @@ namespace Game.Tests
                 Brains.Log("said").With(Timing.AfterPrevious))));
             // The mouth mesh carries the model's blend shapes; the lip-sync plug-in hears "aa" at 0.35.
             Mesh mouthMesh = new Mesh();
-            typeof(Mesh).GetField("blendShapeNames", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(mouthMesh, new List<string> { "Mouth_AA", "Mouth_Smile" });
+            JobScene.Set(mouthMesh, "blendShapeNames", new List<string> { "Mouth_AA", "Mouth_Smile" });
             SkinnedMeshRenderer mouth = rick.gameObject.AddComponent<SkinnedMeshRenderer>();
             mouth.sharedMesh = mouthMesh;
             mouth.SetBlendShapeWeight(1, 80f);
             OVRLipSyncContext context = rick.gameObject.AddComponent<OVRLipSyncContext>();
-            ((OVRLipSync.ovrLipSyncFrame)typeof(OVRLipSyncContext).GetField("frame", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(context)).Visemes[(int)OVRLipSync.ovrLipSyncViseme.aa] = 0.35f;
+            ((OVRLipSync.ovrLipSyncFrame)JobScene.Get(context, "frame")).Visemes[(int)OVRLipSync.ovrLipSyncViseme.aa] = 0.35f;
             RealTimeLipSync lipSync = rick.gameObject.AddComponent<RealTimeLipSync>();
-            Brains.Set(lipSync, "previewRenderer", mouth);
-            Brains.Set(lipSync, "modelVisemePrefix", "Mouth_");
-            Brains.Set(lipSync, "modelVisemesToZero", new[] { "Smile" });
-            Brains.Set(lipSync, "visemeMappings", Mapping(OVRLipSync.ovrLipSyncViseme.aa, "AA"));
-            Brains.Set(rick, "realTimeLipSync", lipSync);
+            JobScene.Set(lipSync, "previewRenderer", mouth);
+            JobScene.Set(lipSync, "modelVisemePrefix", "Mouth_");
+            JobScene.Set(lipSync, "modelVisemesToZero", new[] { "Smile" });
+            JobScene.Set(lipSync, "visemeMappings", Mapping(OVRLipSync.ovrLipSyncViseme.aa, "AA"));
+            JobScene.Set(rick, "realTimeLipSync", lipSync);
             List<string> events = new List<string>();
             rick.OnVoiceDidStart += v => events.Add("start");
             rick.OnVoiceDidComplete += v => events.Add("complete");
@@ -84,8 +84,8 @@ namespace Game.Tests
         {
             Type type = typeof(RealTimeLipSync).GetNestedType("VisemeMapping", BindingFlags.NonPublic);
             object mapping = Activator.CreateInstance(type);
-            type.GetField("PluginViseme").SetValue(mapping, viseme);
-            type.GetField("ModelViseme").SetValue(mapping, model);
+            JobScene.Set(mapping, "PluginViseme", viseme);
+            JobScene.Set(mapping, "ModelViseme", model);
             Array array = Array.CreateInstance(type, 1);
             array.SetValue(mapping, 0);
             return array;
@@ -165,20 +165,20 @@ namespace Game.Tests
             BrainControlledModule_BabyMonitor module = monitor.GetComponent<BrainControlledModule_BabyMonitor>();
             Animator machinery = monitor.AddComponent<Animator>();
             Animator sprites = new GameObject("Sprites").AddComponent<Animator>();
-            Brains.Set(module, "monitorMachineryAnimator", machinery);
-            Brains.Set(module, "talkingSpritesAnimator", sprites);
-            Brains.Set(module, "machineryLorvevelAudioSource", monitor.AddComponent<AudioSourceHelper>());
-            Brains.Set(module, "talkingLorvevelAudioSource", new GameObject("Speaker").AddComponent<AudioSourceHelper>());
-            Brains.Set(module, "staticSound", hiss);
-            Brains.Set(module, "movingMachinerySound", whirr);
-            Brains.Set(monitor.AddComponent<UniqueObject>(), "uniqueObjectData", monitorData);
+            JobScene.Set(module, "monitorMachineryAnimator", machinery);
+            JobScene.Set(module, "talkingSpritesAnimator", sprites);
+            JobScene.Set(module, "machineryLorvevelAudioSource", monitor.AddComponent<AudioSourceHelper>());
+            JobScene.Set(module, "talkingLorvevelAudioSource", new GameObject("Speaker").AddComponent<AudioSourceHelper>());
+            JobScene.Set(module, "staticSound", hiss);
+            JobScene.Set(module, "movingMachinerySound", whirr);
+            JobScene.Set(monitor.AddComponent<UniqueObject>(), "uniqueObjectData", monitorData);
             monitor.SetActive(true);
             GameObject mirror = new GameObject("Mirror");
             mirror.SetActive(false);
             AudioSourceHelper mirrorSource = mirror.AddComponent<AudioSourceHelper>();
             BabyMonitor_SoundMirrorer mirrorer = mirror.AddComponent<BabyMonitor_SoundMirrorer>();
-            Brains.Set(mirrorer, "uniqueObjectOfBabyMonitor", monitorData);
-            Brains.Set(mirrorer, "lorvevelAudioSourceToPlayThrough", mirrorSource);
+            JobScene.Set(mirrorer, "uniqueObjectOfBabyMonitor", monitorData);
+            JobScene.Set(mirrorer, "lorvevelAudioSourceToPlayThrough", mirrorSource);
             mirror.SetActive(true);
             List<string> mirrored = new List<string>();
             mirrorSource.OnPlayStarted += (source, clip) => mirrored.Add(clip.name);
@@ -207,8 +207,8 @@ namespace Game.Tests
                 typeof(BrainControlledModule_CassettePlayer));
             AudioSourceHelper l = new GameObject("L").AddComponent<AudioSourceHelper>(), r = new GameObject("R").AddComponent<AudioSourceHelper>();
             BrainControlledModule_CassettePlayer module = player.GetComponent<BrainControlledModule_CassettePlayer>();
-            Brains.Set(module, "lLorvevelAudioSource", l);
-            Brains.Set(module, "rLorvevelAudioSource", r);
+            JobScene.Set(module, "lLorvevelAudioSource", l);
+            JobScene.Set(module, "rLorvevelAudioSource", r);
             player.SetActive(true);
 
             EngineLoop.RunSeconds(0.5f);

@@ -25,8 +25,8 @@ namespace Game.Tests
             TextMeshPro text = go.AddComponent<TextMeshPro>();
             text.text = "{0}, {1}, {2}, {3}, {4}";
             FreeplayWhiteboardText board = go.AddComponent<FreeplayWhiteboardText>();
-            Brains.Set(board, "statusText", text);
-            Brains.Set(board, "allCassetteData", new List<CassetteData>(tapes));
+            JobScene.Set(board, "statusText", text);
+            JobScene.Set(board, "allCassetteData", new List<CassetteData>(tapes));
             go.SetActive(true);
             return board;
         }

@@ -33,10 +33,10 @@ namespace Game.Tests
             GameObject go = new GameObject("Activator " + condition);
             go.SetActive(false);
             ProgressionBasedActivator activator = go.AddComponent<ProgressionBasedActivator>();
-            Brains.Set(activator, "targetObject", target);
-            Brains.Set(activator, "condition", condition);
-            Brains.Set(activator, "stateToSet", stateToSet);
-            Brains.Set(activator, "referenceProgressionStages", stages);
+            JobScene.Set(activator, "targetObject", target);
+            JobScene.Set(activator, "condition", condition);
+            JobScene.Set(activator, "stateToSet", stateToSet);
+            JobScene.Set(activator, "referenceProgressionStages", stages);
             go.SetActive(true);
             return go;
         }
@@ -128,9 +128,9 @@ namespace Game.Tests
             GameObject enabler = new GameObject("Enabler");
             enabler.SetActive(false);
             EnableObjectBasedOnProgression enable = enabler.AddComponent<EnableObjectBasedOnProgression>();
-            Brains.Set(enable, "objectToEnable", enabledFromTwo);
-            Brains.Set(enable, "progressionStage", Stage(2));
-            Brains.Set(enable, "disableObjectIfNotProgressedFarEnough", true);
+            JobScene.Set(enable, "objectToEnable", enabledFromTwo);
+            JobScene.Set(enable, "progressionStage", Stage(2));
+            JobScene.Set(enable, "disableObjectIfNotProgressedFarEnough", true);
             enabler.SetActive(true);
             Assert.Equal((false, false, false), (atTwo.activeSelf, hiddenBeforeThree.activeSelf, enabledFromTwo.activeSelf));
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using LanlaLin;
 using LanlaLin.Brain;
 using UnityEngine;
@@ -11,18 +10,6 @@ namespace Game.Tests
     // those tests share.
     static class J18SceneData
     {
-        // A serialized private field, as the scene file holds it.
-        public static void Set(object target, string field, object value)
-        {
-            Type type = target.GetType();
-            FieldInfo info = null;
-            for (; info == null && type != null; type = type.BaseType)
-            {
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            }
-            info.SetValue(target, value);
-        }
-
         // Builds an inactive object, lets the caller add and fill its components, then wakes it, as a scene load does.
         public static GameObject Build(string name, Vector3 position, Action<GameObject> fill)
         {
@@ -62,7 +49,7 @@ namespace Game.Tests
                 go.AddComponent<PickupableItem>();
                 if (data != null)
                 {
-                    Set(go.AddComponent<WorldItem>(), "data", data);
+                    JobScene.Set(go.AddComponent<WorldItem>(), "data", data);
                 }
                 if (fill != null)
                 {

@@ -24,14 +24,14 @@ namespace Game.Tests
             return Build("DeliveryPad", Vector3.zero, go =>
             {
                 PackageDeliveryTeleportSystem system = go.AddComponent<PackageDeliveryTeleportSystem>();
-                Set(system, "deliveryLocation", location);
-                Set(system, "wireframeMaterial", new Material(Shader.Find("Wireframe")) { name = "Wireframe" });
-                Set(system, "particleEffects", new[] { particles });
-                Set(system, "coilSpinnerAnimator", spinner);
-                Set(system, "appearClip", clip);
+                JobScene.Set(system, "deliveryLocation", location);
+                JobScene.Set(system, "wireframeMaterial", new Material(Shader.Find("Wireframe")) { name = "Wireframe" });
+                JobScene.Set(system, "particleEffects", new[] { particles });
+                JobScene.Set(system, "coilSpinnerAnimator", spinner);
+                JobScene.Set(system, "appearClip", clip);
                 if (data != null)
                 {
-                    Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", data);
+                    JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", data);
                 }
             }).GetComponent<PackageDeliveryTeleportSystem>();
         }
@@ -55,7 +55,7 @@ namespace Game.Tests
         {
             PackageDeliveryTeleportSystem pad = Pad(out Animator coil, out ParticleSystem beam, out AudioClip appear);
             BrainControlledModule_PackageDeliveryTeleportSystem module = null;
-            Build("DeliveryBrain", Vector3.zero, go => Set(module = go.AddComponent<BrainControlledModule_PackageDeliveryTeleportSystem>(), "deliverySystem", pad));
+            Build("DeliveryBrain", Vector3.zero, go => JobScene.Set(module = go.AddComponent<BrainControlledModule_PackageDeliveryTeleportSystem>(), "deliverySystem", pad));
             GameObject prefab = Solid("Plumbus", Color.red);
             List<GameObject> started = new List<GameObject>(), completed = new List<GameObject>();
             System.Action<GameObject, Renderer[], Material[], Color[]> onStart = (item, r, m, c) => started.Add(item), onComplete = (item, r, m, c) => completed.Add(item);
@@ -107,7 +107,7 @@ namespace Game.Tests
         {
             GameObject item = Solid("Crystal", Color.cyan);
             MaterializeEffect effect = item.AddComponent<MaterializeEffect>();
-            Set(effect, "wireframeMaterial", new Material(Shader.Find("Wireframe")));
+            JobScene.Set(effect, "wireframeMaterial", new Material(Shader.Find("Wireframe")));
             System.Action<GameObject, Renderer[], Material[], Color[]> destroyFirst = (o, r, materials, c) => Object.Destroy(materials[0]);
             MaterializeHelper.OnMaterializeStart += destroyFirst;
 
@@ -131,7 +131,7 @@ namespace Game.Tests
             WorldItemData plumbusData = Asset<WorldItemData>("Plumbus");
             RecycleInfo info = new RecycleInfo();
             info.WorldItemsToMonitor.Add(plumbusData);
-            Set(info, "minimumQuantityToMaintainInScene", 1);
+            JobScene.Set(info, "minimumQuantityToMaintainInScene", 1);
             SceneRecyclingData recycling = Asset<SceneRecyclingData>("Recycling");
             recycling.EditorSetFallbackRespawnLocationUniqueObjectData(Asset<UniqueObjectData>("Fallback"));
             recycling.RecycleInfos.Add(info);
@@ -142,10 +142,10 @@ namespace Game.Tests
             {
                 manager = go.AddComponent<ItemRecyclingManager>();
                 handler = go.AddComponent<PackageDeliveryRecycleHandler>();
-                Set(handler, "packageDeliverySystemUniqueObject", padData);
-                Set(handler, "soundToPlayOnCleanup", cleanupClip);
-                Set(manager, "recyclingData", recycling);
-                Set(manager, "recycleHandler", handler);
+                JobScene.Set(handler, "packageDeliverySystemUniqueObject", padData);
+                JobScene.Set(handler, "soundToPlayOnCleanup", cleanupClip);
+                JobScene.Set(manager, "recyclingData", recycling);
+                JobScene.Set(manager, "recycleHandler", handler);
             });
             GameObject item = Solid("Plumbus", Color.red, plumbusData);
             EngineLoop.RunFrames(2);
@@ -171,8 +171,8 @@ namespace Game.Tests
         public void TheCourierFliesInDropsTheItemRaisesDeliveredAndFliesBack()
         {
             UniqueObjectData restData = Asset<UniqueObjectData>("CourierRest"), doorData = Asset<UniqueObjectData>("Doorstep");
-            Build("CourierRest", new Vector3(0f, 10f, 0f), go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", restData));
-            Build("Doorstep", new Vector3(3f, 2f, 0f), go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", doorData));
+            Build("CourierRest", new Vector3(0f, 10f, 0f), go => JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", restData));
+            Build("Doorstep", new Vector3(3f, 2f, 0f), go => JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", doorData));
             WorldItemData parcelData = Asset<WorldItemData>("Parcel");
             GameObject parcel = Item("Parcel", new Vector3(0f, -50f, 0f), parcelData);
             GameObject body = new GameObject("Body");
@@ -180,15 +180,15 @@ namespace Game.Tests
             {
                 BrainControlledModule_CourierFlap flap = go.AddComponent<BrainControlledModule_CourierFlap>();
                 body.transform.SetParent(go.transform, false);
-                Set(flap, "courierFlapRestingPosition", restData);
-                Set(flap, "animator", go.AddComponent<Animator>());
-                Set(flap, "bodyRoot", body);
-                Set(flap, "bodyCollider", body.AddComponent<SphereCollider>());
-                Set(flap, "dropPFX", new GameObject("DropPfx").AddComponent<ParticleSystem>());
-                Set(flap, "droppedItemHitPFX", new GameObject("HitPfx").AddComponent<ParticleSystem>());
-                Set(flap, "dropClip", Clip("Drop"));
-                Set(flap, "deliveredVOClip", Clip("Delivered"));
-                Set(flap, "motionAudioSourceHelper", new GameObject("Motion").AddComponent<LanlaLin.Audio.AudioSourceHelper>());
+                JobScene.Set(flap, "courierFlapRestingPosition", restData);
+                JobScene.Set(flap, "animator", go.AddComponent<Animator>());
+                JobScene.Set(flap, "bodyRoot", body);
+                JobScene.Set(flap, "bodyCollider", body.AddComponent<SphereCollider>());
+                JobScene.Set(flap, "dropPFX", new GameObject("DropPfx").AddComponent<ParticleSystem>());
+                JobScene.Set(flap, "droppedItemHitPFX", new GameObject("HitPfx").AddComponent<ParticleSystem>());
+                JobScene.Set(flap, "dropClip", Clip("Drop"));
+                JobScene.Set(flap, "deliveredVOClip", Clip("Delivered"));
+                JobScene.Set(flap, "motionAudioSourceHelper", new GameObject("Motion").AddComponent<LanlaLin.Audio.AudioSourceHelper>());
             }).GetComponent<BrainControlledModule_CourierFlap>();
             bool completed = false;
             EngineLoop.RunFrames(1);
@@ -230,13 +230,13 @@ namespace Game.Tests
                     touch.AddComponent<SphereCollider>().isTrigger = true;
                 }
                 DeliveryPackage package = go.AddComponent<DeliveryPackage>();
-                Set(package, "pickupableItem", go.GetComponent<PickupableItem>());
-                Set(package, "packageItemPrefab", contents);
-                Set(package, "packageCollider", go.GetComponent<BoxCollider>());
-                Set(package, "interactableCollider", go.GetComponent<BoxCollider>());
-                Set(package, "supportsRegrab", true);
-                Set(package, "triggerEnabledUnpackaging", byTouch);
-                Set(package, "bodyPartDetectionZone", touch.AddComponent<BodyPartDetectionZone>());
+                JobScene.Set(package, "pickupableItem", go.GetComponent<PickupableItem>());
+                JobScene.Set(package, "packageItemPrefab", contents);
+                JobScene.Set(package, "packageCollider", go.GetComponent<BoxCollider>());
+                JobScene.Set(package, "interactableCollider", go.GetComponent<BoxCollider>());
+                JobScene.Set(package, "supportsRegrab", true);
+                JobScene.Set(package, "triggerEnabledUnpackaging", byTouch);
+                JobScene.Set(package, "bodyPartDetectionZone", touch.AddComponent<BodyPartDetectionZone>());
             }).GetComponent<DeliveryPackage>();
         }
 

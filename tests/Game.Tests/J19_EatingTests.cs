@@ -21,9 +21,9 @@ namespace Game.Tests
                     stages[i].transform.SetParent(go.transform, false);
                 }
                 EdibleItem edible = go.AddComponent<EdibleItem>();
-                Set(edible, "pickupableItem", go.GetComponent<PickupableItem>());
-                Set(edible, "totalNumOfBites", bites);
-                Set(edible, "biteProgression", stages);
+                JobScene.Set(edible, "pickupableItem", go.GetComponent<PickupableItem>());
+                JobScene.Set(edible, "totalNumOfBites", bites);
+                JobScene.Set(edible, "biteProgression", stages);
                 if (fill != null)
                 {
                     fill(go);
@@ -57,8 +57,8 @@ namespace Game.Tests
             EdibleItem burger = Food("Burger", hand.transform.position, burgerData, 3, go =>
             {
                 CreateObjectWhenEaten create = go.AddComponent<CreateObjectWhenEaten>();
-                Set(create, "spawnedObjectPrefab", wrapper);
-                Set(create, "offset", new Vector3(0f, 0.1f, 0f));
+                JobScene.Set(create, "spawnedObjectPrefab", wrapper);
+                JobScene.Set(create, "offset", new Vector3(0f, 0.1f, 0f));
             });
             GameObject[] stages = { burger.transform.GetChild(0).gameObject, burger.transform.GetChild(1).gameObject, burger.transform.GetChild(2).gameObject };
             List<WorldItemData> consumed = new List<WorldItemData>();
@@ -120,27 +120,27 @@ namespace Game.Tests
                 go.AddComponent<HeadController>();
                 drinking = go.AddComponent<ParticleCollectionZone>();
                 MouthController mouth = go.AddComponent<MouthController>();
-                Set(mouth, "drinkingCollectionZone", drinking);
+                JobScene.Set(mouth, "drinkingCollectionZone", drinking);
                 ItemConsumptionEffect barf = go.AddComponent<ItemConsumptionEffect>();
                 pukeParticles = new GameObject("Puke").AddComponent<ParticleSystem>();
                 pukeParticles.Stop();
-                Set(barf, "mouthController", mouth);
-                Set(barf, "worldItemDataCollection", sickening);
-                Set(barf, "numFluidUnitsToActivate", 2);
-                Set(barf, "particleEffect1", pukeParticles);
-                Set(barf, "customConsumptionAudioClip", new AudioClip[0]);
+                JobScene.Set(barf, "mouthController", mouth);
+                JobScene.Set(barf, "worldItemDataCollection", sickening);
+                JobScene.Set(barf, "numFluidUnitsToActivate", 2);
+                JobScene.Set(barf, "particleEffect1", pukeParticles);
+                JobScene.Set(barf, "customConsumptionAudioClip", new AudioClip[0]);
                 animated = new GameObject("AnimatedHead");
                 animated.AddComponent<Animator>();
                 still = new GameObject("StaticHead");
                 SkinnedMeshRenderer face = new GameObject("Face").AddComponent<SkinnedMeshRenderer>();
                 face.sharedMesh = new Mesh();
                 HeadAnimationController animation = go.AddComponent<HeadAnimationController>();
-                Set(animation, "headAnimator", animated.GetComponent<Animator>());
-                Set(animation, "staticHead", still);
-                Set(animation, "dynamicFace", face);
-                Set(animation, "mouthController", mouth);
-                Set(animation, "drinkingCollectionZone", drinking);
-                Set(animation, "barfEffect", barf);
+                JobScene.Set(animation, "headAnimator", animated.GetComponent<Animator>());
+                JobScene.Set(animation, "staticHead", still);
+                JobScene.Set(animation, "dynamicFace", face);
+                JobScene.Set(animation, "mouthController", mouth);
+                JobScene.Set(animation, "drinkingCollectionZone", drinking);
+                JobScene.Set(animation, "barfEffect", barf);
             });
             Animator animator = animated.GetComponent<Animator>();
             Assert.True(still.activeSelf);
@@ -183,12 +183,12 @@ namespace Game.Tests
             WorldItemData headData = rig.Head.WorldItem.Data;
             GameObject npcHead = Build("NpcHead", Vector3.zero, go =>
             {
-                Set(go.AddComponent<WorldItem>(), "data", Asset<WorldItemData>("NpcHead"));
+                JobScene.Set(go.AddComponent<WorldItem>(), "data", Asset<WorldItemData>("NpcHead"));
                 go.AddComponent<HeadController>();
                 go.AddComponent<MouthController>();
             });
-            EdibleItem menuFor = Food("Menu", Vector3.zero, null, 1, go => Set(go.AddComponent<MenuWhenEaten>(), "validMouthWorldItems", new List<WorldItemData> { headData }));
-            EdibleItem menuAgain = Food("Menu2", Vector3.zero, null, 1, go => Set(go.AddComponent<MenuWhenEaten>(), "validMouthWorldItems", new List<WorldItemData> { headData }));
+            EdibleItem menuFor = Food("Menu", Vector3.zero, null, 1, go => JobScene.Set(go.AddComponent<MenuWhenEaten>(), "validMouthWorldItems", new List<WorldItemData> { headData }));
+            EdibleItem menuAgain = Food("Menu2", Vector3.zero, null, 1, go => JobScene.Set(go.AddComponent<MenuWhenEaten>(), "validMouthWorldItems", new List<WorldItemData> { headData }));
             EngineLoop.RunFrames(2);
 
             menuFor.TakeBite(npcHead.GetComponent<MouthController>());
@@ -210,9 +210,9 @@ namespace Game.Tests
             EdibleItem glob = Food("Glob", rig.Hands[1].transform.position, null, 1, go =>
             {
                 GrowHandsWhenEaten growHands = go.AddComponent<GrowHandsWhenEaten>();
-                Set(growHands, "edible", go.GetComponent<EdibleItem>());
-                Set(growHands, "playerData", rig.Head.WorldItem.Data);
-                Set(growHands, "handGrowClip", grow);
+                JobScene.Set(growHands, "edible", go.GetComponent<EdibleItem>());
+                JobScene.Set(growHands, "playerData", rig.Head.WorldItem.Data);
+                JobScene.Set(growHands, "handGrowClip", grow);
             });
             SetGrabbing(rig.Hands[0], true);
             HoldAndBite(rig, rig.Hands[1], 1);

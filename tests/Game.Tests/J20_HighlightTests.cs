@@ -19,7 +19,7 @@ namespace Game.Tests
                 MeshFilter filter = model.AddComponent<MeshFilter>();
                 filter.sharedMesh = new Mesh();
                 model.AddComponent<MeshRenderer>();
-                Set(go.AddComponent<HighlightableMeshController>(), "meshFilters", new[] { filter });
+                JobScene.Set(go.AddComponent<HighlightableMeshController>(), "meshFilters", new[] { filter });
             }).GetComponent<HighlightableMeshController>();
         }
 
@@ -92,10 +92,10 @@ namespace Game.Tests
             Item("Maraca", hand.transform.position, null, go =>
             {
                 ShakingController shaking = go.AddComponent<ShakingController>();
-                Set(shaking, "grabbableItem", go.GetComponent<PickupableItem>());
-                Set(shaking, "shakeClips", rattles);
-                Set(shaking, "particleSystem", dust);
-                Set(shaking, "enableHaptics", true);
+                JobScene.Set(shaking, "grabbableItem", go.GetComponent<PickupableItem>());
+                JobScene.Set(shaking, "shakeClips", rattles);
+                JobScene.Set(shaking, "particleSystem", dust);
+                JobScene.Set(shaking, "enableHaptics", true);
             });
             EngineLoop.RunFrames(2);
             SetGrabbing(hand, true);
@@ -111,7 +111,7 @@ namespace Game.Tests
             Assert.True(IsPlaying(rattles[1]));
             Assert.Equal(20, dust.particleCount);
             // The hand's active haptic patterns.
-            Assert.NotEmpty((IList)typeof(HapticsController).GetField("haptics", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hand.GetComponent<HapticsController>()));
+            Assert.NotEmpty((IList)JobScene.Get(hand.GetComponent<HapticsController>(), "haptics"));
         }
 
         [Fact]
@@ -123,8 +123,8 @@ namespace Game.Tests
             {
                 BoxCollider face = go.AddComponent<BoxCollider>();
                 CollisionSparks collisionSparks = go.AddComponent<CollisionSparks>();
-                Set(collisionSparks, "particles", sparks);
-                Set(collisionSparks, "allowedColliders", new Collider[] { face });
+                JobScene.Set(collisionSparks, "particles", sparks);
+                JobScene.Set(collisionSparks, "allowedColliders", new Collider[] { face });
             });
             Rigidbody slow = Build("Slow", new Vector3(0f, 0.7f, 0f), go => go.AddComponent<BoxCollider>().size = Vector3.one * 0.2f).AddComponent<Rigidbody>();
             slow.useGravity = false;
@@ -152,10 +152,10 @@ namespace Game.Tests
                 go.AddComponent<BoxCollider>().isTrigger = true;
                 source = go.AddComponent<AudioSourceHelper>();
                 ItemCollectionTriggerAudio audio = go.AddComponent<ItemCollectionTriggerAudio>();
-                Set(audio, "rigidbodyEnterExitTrigger", go.AddComponent<RigidbodyEnterExitTriggerEvents>());
-                Set(audio, "itemDataToTrigger", coinData);
-                Set(audio, "audioSourceHelper", source);
-                Set(audio, "audioToPlay", ding);
+                JobScene.Set(audio, "rigidbodyEnterExitTrigger", go.AddComponent<RigidbodyEnterExitTriggerEvents>());
+                JobScene.Set(audio, "itemDataToTrigger", coinData);
+                JobScene.Set(audio, "audioSourceHelper", source);
+                JobScene.Set(audio, "audioToPlay", ding);
             });
             Item("Button", new Vector3(0f, 5f, 0f), Asset<WorldItemData>("Button")).transform.position = Vector3.zero;
             EngineLoop.RunFrames(3);

@@ -20,8 +20,8 @@ namespace Game.Tests
                 handle.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
                 go.AddComponent<GrabbableItem>();
                 GrabbableHinge hinge = go.AddComponent<GrabbableHinge>();
-                Set(hinge, "axis", IndirectGrabbableController.AxisTypes.Y);
-                Set(hinge, "initialLock", LimitedIndirectGrabbableController.LockingPosition.Lower);
+                JobScene.Set(hinge, "axis", IndirectGrabbableController.AxisTypes.Y);
+                JobScene.Set(hinge, "initialLock", LimitedIndirectGrabbableController.LockingPosition.Lower);
                 if (fill != null)
                 {
                     fill(go);
@@ -51,8 +51,8 @@ namespace Game.Tests
                 Door("Fridge", pivot, go =>
                 {
                     HingeOpenedClosedEventController openClose = go.AddComponent<HingeOpenedClosedEventController>();
-                    Set(openClose, "hinge", go.GetComponent<GrabbableHinge>());
-                    Set(openClose, "worldItemData", fridgeData);
+                    JobScene.Set(openClose, "hinge", go.GetComponent<GrabbableHinge>());
+                    JobScene.Set(openClose, "worldItemData", fridgeData);
                 });
                 EngineLoop.RunFrames(2);
             });
@@ -77,7 +77,7 @@ namespace Game.Tests
             Vector3 pivot = hand.transform.position - new Vector3(0.5f, 0f, 0f);
             UniqueObjectData shelfData = Asset<UniqueObjectData>("Shelf");
             WorldItemData noteData = Asset<WorldItemData>("Note");
-            GameObject shelf = Build("Shelf", new Vector3(0f, 5f, 0f), go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", shelfData));
+            GameObject shelf = Build("Shelf", new Vector3(0f, 5f, 0f), go => JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", shelfData));
             GrabbableItem key = Item("Key", shelf.transform.position).GetComponent<GrabbableItem>();
             GrabbableItem note = Item("Note", shelf.transform.position, noteData).GetComponent<GrabbableItem>();
             key.transform.SetParent(shelf.transform);
@@ -88,10 +88,10 @@ namespace Game.Tests
             Build("DoorSystem", Vector3.zero, go =>
             {
                 LockingDoor door = go.AddComponent<LockingDoor>();
-                Set(door, "movingDoor", moving);
-                Set(door, "lockedDoor", locked);
-                Set(door, "grabbableContentsRootUniqueData", shelfData);
-                Set(door, "datasOfGrabbablesToIgnore", new List<WorldItemData> { noteData });
+                JobScene.Set(door, "movingDoor", moving);
+                JobScene.Set(door, "lockedDoor", locked);
+                JobScene.Set(door, "grabbableContentsRootUniqueData", shelfData);
+                JobScene.Set(door, "datasOfGrabbablesToIgnore", new List<WorldItemData> { noteData });
                 module = go.AddComponent<BrainControlledModule_Grabbable>();
             });
             EngineLoop.RunFrames(2);
@@ -130,8 +130,8 @@ namespace Game.Tests
             Build("Box", Vector3.zero, go =>
             {
                 module = go.AddComponent<BrainControlledModule_Grabbable>();
-                Set(module, "grabbableItems", new[] { lid });
-                Set(module, "additionalScripts", new MonoBehaviour[] { go.AddComponent<RotateAtSpeed>() });
+                JobScene.Set(module, "grabbableItems", new[] { lid });
+                JobScene.Set(module, "additionalScripts", new MonoBehaviour[] { go.AddComponent<RotateAtSpeed>() });
             });
             int completed = 0;
 
@@ -159,19 +159,19 @@ namespace Game.Tests
                 Object.DestroyImmediate(go.GetComponent<PickupableItem>());
                 go.AddComponent<GrabbableItem>();
                 cord = go.AddComponent<PullCordController>();
-                Set(cord, "pullCordColliders", new Collider[] { go.GetComponent<BoxCollider>() });
-                Set(cord, "pullCordGrabbable", go.GetComponent<GrabbableItem>());
-                Set(cord, "stringRenderer", go.AddComponent<LineRenderer>());
-                Set(cord, "stringBaseTransform", cordBase);
-                Set(cord, "stringHandleTransform", go.transform);
-                Set(cord, "lockedPositionTransform", rest);
-                Set(cord, "springJoing", go.AddComponent<SpringJoint>());
-                Set(cord, "activationPullThreshold", 0.6f);
+                JobScene.Set(cord, "pullCordColliders", new Collider[] { go.GetComponent<BoxCollider>() });
+                JobScene.Set(cord, "pullCordGrabbable", go.GetComponent<GrabbableItem>());
+                JobScene.Set(cord, "stringRenderer", go.AddComponent<LineRenderer>());
+                JobScene.Set(cord, "stringBaseTransform", cordBase);
+                JobScene.Set(cord, "stringHandleTransform", go.transform);
+                JobScene.Set(cord, "lockedPositionTransform", rest);
+                JobScene.Set(cord, "springJoing", go.AddComponent<SpringJoint>());
+                JobScene.Set(cord, "activationPullThreshold", 0.6f);
             });
             int pulls = 0;
             cord.OnPullCordPulled += c => pulls++;
             // The looping haptic the cord plays in the hand that pulls it.
-            HapticInfoObject haptic() => (HapticInfoObject)typeof(PullCordController).GetField("pullLoopingHaptics", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(cord);
+            HapticInfoObject haptic() => (HapticInfoObject)JobScene.Get(cord, "pullLoopingHaptics");
             EngineLoop.RunFrames(2);
             SetGrabbing(hand, true);
             EngineLoop.RunFrames(2);

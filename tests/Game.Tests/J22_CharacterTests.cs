@@ -26,8 +26,8 @@ namespace Game.Tests
                 neckPart = new GameObject("Neck").transform;
                 neckPart.SetParent(spine, false);
                 AimSystem aim = go.AddComponent<AimSystem>();
-                Set(aim, "aimComponents", new[] { new AimSystem.AimComponent { Transform = neckPart, LimitYaw = true, MinYaw = -maxYaw, MaxYaw = maxYaw } });
-                Set(go.AddComponent<AimSystemManager>(), "systems", new[] { aim });
+                JobScene.Set(aim, "aimComponents", new[] { new AimSystem.AimComponent { Transform = neckPart, LimitYaw = true, MinYaw = -maxYaw, MaxYaw = maxYaw } });
+                JobScene.Set(go.AddComponent<AimSystemManager>(), "systems", new[] { aim });
                 if (fill != null)
                 {
                     fill(go);
@@ -45,9 +45,9 @@ namespace Game.Tests
         static BrainControlledModule_CharacterHeadLook HeadLook(AimSystem aim, Transform headOrient)
         {
             BrainControlledModule_CharacterHeadLook look = aim.gameObject.AddComponent<BrainControlledModule_CharacterHeadLook>();
-            Set(look, "headOrient", headOrient);
-            Set(look, "inspectHeadOrientAngles", new Vector3(0f, 0f, 15f));
-            Set(look, "lookAimSystem", aim);
+            JobScene.Set(look, "headOrient", headOrient);
+            JobScene.Set(look, "inspectHeadOrientAngles", new Vector3(0f, 0f, 15f));
+            JobScene.Set(look, "lookAimSystem", aim);
             return look;
         }
 
@@ -94,10 +94,10 @@ namespace Game.Tests
             Transform mortyHead = new GameObject("MortyHead").transform;
             Build("Morty", Vector3.zero, go =>
             {
-                Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", mortyData);
-                Set(go.AddComponent<CharacterPartsListing>(), "parts", new[] { new CharacterPartsListing.Part { id = CharacterPartID.Head, transform = mortyHead } });
+                JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", mortyData);
+                JobScene.Set(go.AddComponent<CharacterPartsListing>(), "parts", new[] { new CharacterPartsListing.Part { id = CharacterPartID.Head, transform = mortyHead } });
             });
-            GameObject jerry = Build("Jerry", Vector3.zero, go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", jerryData));
+            GameObject jerry = Build("Jerry", Vector3.zero, go => JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", jerryData));
             int completed = 0;
 
             look.LookAtCharacter(Effect(look, () => completed++), mortyData, CharacterPartID.Head, BrainControlledModule_CharacterHeadLook.CharacterLookMode.Inspect);
@@ -119,7 +119,7 @@ namespace Game.Tests
         public void TheManagerAimsOnlyWhileTheCharacterIsSeen()
         {
             MasterHMDAndInputController rig = FirstScene.Create();
-            AimSystem aim = Character(out Transform neck, 180f, go => Set(go.GetComponent<AimSystemManager>(), "optionalVisibilityEvents", go.AddComponent<VisibilityEvents>()));
+            AimSystem aim = Character(out Transform neck, 180f, go => JobScene.Set(go.GetComponent<AimSystemManager>(), "optionalVisibilityEvents", go.AddComponent<VisibilityEvents>()));
             EngineLoop.RunFrames(1);
             Quaternion start = neck.rotation;
 
@@ -144,34 +144,34 @@ namespace Game.Tests
             AudioClip zap = Clip("Zap");
             SwirlyPortalEntranceController portal = Build("Portal", new Vector3(0f, 1f, 1f), go =>
             {
-                Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", portalData);
+                JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", portalData);
                 go.AddComponent<SwirlyPortalEntranceController>();
             }).GetComponent<SwirlyPortalEntranceController>();
             PortalGunController portalGun = Build("PortalGun", new Vector3(0f, 1f, 0f), go =>
             {
                 PortalGunController gun = go.AddComponent<PortalGunController>();
-                Set(gun, "fireFromPoint", go.transform);
-                Set(gun, "shotPrefab", new GameObject("Shot"));
-                Set(gun, "lorvevelAudioSource", go.AddComponent<AudioSourceHelper>());
-                Set(gun, "fireClip", zap);
+                JobScene.Set(gun, "fireFromPoint", go.transform);
+                JobScene.Set(gun, "shotPrefab", new GameObject("Shot"));
+                JobScene.Set(gun, "lorvevelAudioSource", go.AddComponent<AudioSourceHelper>());
+                JobScene.Set(gun, "fireClip", zap);
             }).GetComponent<PortalGunController>();
-            GameObject basket = Item("Basket", new Vector3(0f, 0f, 2f), null, go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", basketData));
+            GameObject basket = Item("Basket", new Vector3(0f, 0f, 2f), null, go => JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", basketData));
             Animator animator = null;
             AimSystem aim = Character(out Transform neck, 180f, go =>
             {
                 AimSystem look = go.GetComponent<AimSystem>();
                 Transform spine = go.transform.Find("Spine/Neck");
-                Set(look, "aimComponents", new[] { new AimSystem.AimComponent { Transform = spine, Ratio = 0f }, new AimSystem.AimComponent { Transform = spine, Ratio = 0f } });
+                JobScene.Set(look, "aimComponents", new[] { new AimSystem.AimComponent { Transform = spine, Ratio = 0f }, new AimSystem.AimComponent { Transform = spine, Ratio = 0f } });
                 RickAnimationEventController events = go.AddComponent<RickAnimationEventController>();
                 animator = go.AddComponent<Animator>();
-                Set(events, "gunController", gunRight.AddComponent<ProjectileGunController>());
-                Set(events, "gunControllerLeft", gunLeft.AddComponent<ProjectileGunController>());
-                Set(events, "laundryBasket", basketData);
-                Set(events, "hand", hand);
-                Set(events, "animator", animator);
-                Set(events, "lookSystem", look);
-                Set(events, "portals", new[] { portalData });
-                Set(events, "portalGunController", portalGun);
+                JobScene.Set(events, "gunController", gunRight.AddComponent<ProjectileGunController>());
+                JobScene.Set(events, "gunControllerLeft", gunLeft.AddComponent<ProjectileGunController>());
+                JobScene.Set(events, "laundryBasket", basketData);
+                JobScene.Set(events, "hand", hand);
+                JobScene.Set(events, "animator", animator);
+                JobScene.Set(events, "lookSystem", look);
+                JobScene.Set(events, "portals", new[] { portalData });
+                JobScene.Set(events, "portalGunController", portalGun);
             });
             RickAnimationEventController rick = aim.GetComponent<RickAnimationEventController>();
             EngineLoop.RunFrames(1);
@@ -207,7 +207,7 @@ namespace Game.Tests
         {
             WorldItemData buttmouthData = Asset<WorldItemData>("Buttmouth");
             UniqueObjectData buttmouthObject = Asset<UniqueObjectData>("ButtmouthObject");
-            GameObject pet = Build("Buttmouth", Vector3.zero, go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", buttmouthObject));
+            GameObject pet = Build("Buttmouth", Vector3.zero, go => JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", buttmouthObject));
             GameObject killGun = new GameObject("KillGun");
             GameObject thrown = Item("ThrownGun", new Vector3(0f, -50f, 0f));
             thrown.GetComponent<Rigidbody>().isKinematic = false;
@@ -221,17 +221,17 @@ namespace Game.Tests
             Build("RickBrain", new Vector3(0f, 1f, 0f), go =>
             {
                 cinematic = go.AddComponent<BrainControlledModule_RickCinematicEvent>();
-                Set(cinematic, "RickKillGun", killGun);
-                Set(cinematic, "ThrownRickGun", thrown);
-                Set(cinematic, "highFiverController", highFive);
+                JobScene.Set(cinematic, "RickKillGun", killGun);
+                JobScene.Set(cinematic, "ThrownRickGun", thrown);
+                JobScene.Set(cinematic, "highFiverController", highFive);
                 puppetModule = go.AddComponent<BrainControlledModule_Puppetmaster>();
-                Set(puppetModule, "puppetmaster", puppet);
+                JobScene.Set(puppetModule, "puppetmaster", puppet);
                 breaks = go.AddComponent<BrainControlledModule_RickGun_Breaks>();
-                Set(breaks, "GunHalf1", Item("Half1", new Vector3(0f, -50f, 0f)));
-                Set(breaks, "GunHalf2", Item("Half2", new Vector3(0f, -50f, 0f)));
-                Set(breaks, "Half1pos", go.transform);
-                Set(breaks, "Half2pos", go.transform);
-                Set(breaks, "breakSoundClip", crack);
+                JobScene.Set(breaks, "GunHalf1", Item("Half1", new Vector3(0f, -50f, 0f)));
+                JobScene.Set(breaks, "GunHalf2", Item("Half2", new Vector3(0f, -50f, 0f)));
+                JobScene.Set(breaks, "Half1pos", go.transform);
+                JobScene.Set(breaks, "Half2pos", go.transform);
+                JobScene.Set(breaks, "breakSoundClip", crack);
             });
             int completed = 0;
 
@@ -278,13 +278,13 @@ namespace Game.Tests
                 MeshRenderer renderer = go.AddComponent<MeshRenderer>();
                 renderer.material = new Material(Shader.Find("Glow"));
                 RicksCarVoiceGlowEffect effect = go.AddComponent<RicksCarVoiceGlowEffect>();
-                Set(effect, "voiceSource", voiceSource);
-                Set(effect, "glowRenderer", renderer);
+                JobScene.Set(effect, "voiceSource", voiceSource);
+                JobScene.Set(effect, "glowRenderer", renderer);
                 RicksCarSoundController sounds = go.AddComponent<RicksCarSoundController>();
-                Set(sounds, "carEngineDoor", go.transform);
-                Set(sounds, "carRootAudioSourceHelper", go.AddComponent<AudioSourceHelper>());
-                Set(sounds, "car_FlyIn", flyIn);
-                Set(sounds, "hoodOpen", hood);
+                JobScene.Set(sounds, "carEngineDoor", go.transform);
+                JobScene.Set(sounds, "carRootAudioSourceHelper", go.AddComponent<AudioSourceHelper>());
+                JobScene.Set(sounds, "car_FlyIn", flyIn);
+                JobScene.Set(sounds, "hoodOpen", hood);
             });
             glow = voiceSource.GetComponent<Renderer>().material;
 
@@ -318,12 +318,12 @@ namespace Game.Tests
             Build("Meeseeks", Vector3.zero, go =>
             {
                 voice = go.AddComponent<BrainControlledModule_Voice>();
-                Set(voice, "voiceLorvevelAudioSource", go.AddComponent<AudioSourceHelper>());
+                JobScene.Set(voice, "voiceLorvevelAudioSource", go.AddComponent<AudioSourceHelper>());
                 ShakeBasedOnVoiceModule shake = go.AddComponent<ShakeBasedOnVoiceModule>();
-                Set(shake, "voiceModule", voice);
-                Set(shake, "speakingWiggleTransform", body);
-                Set(shake, "wiggleAmount", new Vector3(0f, 0f, 10f));
-                Set(shake, "wiggleSpeed", 5f);
+                JobScene.Set(shake, "voiceModule", voice);
+                JobScene.Set(shake, "speakingWiggleTransform", body);
+                JobScene.Set(shake, "wiggleAmount", new Vector3(0f, 0f, 10f));
+                JobScene.Set(shake, "wiggleSpeed", 5f);
             });
 
             voice.PlayVO(Effect(voice, () => { }), line);

@@ -40,18 +40,18 @@ namespace Game.Tests
             Build("Environment", Vector3.zero, go =>
             {
                 environment = go.AddComponent<BrainControlledModule_Environment>();
-                Set(environment, "skyBox", sky);
-                Set(environment, "altSkyBox", new MeshRenderer[0]);
-                Set(environment, "transitionDuration", 2f);
-                Set(environment, "stormSkyColor", StormSky);
-                Set(environment, "stormCloudColor", StormCloud);
-                Set(environment, "stormFX", new[] { rain });
-                Set(environment, "stormAudioSources", new[] { null, windSource });
-                Set(environment, "cloudRingRenderers", new Renderer[] { cloud });
-                Set(environment, "thunderSoundEmmitter", thunder);
-                Set(environment, "calmSkyColor", CalmSky);
-                Set(environment, "calmCloudColor", CalmCloud);
-                Set(environment, "treeAnimator", trees);
+                JobScene.Set(environment, "skyBox", sky);
+                JobScene.Set(environment, "altSkyBox", new MeshRenderer[0]);
+                JobScene.Set(environment, "transitionDuration", 2f);
+                JobScene.Set(environment, "stormSkyColor", StormSky);
+                JobScene.Set(environment, "stormCloudColor", StormCloud);
+                JobScene.Set(environment, "stormFX", new[] { rain });
+                JobScene.Set(environment, "stormAudioSources", new[] { null, windSource });
+                JobScene.Set(environment, "cloudRingRenderers", new Renderer[] { cloud });
+                JobScene.Set(environment, "thunderSoundEmmitter", thunder);
+                JobScene.Set(environment, "calmSkyColor", CalmSky);
+                JobScene.Set(environment, "calmCloudColor", CalmCloud);
+                JobScene.Set(environment, "treeAnimator", trees);
             });
             int completed = 0;
 
@@ -90,7 +90,7 @@ namespace Game.Tests
             Build("Lighting", Vector3.zero, go =>
             {
                 lighting = go.AddComponent<BrainControlledModule_Lighting>();
-                Set(lighting, "sceneDirectionalLight", sun);
+                JobScene.Set(lighting, "sceneDirectionalLight", sun);
             });
             List<string> completed = new List<string>();
 
@@ -129,13 +129,13 @@ namespace Game.Tests
             {
                 planet = go;
                 BrainControlledModule_Effects effects = go.AddComponent<BrainControlledModule_Effects>();
-                Set(effects, "particleSystems", new[] { sparks });
-                Set(effects, "audioSourceHelpers", new[] { hum });
+                JobScene.Set(effects, "particleSystems", new[] { sparks });
+                JobScene.Set(effects, "audioSourceHelpers", new[] { hum });
                 BrainControlledModule_SetMaterialZOffset zOffset = go.AddComponent<BrainControlledModule_SetMaterialZOffset>();
-                Set(zOffset, "defaultScale", 1f);
-                Set(zOffset, "defaultBias", 2f);
-                Set(zOffset, "material", road);
-                Set(go.AddComponent<BrainControlledModule_GarageExterior>(), "carSpawners", new[] { lane });
+                JobScene.Set(zOffset, "defaultScale", 1f);
+                JobScene.Set(zOffset, "defaultBias", 2f);
+                JobScene.Set(zOffset, "material", road);
+                JobScene.Set(go.AddComponent<BrainControlledModule_GarageExterior>(), "carSpawners", new[] { lane });
                 go.AddComponent<BrainControlledModule_CelestialBodies>();
             });
             Assert.Equal(2f, road.GetFloat("_ZOffsetBias"));
@@ -169,8 +169,8 @@ namespace Game.Tests
             Build("RicksCar", Vector3.zero, go =>
             {
                 explosion = go.AddComponent<BrainControlledModule_RicksCarExplosion>();
-                Set(explosion, "explosionToSpawn", boom);
-                Set(explosion, "transformToSpawnObjectAt", spot);
+                JobScene.Set(explosion, "explosionToSpawn", boom);
+                JobScene.Set(explosion, "transformToSpawnObjectAt", spot);
             });
             int completed = 0;
 
@@ -192,12 +192,12 @@ namespace Game.Tests
             {
                 go.AddComponent<BoxCollider>().isTrigger = true;
                 go.AddComponent<Rigidbody>().isKinematic = true;
-                Set(go.AddComponent<VehicleKillYouseeksScript>(), "isBus", true);
+                JobScene.Set(go.AddComponent<VehicleKillYouseeksScript>(), "isBus", true);
                 MeshRenderer body = go.AddComponent<MeshRenderer>();
                 body.materials = new[] { new Material(Shader.Find("Chrome")), new Material(Shader.Find("Paint")) };
                 VehicleColorRandomizer paint = go.AddComponent<VehicleColorRandomizer>();
-                Set(paint, "possibleColors", new[] { Color.yellow });
-                Set(paint, "carRenderer", body);
+                JobScene.Set(paint, "possibleColors", new[] { Color.yellow });
+                JobScene.Set(paint, "carRenderer", body);
             });
             Transform start = new GameObject("LaneStart").transform, end = new GameObject("LaneEnd").transform;
             end.position = new Vector3(0f, 0f, 20f);
@@ -209,13 +209,13 @@ namespace Game.Tests
             {
                 CarSpawner spawner = go.AddComponent<CarSpawner>();
                 spawner.enabled = false;
-                Set(spawner, "carPrefabs", new[] { bus });
-                Set(spawner, "laneStart", start);
-                Set(spawner, "laneEnd", end);
-                Set(spawner, "minInterval", 0.5f);
-                Set(spawner, "maxInterval", 0.5f);
+                JobScene.Set(spawner, "carPrefabs", new[] { bus });
+                JobScene.Set(spawner, "laneStart", start);
+                JobScene.Set(spawner, "laneEnd", end);
+                JobScene.Set(spawner, "minInterval", 0.5f);
+                JobScene.Set(spawner, "maxInterval", 0.5f);
                 exterior = go.AddComponent<BrainControlledModule_GarageExterior>();
-                Set(exterior, "carSpawners", new[] { spawner });
+                JobScene.Set(exterior, "carSpawners", new[] { spawner });
             });
 
             exterior.CarSpawnerEnabled(Effect(exterior, () => { }), true);
@@ -234,8 +234,8 @@ namespace Game.Tests
             {
                 Build("RicksGarage", Vector3.zero, go =>
                 {
-                    Set(go.AddComponent<WorldItem>(), "data", garageData);
-                    Set(go.AddComponent<RicksGarageManager>(), "worldItem", go.GetComponent<WorldItem>());
+                    JobScene.Set(go.AddComponent<WorldItem>(), "data", garageData);
+                    JobScene.Set(go.AddComponent<RicksGarageManager>(), "worldItem", go.GetComponent<WorldItem>());
                 });
                 EngineLoop.RunFrames(1);
             });
@@ -246,8 +246,8 @@ namespace Game.Tests
             {
                 handles.transform.SetParent(go.transform, false);
                 VisorController controller = go.AddComponent<VisorController>();
-                Set(controller, "attachableItem", go.AddComponent<AttachableItem>());
-                Set(controller, "interactableColliderRoot", handles);
+                JobScene.Set(controller, "attachableItem", go.AddComponent<AttachableItem>());
+                JobScene.Set(controller, "interactableColliderRoot", handles);
             });
 
             visor.GetComponent<AttachableItem>().AttachTo(mount);

@@ -46,7 +46,7 @@ namespace Game.Tests
             WorldItemData ticketData = Asset<WorldItemData>("Ticket");
             // A hand whose auto-grab trigger is missing.
             rig.Hands[1].gameObject.SetActive(false);
-            Set(rig.Hands[1].GetComponent<HandPassingController>(), "autoGrabTrigger", null);
+            JobScene.Set(rig.Hands[1].GetComponent<HandPassingController>(), "autoGrabTrigger", null);
             Assert.Equal(new[] { "No auto-grab trigger assigned. Hand passing will not work if you don't have one." }, Logged(LogType.Error, () => rig.Hands[1].gameObject.SetActive(true)));
             GrabbableItem cup = Item("Cup", rig.Hands[0].transform.position).GetComponent<GrabbableItem>();
             PassLeftToRight(rig);
@@ -54,7 +54,7 @@ namespace Game.Tests
 
             EngineLoop.Reset();
             rig = FirstScene.Create();
-            Set(rig.Hands[1].GetComponent<HandPassingController>(), "ignoredAutoGrabs", new List<WorldItemData> { ticketData });
+            JobScene.Set(rig.Hands[1].GetComponent<HandPassingController>(), "ignoredAutoGrabs", new List<WorldItemData> { ticketData });
             GrabbableItem ticket = Item("Ticket", rig.Hands[0].transform.position, ticketData).GetComponent<GrabbableItem>();
             PassLeftToRight(rig);
             Assert.Equal(ticket, rig.Hands[0].InteractionHandController.CurrGrabbedItem);
@@ -72,8 +72,8 @@ namespace Game.Tests
                 go.AddComponent<SphereCollider>().isTrigger = true;
                 slap = go.AddComponent<AudioSourceHelper>();
                 HighFiveController controller = go.AddComponent<HighFiveController>();
-                Set(controller, "handTrigger", go.AddComponent<BodyPartDetectionZone>());
-                Set(controller, "highFiveAudioSource", slap);
+                JobScene.Set(controller, "handTrigger", go.AddComponent<BodyPartDetectionZone>());
+                JobScene.Set(controller, "highFiveAudioSource", slap);
             }).GetComponent<HighFiveController>();
             slap.Clip = Clip("Slap");
             List<string> raised = new List<string>();
@@ -108,12 +108,12 @@ namespace Game.Tests
             MasterHMDAndInputController rig = FirstScene.Create();
             WristOpener leftWrist = rig.Hands[0].GetComponent<WristOpener>(), rightWrist = rig.Hands[1].GetComponent<WristOpener>();
             UniqueObjectData watchData = Asset<UniqueObjectData>("SmartWatch");
-            GameObject watch = Build("SmartWatch", Vector3.zero, go => Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", watchData));
+            GameObject watch = Build("SmartWatch", Vector3.zero, go => JobScene.Set(go.AddComponent<UniqueObject>(), "uniqueObjectData", watchData));
             // The watch as the scene leaves it: worn on the right hand. Its own behaviour is not part of this job.
             watch.SetActive(false);
-            Set(watch.AddComponent<SmartWatchController>(), "_attachedHand", rig.Hands[1].InteractionHandController);
+            JobScene.Set(watch.AddComponent<SmartWatchController>(), "_attachedHand", rig.Hands[1].InteractionHandController);
             BrainControlledModule_Player player = null;
-            Build("PlayerBrain", Vector3.zero, go => Set(player = go.AddComponent<BrainControlledModule_Player>(), "smartWatch", watchData));
+            Build("PlayerBrain", Vector3.zero, go => JobScene.Set(player = go.AddComponent<BrainControlledModule_Player>(), "smartWatch", watchData));
             int completed = 0;
 
             player.OpenWrist(Effect(player, () => completed++));
@@ -162,11 +162,11 @@ namespace Game.Tests
             {
                 go.AddComponent<BoxCollider>().isTrigger = true;
                 GooInsertionController goo = go.AddComponent<GooInsertionController>();
-                Set(goo, "originalParent", parent);
-                Set(goo, "bodyPartDetectionZone", go.AddComponent<BodyPartDetectionZone>());
-                Set(goo, "leftHandLorvevelAudioSource", squelch);
-                Set(goo, "rightHandLorvevelAudioSource", new GameObject("Other").AddComponent<AudioSourceHelper>());
-                Set(goo, "gooEntranceClip", plop);
+                JobScene.Set(goo, "originalParent", parent);
+                JobScene.Set(goo, "bodyPartDetectionZone", go.AddComponent<BodyPartDetectionZone>());
+                JobScene.Set(goo, "leftHandLorvevelAudioSource", squelch);
+                JobScene.Set(goo, "rightHandLorvevelAudioSource", new GameObject("Other").AddComponent<AudioSourceHelper>());
+                JobScene.Set(goo, "gooEntranceClip", plop);
             });
             Vector3 inside = new Vector3(-0.25f, 0.5f, 0.3f), outside = hand.transform.position;
 
@@ -239,10 +239,10 @@ namespace Game.Tests
             GameObject youseeksData = new GameObject("YouseeksData");
             youseeksData.SetActive(false);
             YouseeksHeadController head = youseeksData.AddComponent<YouseeksHeadController>();
-            Set(head, "headColliders", new Collider[] { headObject.GetComponent<Collider>() });
+            JobScene.Set(head, "headColliders", new Collider[] { headObject.GetComponent<Collider>() });
             YouseeksHandController handData = youseeksData.AddComponent<YouseeksHandController>();
-            Set(handData, "handColliderGO", new GameObject("HandCollider"));
-            Set(handData, "headController", head);
+            JobScene.Set(handData, "handColliderGO", new GameObject("HandCollider"));
+            JobScene.Set(handData, "headController", head);
             HandController hand = Build("YouseeksHand", new Vector3(1f, 1f, 0f), go =>
             {
                 go.AddComponent<HapticsController>();
@@ -251,8 +251,8 @@ namespace Game.Tests
                 go.AddComponent<SphereCollider>().isTrigger = true;
                 go.AddComponent<HandController>();
                 IgnoreGrabbableWithHeadColliders ignore = go.AddComponent<IgnoreGrabbableWithHeadColliders>();
-                Set(ignore, "interactionHandController", go.AddComponent<InteractionHandController>());
-                Set(ignore, "handController", handData);
+                JobScene.Set(ignore, "interactionHandController", go.AddComponent<InteractionHandController>());
+                JobScene.Set(ignore, "handController", handData);
             }).GetComponent<HandController>();
             GameObject pie = Item("Pie", hand.transform.position);
             EngineLoop.RunFrames(2);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using LanlaLin;
 using LanlaLin.Audio;
 using UnityEngine;
@@ -36,31 +35,31 @@ namespace Game.Tests
             prefabs.gameObject.SetActive(false);
             GameObject visor = Child(prefabs, "Visor");
             visor.AddComponent<Rigidbody>().isKinematic = true;
-            Set(visor.AddComponent<WorldItem>(), "data", visorData);
+            JobScene.Set(visor.AddComponent<WorldItem>(), "data", visorData);
             visor.AddComponent<PickupableItem>();
             AttachableItem attachable = visor.AddComponent<AttachableItem>();
             combatPrefab = Child(prefabs, "CombatStuff");
             combatPrefab.AddComponent<CombatController>();
-            Set(combatPrefab.GetComponent<CombatController>(), "coverParent", Child(combatPrefab.transform, "Cover").transform);
-            Set(combatPrefab.GetComponent<CombatController>(), "enemiesParent", Child(combatPrefab.transform, "Enemies").transform);
+            JobScene.Set(combatPrefab.GetComponent<CombatController>(), "coverParent", Child(combatPrefab.transform, "Cover").transform);
+            JobScene.Set(combatPrefab.GetComponent<CombatController>(), "enemiesParent", Child(combatPrefab.transform, "Enemies").transform);
             HandBlasterHelmetController helmet = visor.AddComponent<HandBlasterHelmetController>();
-            Set(helmet, "attach", attachable);
+            JobScene.Set(helmet, "attach", attachable);
             GameObject ui = Child(visor.transform, "HelmetUI");
             ui.SetActive(false);
-            Set(helmet, "helmetUI", ui);
-            Set(helmet, "combatStuff", combatPrefab);
+            JobScene.Set(helmet, "helmetUI", ui);
+            JobScene.Set(helmet, "combatStuff", combatPrefab);
 
             GameObject platform = new GameObject("HandCannonPlatform");
             platform.SetActive(false);
             leftZone = Zone(platform.transform, new Vector3(-0.4f, 1f, 1f));
             rightZone = Zone(platform.transform, new Vector3(0.4f, 1f, 1f));
             GameObjectPrefabSpawner spawner = Child(platform.transform, "VisorSpawner").AddComponent<GameObjectPrefabSpawner>();
-            Set(spawner, "prefab", visor);
-            Set(spawner, "spawnOnAwake", false);
+            JobScene.Set(spawner, "prefab", visor);
+            JobScene.Set(spawner, "spawnOnAwake", false);
             HandCannonPlatformController controller = platform.AddComponent<HandCannonPlatformController>();
-            Set(controller, "leftBodyPartDetector", leftZone);
-            Set(controller, "rightBodyPartDetector", rightZone);
-            Set(controller, "visorSpawner", spawner);
+            JobScene.Set(controller, "leftBodyPartDetector", leftZone);
+            JobScene.Set(controller, "rightBodyPartDetector", rightZone);
+            JobScene.Set(controller, "visorSpawner", spawner);
             platform.SetActive(true);
             EngineLoop.RunFrames(2);
         }
@@ -79,20 +78,6 @@ namespace Game.Tests
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent, false);
             return go;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, f.FieldType.IsEnum ? System.Enum.ToObject(f.FieldType, value) : value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
         }
 
         void PutHandsOnPlatforms()
@@ -167,11 +152,11 @@ namespace Game.Tests
         {
             WorldItemData pet = ScriptableObject.CreateInstance<WorldItemData>();
             BuildArena();
-            Set(blaster, "safetyTargets", new[] { pet });
+            JobScene.Set(blaster, "safetyTargets", new[] { pet });
             PutHandsOnPlatforms();
             EngineLoop.RunSeconds(2.5f);
             List<DamageInstigator> hits = Target(new Vector3(0f, 0f, 4f));
-            Set(hurtTarget.gameObject.AddComponent<WorldItem>(), "data", pet);
+            JobScene.Set(hurtTarget.gameObject.AddComponent<WorldItem>(), "data", pet);
 
             // The click comes once the trigger has been let go since the last blocked shot.
             PullTrigger();
@@ -180,7 +165,7 @@ namespace Game.Tests
             Assert.Empty(hits);
             Assert.Same(cantFireClip, blasterAudio.Clip);
 
-            Set(hurtTarget.GetComponent<WorldItem>(), "data", visorData);
+            JobScene.Set(hurtTarget.GetComponent<WorldItem>(), "data", visorData);
             PullTrigger();
             Assert.Single(hits);
         }
@@ -251,10 +236,10 @@ namespace Game.Tests
             MeshRenderer meter = new GameObject("HeatMeter").AddComponent<MeshRenderer>();
             meter.material = new Material((Shader)null);
             Color cold = meter.material.GetColor("_EmissionColor");
-            Set(blaster, "renderersToHeatUp", new[] { meter });
-            Set(blaster, "overheatedMeterColor", Color.red);
-            Set(blaster, "firingMechanic", 0);
-            Set(blaster, "bulletHeatCost", 60f);
+            JobScene.Set(blaster, "renderersToHeatUp", new[] { meter });
+            JobScene.Set(blaster, "overheatedMeterColor", Color.red);
+            JobScene.Set(blaster, "firingMechanic", 0);
+            JobScene.Set(blaster, "bulletHeatCost", 60f);
             PutHandsOnPlatforms();
             EngineLoop.RunSeconds(2.5f);
             List<DamageInstigator> hits = Target(new Vector3(0f, 0f, 4f));

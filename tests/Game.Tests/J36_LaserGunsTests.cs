@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using LanlaLin;
 using LanlaLin.Audio;
 using UnityEngine;
@@ -43,7 +42,7 @@ namespace Game.Tests
             gun.SetActive(false);
             // The model faces backwards, so the muzzle points along -forward.
             gun.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-            Set(gun.AddComponent<WorldItem>(), "data", gunData);
+            JobScene.Set(gun.AddComponent<WorldItem>(), "data", gunData);
             PickupableItem pickup = gun.AddComponent<PickupableItem>();
             Transform firePoint = Child(gun.transform, "FirePoint").transform;
             firePoint.localPosition = new Vector3(0f, 0f, -0.1f);
@@ -56,43 +55,43 @@ namespace Game.Tests
             rest.position = rig.Hands[0].transform.position;
             GameObject handle = Body("Handle", gun.transform, rest.position, 0.05f);
             GrabbableItem handleGrab = handle.AddComponent<GrabbableItem>();
-            Set(cord, "pullCordColliders", new Collider[0]);
-            Set(cord, "pullCordGrabbable", handleGrab);
-            Set(cord, "stringRenderer", cord.gameObject.AddComponent<LineRenderer>());
-            Set(cord, "stringBaseTransform", rest);
-            Set(cord, "stringHandleTransform", handle.transform);
-            Set(cord, "lockedPositionTransform", rest);
+            JobScene.Set(cord, "pullCordColliders", new Collider[0]);
+            JobScene.Set(cord, "pullCordGrabbable", handleGrab);
+            JobScene.Set(cord, "stringRenderer", cord.gameObject.AddComponent<LineRenderer>());
+            JobScene.Set(cord, "stringBaseTransform", rest);
+            JobScene.Set(cord, "stringHandleTransform", handle.transform);
+            JobScene.Set(cord, "lockedPositionTransform", rest);
 
             RickGunPullCord pull = gun.AddComponent<RickGunPullCord>();
             rickGun = gun.AddComponent<LaserGunController>();
             InteractableColliderPointer pointer = handle.AddComponent<InteractableColliderPointer>();
             pointer.SetGrabbableItem(handleGrab);
-            Set(pull, "pullCord", cord);
-            Set(pull, "pullCordInteractableCollider", handle.GetComponent<Collider>());
-            Set(pull, "pullcordInteractablePointer", pointer);
-            Set(pull, "gun", rickGun);
-            Set(pull, "mustBeAttached", barrelPoint);
-            Set(pull, "FirePoint", firePoint);
-            Set(pull, "grabbable", pickup);
+            JobScene.Set(pull, "pullCord", cord);
+            JobScene.Set(pull, "pullCordInteractableCollider", handle.GetComponent<Collider>());
+            JobScene.Set(pull, "pullcordInteractablePointer", pointer);
+            JobScene.Set(pull, "gun", rickGun);
+            JobScene.Set(pull, "mustBeAttached", barrelPoint);
+            JobScene.Set(pull, "FirePoint", firePoint);
+            JobScene.Set(pull, "grabbable", pickup);
             foreach (string name in new[] { "Sparks", "SparkBurst", "Charge", "ChargeBurst", "ChargeFizz", "CoolDown" })
             {
-                Set(pull, name, Particles(gun.transform, name));
+                JobScene.Set(pull, name, Particles(gun.transform, name));
             }
-            ((ParticleSystem)Get(pull, "Charge")).gameObject.AddComponent<RotateAtSpeed>();
-            Set(pull, "Orient", Child(gun.transform, "Orient").transform);
-            Set(pull, "GunGlow", new Material((Shader)null));
-            Set(pull, "audioSourceHelper", Audio(gun.transform, "ChargeAudio"));
-            Set(pull, "sparksAudioSourceHelper", Audio(gun.transform, "SparksAudio"));
-            Set(pull, "fullyChargedLoopHelper", Audio(gun.transform, "LoopAudio"));
+            ((ParticleSystem)JobScene.Get(pull, "Charge")).gameObject.AddComponent<RotateAtSpeed>();
+            JobScene.Set(pull, "Orient", Child(gun.transform, "Orient").transform);
+            JobScene.Set(pull, "GunGlow", new Material((Shader)null));
+            JobScene.Set(pull, "audioSourceHelper", Audio(gun.transform, "ChargeAudio"));
+            JobScene.Set(pull, "sparksAudioSourceHelper", Audio(gun.transform, "SparksAudio"));
+            JobScene.Set(pull, "fullyChargedLoopHelper", Audio(gun.transform, "LoopAudio"));
 
             muzzleFlash = Particles(gun.transform, "MuzzleFlash").gameObject;
-            Set(rickGun, "FireFromPoint", firePoint);
-            Set(rickGun, "muzzleFlashParticle", muzzleFlash);
-            Set(rickGun, "beamPrefab", RickBeamPrefab());
-            Set(rickGun, "barrelKick", gun.AddComponent<Animator>());
-            Set(rickGun, "fireClips", new[] { fireClip });
-            Set(rickGun, "lorvevelAudioSource", Audio(gun.transform, "GunAudio"));
-            Set(rickGun, "colliders", new[] { gun.GetComponent<Collider>() });
+            JobScene.Set(rickGun, "FireFromPoint", firePoint);
+            JobScene.Set(rickGun, "muzzleFlashParticle", muzzleFlash);
+            JobScene.Set(rickGun, "beamPrefab", RickBeamPrefab());
+            JobScene.Set(rickGun, "barrelKick", gun.AddComponent<Animator>());
+            JobScene.Set(rickGun, "fireClips", new[] { fireClip });
+            JobScene.Set(rickGun, "lorvevelAudioSource", Audio(gun.transform, "GunAudio"));
+            JobScene.Set(rickGun, "colliders", new[] { gun.GetComponent<Collider>() });
             gun.SetActive(true);
         }
 
@@ -102,11 +101,11 @@ namespace Game.Tests
             // The impact sound sits on the beam, ahead of the controller that hides the beam as it wakes.
             AudioSourceHelper audio = beam.AddComponent<AudioSourceHelper>();
             RickGunLaserBeamController controller = beam.AddComponent<RickGunLaserBeamController>();
-            Set(controller, "hitParticle", Particles(beam.transform, "Hit"));
-            Set(controller, "mainParticle", Particles(beam.transform, "Main"));
-            Set(controller, "lorvevelAudioSource", audio);
-            Set(controller, "impactlist", new[] { impactClip });
-            Set(controller, "duration", 1f);
+            JobScene.Set(controller, "hitParticle", Particles(beam.transform, "Hit"));
+            JobScene.Set(controller, "mainParticle", Particles(beam.transform, "Main"));
+            JobScene.Set(controller, "lorvevelAudioSource", audio);
+            JobScene.Set(controller, "impactlist", new[] { impactClip });
+            JobScene.Set(controller, "duration", 1f);
             return beam;
         }
 
@@ -121,22 +120,22 @@ namespace Game.Tests
             Transform firePoint = Child(gun.transform, "FirePoint").transform;
             firePoint.localPosition = new Vector3(0f, 0f, 0.1f);
             AudioSourceHelper audio = Audio(gun.transform, "PistolAudio");
-            Set(projectile, "beamPrefab", PistolBeamPrefab());
-            Set(projectile, "fireFromPoint", firePoint);
-            Set(projectile, "muzzleFlash", Particles(gun.transform, "MuzzleFlash"));
-            Set(projectile, "colliders", new[] { gun.GetComponent<Collider>() });
-            Set(projectile, "lorvevelAudioSource", audio);
-            Set(projectile, "fireClips", new[] { fireClip });
-            Set(projectile, "jokeShotClip", AudioClip.Create("Bang", 4410, 1, 44100, false));
+            JobScene.Set(projectile, "beamPrefab", PistolBeamPrefab());
+            JobScene.Set(projectile, "fireFromPoint", firePoint);
+            JobScene.Set(projectile, "muzzleFlash", Particles(gun.transform, "MuzzleFlash"));
+            JobScene.Set(projectile, "colliders", new[] { gun.GetComponent<Collider>() });
+            JobScene.Set(projectile, "lorvevelAudioSource", audio);
+            JobScene.Set(projectile, "fireClips", new[] { fireClip });
+            JobScene.Set(projectile, "jokeShotClip", AudioClip.Create("Bang", 4410, 1, 44100, false));
             flag = Child(gun.transform, "Flag");
-            Set(pistol, "grabbableItem", pickup);
-            Set(pistol, "lorvevelAudioSource", audio);
-            Set(pistol, "gun", projectile);
-            Set(pistol, "flag", flag);
-            Set(pistol, "flagRenderer", flag.AddComponent<MeshRenderer>());
+            JobScene.Set(pistol, "grabbableItem", pickup);
+            JobScene.Set(pistol, "lorvevelAudioSource", audio);
+            JobScene.Set(pistol, "gun", projectile);
+            JobScene.Set(pistol, "flag", flag);
+            JobScene.Set(pistol, "flagRenderer", flag.AddComponent<MeshRenderer>());
             flag.GetComponent<MeshRenderer>().material = new Material((Shader)null);
-            Set(pistol, "safetyLayerMask", (LayerMask)(~0));
-            Set(pistol, "firePoint", firePoint);
+            JobScene.Set(pistol, "safetyLayerMask", (LayerMask)(~0));
+            JobScene.Set(pistol, "firePoint", firePoint);
             gun.SetActive(true);
             EngineLoop.RunFrames(2);
         }
@@ -151,14 +150,14 @@ namespace Game.Tests
             collider.radius = 0.02f;
             AudioSourceHelper audio = beam.AddComponent<AudioSourceHelper>();
             LaserPistolBeamController controller = beam.AddComponent<LaserPistolBeamController>();
-            Set(controller, "hitParticle", Particles(beam.transform, "Hit"));
-            Set(controller, "travelParticle", Particles(beam.transform, "Travel"));
-            Set(controller, "mesh", beam.AddComponent<MeshRenderer>());
-            Set(controller, "laserCollider", collider);
-            Set(controller, "body", body);
-            Set(controller, "lorvevelAudioSource", audio);
-            Set(controller, "back", beam.transform);
-            Set(controller, "impactlist", new[] { impactClip });
+            JobScene.Set(controller, "hitParticle", Particles(beam.transform, "Hit"));
+            JobScene.Set(controller, "travelParticle", Particles(beam.transform, "Travel"));
+            JobScene.Set(controller, "mesh", beam.AddComponent<MeshRenderer>());
+            JobScene.Set(controller, "laserCollider", collider);
+            JobScene.Set(controller, "body", body);
+            JobScene.Set(controller, "lorvevelAudioSource", audio);
+            JobScene.Set(controller, "back", beam.transform);
+            JobScene.Set(controller, "impactlist", new[] { impactClip });
             return controller;
         }
 
@@ -203,29 +202,6 @@ namespace Game.Tests
             return go;
         }
 
-        static FieldInfo Field(object target, string field)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    return f;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            Field(target, field).SetValue(target, value);
-        }
-
-        static object Get(object target, string field)
-        {
-            return Field(target, field).GetValue(target);
-        }
-
         void Grab(int hand, bool grabbing)
         {
             rig.Hands[hand].GetComponent<Debug_TrackedInputController>().isGrabbing = grabbing;
@@ -256,7 +232,7 @@ namespace Game.Tests
             Assert.IsType<RickGunLaserBeamController>(hits[0]);
             Assert.True(alien.GetComponent<Rigidbody>().velocity.z > 0f);
             Assert.True(muzzleFlash.activeSelf);
-            Assert.Same(fireClip, ((AudioSourceHelper)Get(rickGun, "lorvevelAudioSource")).Clip);
+            Assert.Same(fireClip, ((AudioSourceHelper)JobScene.Get(rickGun, "lorvevelAudioSource")).Clip);
             Assert.True(rickGun.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("HandBlasterBarrel"));
             Assert.Contains("POINTED_AT", events);
             Assert.True(errs.Count == 0, string.Join("\n", errs));
@@ -318,11 +294,11 @@ namespace Game.Tests
         {
             WorldItemData pet = ScriptableObject.CreateInstance<WorldItemData>();
             BuildPistol();
-            Set(pistol, "safetyTargets", new List<WorldItemData> { pet });
+            JobScene.Set(pistol, "safetyTargets", new List<WorldItemData> { pet });
             List<DamageInstigator> hits = new List<DamageInstigator>();
             HurtTarget alien = Target(pistol.transform.position + new Vector3(0f, 0f, 1f), hits);
             GazeTargetController gaze = alien.gameObject.AddComponent<GazeTargetController>();
-            Set(gaze, "worldItemData", pet);
+            JobScene.Set(gaze, "worldItemData", pet);
             int shots = 0;
             pistol.OnShoot += (gun, beam) => shots++;
 
@@ -331,7 +307,7 @@ namespace Game.Tests
             Assert.Equal(0, shots);
             Assert.Empty(hits);
 
-            Set(gaze, "worldItemData", gunData);
+            JobScene.Set(gaze, "worldItemData", gunData);
             EngineLoop.RunSeconds(0.8f);
             Assert.Equal(1, shots);
             Assert.Single(hits);
@@ -344,15 +320,15 @@ namespace Game.Tests
             GameObject field = Body("ForceField", null, pistol.transform.position + new Vector3(0f, 0f, 1f), 0.5f);
             field.GetComponent<Collider>().isTrigger = true;
             ForceFieldController forceField = field.AddComponent<ForceFieldController>();
-            Set(forceField, "impactParticles", Particles(field.transform, "Ripple"));
-            Set(forceField, "impactClips", new[] { impactClip });
+            JobScene.Set(forceField, "impactParticles", Particles(field.transform, "Ripple"));
+            JobScene.Set(forceField, "impactClips", new[] { impactClip });
             GameObject vase = Body("Vase", null, pistol.transform.position + new Vector3(0f, 0f, 2f), 0.3f);
             vase.AddComponent<PickupableItem>();
             vase.AddComponent<ShatterOnCollision>();
 
             Grab(1, true);
             EngineLoop.RunSeconds(1.4f);
-            Assert.True(((ParticleSystem)Get(forceField, "impactParticles")).isPlaying);
+            Assert.True(((ParticleSystem)JobScene.Get(forceField, "impactParticles")).isPlaying);
             Assert.True(vase);
 
             Object.Destroy(field);
@@ -368,7 +344,7 @@ namespace Game.Tests
             Target(pistol.transform.position + new Vector3(0f, 0f, 1f), hits);
             Texture2D picture = new Texture2D(2, 2);
             pistol.InitJokeGun(picture);
-            AudioSourceHelper audio = (AudioSourceHelper)Get(pistol, "lorvevelAudioSource");
+            AudioSourceHelper audio = (AudioSourceHelper)JobScene.Get(pistol, "lorvevelAudioSource");
 
             Grab(1, true);
             Assert.Equal("Bang", audio.Clip.name);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using LanlaLin;
 using LanlaLin.Audio;
 using LanlaLin.Brain;
@@ -49,10 +48,10 @@ namespace Game.Tests
             battery = Part<EngineBatteryController>(room.transform, batteryPartData);
             batteryPoint = Point(battery.transform, new Vector3(-0.6f, 1.2f, 1f));
             drawer = Child(battery.transform, "Drawer").AddComponent<GrabbableSlider>();
-            Set(battery, "batteryAttachPoint", batteryPoint);
-            Set(battery, "slider", drawer);
-            Set(battery, "sliderInteractableCollider", drawer.gameObject.AddComponent<BoxCollider>());
-            Set(battery, "joint", drawer.gameObject.AddComponent<ConfigurableJoint>());
+            JobScene.Set(battery, "batteryAttachPoint", batteryPoint);
+            JobScene.Set(battery, "slider", drawer);
+            JobScene.Set(battery, "sliderInteractableCollider", drawer.gameObject.AddComponent<BoxCollider>());
+            JobScene.Set(battery, "joint", drawer.gameObject.AddComponent<ConfigurableJoint>());
 
             slots = Part<EngineFindAPartSlotController>(room.transform, slotsData);
             slot1 = Point(slots.transform, new Vector3(-0.2f, 1.2f, 1f));
@@ -61,40 +60,40 @@ namespace Game.Tests
             errorPulse = Child(slots.transform, "ErrorPulse").AddComponent<EmissivePulseController>();
             errorPulse.gameObject.AddComponent<MeshRenderer>().material = new Material((Shader)null);
             errorPulse.enabled = false;
-            Set(slots, "findAPartAttachPoints", new[] { slot1, slot2 });
-            Set(slots, "solution1WID", part1);
-            Set(slots, "solution2WID", part2);
-            Set(slots, "glowMesh", glowMesh);
-            Set(slots, "completeMaterial", completeMaterial);
-            Set(slots, "errorPulseController", errorPulse);
+            JobScene.Set(slots, "findAPartAttachPoints", new[] { slot1, slot2 });
+            JobScene.Set(slots, "solution1WID", part1);
+            JobScene.Set(slots, "solution2WID", part2);
+            JobScene.Set(slots, "glowMesh", glowMesh);
+            JobScene.Set(slots, "completeMaterial", completeMaterial);
+            JobScene.Set(slots, "errorPulseController", errorPulse);
 
             tower = Part<EngineTowerController>(room.transform, towerData);
             seedPoint = Point(tower.transform, new Vector3(0.6f, 1.2f, 1f));
-            Set(tower, "seedAttachpoint", seedPoint);
+            JobScene.Set(tower, "seedAttachpoint", seedPoint);
 
             sphere = Part<FluidSphereController>(room.transform, sphereData);
             GameObject funnel = Child(sphere.transform, "Funnel");
             funnel.transform.position = new Vector3(0f, 0.5f, 2f);
             funnel.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
             funnel.AddComponent<ParticleCollectionZone>();
-            Set(sphere, "particleImpactZone", funnel.AddComponent<ParticleImpactZone>());
-            Set(sphere, "requiredFluidData", fluidData);
-            Set(sphere, "requiredFluidContainerData", canData);
-            Set(sphere, "requiredFluidAmount", 100f);
-            Set(sphere, "youseeksDispenser", ScriptableObject.CreateInstance<UniqueObjectData>());
-            Set(sphere, "animator", sphere.gameObject.AddComponent<Animator>());
-            Set(sphere, "scrubClip", new AnimationClip { name = "Fill" });
-            Set(sphere, "failParticles", Particles(sphere.transform, "FailParticles"));
-            Set(sphere, "failAudioSourceHelper", Child(sphere.transform, "FailAudio").AddComponent<AudioSourceHelper>());
+            JobScene.Set(sphere, "particleImpactZone", funnel.AddComponent<ParticleImpactZone>());
+            JobScene.Set(sphere, "requiredFluidData", fluidData);
+            JobScene.Set(sphere, "requiredFluidContainerData", canData);
+            JobScene.Set(sphere, "requiredFluidAmount", 100f);
+            JobScene.Set(sphere, "youseeksDispenser", ScriptableObject.CreateInstance<UniqueObjectData>());
+            JobScene.Set(sphere, "animator", sphere.gameObject.AddComponent<Animator>());
+            JobScene.Set(sphere, "scrubClip", new AnimationClip { name = "Fill" });
+            JobScene.Set(sphere, "failParticles", Particles(sphere.transform, "FailParticles"));
+            JobScene.Set(sphere, "failAudioSourceHelper", Child(sphere.transform, "FailAudio").AddComponent<AudioSourceHelper>());
 
             engine = Child(room.transform, "Engine").AddComponent<EngineController>();
-            Set(engine.gameObject.AddComponent<WorldItem>(), "data", engineData);
+            JobScene.Set(engine.gameObject.AddComponent<WorldItem>(), "data", engineData);
             wire = Child(engine.transform, "PowerWire").AddComponent<MeshRenderer>();
             wire.material = new Material((Shader)null);
             wire.material.color = Color.black;
-            Set(engine, "engineParts", new[] { battery, slots, tower, sphere });
-            Set(engine, "myWorldItem", engine.GetComponent<WorldItem>());
-            Set(engine, "poweredWireRenderer", wire);
+            JobScene.Set(engine, "engineParts", new[] { battery, slots, tower, sphere });
+            JobScene.Set(engine, "myWorldItem", engine.GetComponent<WorldItem>());
+            JobScene.Set(engine, "poweredWireRenderer", wire);
 
             spawner1 = PartSpawner(room.transform, new Vector3(-0.2f, 0.5f, 0.6f), part1, "C-137");
             spawner2 = PartSpawner(room.transform, new Vector3(0.2f, 0.5f, 0.6f), part2, "C-138");
@@ -106,16 +105,16 @@ namespace Game.Tests
         {
             GameObject part = Child(room, data.name);
             WorldItem item = part.AddComponent<WorldItem>();
-            Set(item, "data", data);
+            JobScene.Set(item, "data", data);
             MeshRenderer glow = Child(part.transform, "Glow").AddComponent<MeshRenderer>();
             glow.material = new Material((Shader)null);
             EmissivePulseController pulse = Child(part.transform, "Pulse").AddComponent<EmissivePulseController>();
             pulse.gameObject.AddComponent<MeshRenderer>().material = new Material((Shader)null);
             T controller = part.AddComponent<T>();
-            Set(controller, "myWorldItem", item);
-            Set(controller, "emissionRenderers", new[] { glow });
-            Set(controller, "pulseControllers", new[] { pulse });
-            Set(controller, "particleSystems", new[] { Particles(part.transform, "Sparkles") });
+            JobScene.Set(controller, "myWorldItem", item);
+            JobScene.Set(controller, "emissionRenderers", new[] { glow });
+            JobScene.Set(controller, "pulseControllers", new[] { pulse });
+            JobScene.Set(controller, "particleSystems", new[] { Particles(part.transform, "Sparkles") });
             return controller;
         }
 
@@ -124,14 +123,14 @@ namespace Game.Tests
         {
             GameObject part = Item("FindAPart", prefabs, Vector3.zero, null);
             FindAPartController controller = part.AddComponent<FindAPartController>();
-            Set(controller, "serialNumText", Child(part.transform, "Serial").AddComponent<TMPro.TextMeshPro>());
-            Set(controller, "myWorldItem", part.GetComponent<WorldItem>());
+            JobScene.Set(controller, "serialNumText", Child(part.transform, "Serial").AddComponent<TMPro.TextMeshPro>());
+            JobScene.Set(controller, "myWorldItem", part.GetComponent<WorldItem>());
             GameObject spawnPoint = Child(room, "FindAPartSpawner");
             spawnPoint.transform.position = position;
             FindAPartSpawner spawner = spawnPoint.AddComponent<FindAPartSpawner>();
-            Set(spawner, "prefab", controller);
-            Set(spawner, "optionalSwapWID", data);
-            Set(spawner, "serialNumber", serial);
+            JobScene.Set(spawner, "prefab", controller);
+            JobScene.Set(spawner, "optionalSwapWID", data);
+            JobScene.Set(spawner, "serialNumber", serial);
             return spawner;
         }
 
@@ -152,7 +151,7 @@ namespace Game.Tests
             item.transform.position = position;
             item.AddComponent<Rigidbody>().isKinematic = true;
             item.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
-            Set(item.AddComponent<WorldItem>(), "data", data);
+            JobScene.Set(item.AddComponent<WorldItem>(), "data", data);
             item.AddComponent<AttachableItem>();
             return item;
         }
@@ -164,12 +163,12 @@ namespace Game.Tests
             MicroverseBatteryController controller = item.AddComponent<MicroverseBatteryController>();
             MeshRenderer body = item.AddComponent<MeshRenderer>();
             body.materials = new[] { new Material((Shader)null), new Material((Shader)null) };
-            Set(controller, "gaugeTransform", Child(item.transform, "Gauge").transform);
-            Set(controller, "gaugeMesh", controller.transform.Find("Gauge").gameObject.AddComponent<MeshRenderer>());
+            JobScene.Set(controller, "gaugeTransform", Child(item.transform, "Gauge").transform);
+            JobScene.Set(controller, "gaugeMesh", controller.transform.Find("Gauge").gameObject.AddComponent<MeshRenderer>());
             controller.transform.Find("Gauge").GetComponent<MeshRenderer>().material = new Material((Shader)null);
-            Set(controller, "batteryMesh", body);
-            Set(controller, "loopChargedAudioSourceHelper", Child(item.transform, "Loop").AddComponent<AudioSourceHelper>());
-            Set(controller, "initialCharge", charge);
+            JobScene.Set(controller, "batteryMesh", body);
+            JobScene.Set(controller, "loopChargedAudioSourceHelper", Child(item.transform, "Loop").AddComponent<AudioSourceHelper>());
+            JobScene.Set(controller, "initialCharge", charge);
             item.SetActive(true);
             return item;
         }
@@ -185,12 +184,12 @@ namespace Game.Tests
             ParticleSystem stream = Particles(spout, "Stream");
             stream.gravityModifier = 1f;
             GravityDispensingExplosiveFluid fluid = can.AddComponent<GravityDispensingExplosiveFluid>();
-            Set(fluid, "fluidToDispense", fluidData);
-            Set(fluid, "dispenseQuantityMLPerSecond", 200f);
-            Set(fluid, "tipLocation", spout);
-            Set(fluid, "particleEffect", stream);
-            Set(fluid, "pourMiniExplosionPrefab", Child(prefabs, "MiniExplosion"));
-            Set(fluid, "acceptableContainersToPourInto", new[] { sphereData });
+            JobScene.Set(fluid, "fluidToDispense", fluidData);
+            JobScene.Set(fluid, "dispenseQuantityMLPerSecond", 200f);
+            JobScene.Set(fluid, "tipLocation", spout);
+            JobScene.Set(fluid, "particleEffect", stream);
+            JobScene.Set(fluid, "pourMiniExplosionPrefab", Child(prefabs, "MiniExplosion"));
+            JobScene.Set(fluid, "acceptableContainersToPourInto", new[] { sphereData });
             can.SetActive(true);
             return fluid;
         }
@@ -207,20 +206,6 @@ namespace Game.Tests
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent, false);
             return go;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
         }
 
         Debug_TrackedInputController Input { get { return rig.Hands[1].GetComponent<Debug_TrackedInputController>(); } }
@@ -292,9 +277,9 @@ namespace Game.Tests
             GameObject brainObject = new GameObject("EngineBrain");
             brainObject.SetActive(false);
             BrainControlledModule_Engine module = brainObject.AddComponent<BrainControlledModule_Engine>();
-            Set(module, "engineController", engine);
-            Set(module, "batteryBoxSlider", drawer);
-            Set(module, "fluidSphere", sphere);
+            JobScene.Set(module, "engineController", engine);
+            JobScene.Set(module, "batteryBoxSlider", drawer);
+            JobScene.Set(module, "fluidSphere", sphere);
             brainObject.SetActive(true);
             int completed = 0;
             BrainEffectInstance effect = new BrainEffectInstance(new BrainEffect(), null);
@@ -355,12 +340,12 @@ namespace Game.Tests
         public void AWrongFluidFailsAtMostOnceInFiveSeconds()
         {
             BuildEngine();
-            Set(sphere, "requiredFluidData", Data("Water"));
+            JobScene.Set(sphere, "requiredFluidData", Data("Water"));
             EngineLoop.RunSeconds(5f);
             Pour(Can(new Vector3(1f, 0.5f, 0.6f)), 3f);
 
             Assert.Single(events.FindAll(e => e == "FluidSphere FAILED"));
-            Assert.True(((ParticleSystem)typeof(FluidSphereController).GetField("failParticles", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sphere)).isPlaying);
+            Assert.True(((ParticleSystem)JobScene.Get(sphere, "failParticles")).isPlaying);
             Assert.False(sphere.IsComplete);
         }
     }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using LanlaLin;
 using LanlaLin.Audio;
 using UnityEngine;
@@ -50,33 +49,33 @@ namespace Game.Tests
             GameObject spout = Child(sink.transform, "Tap");
             spout.transform.position = new Vector3(0f, 1.4f, 1.2f);
             tap = spout.AddComponent<GravityDispensingItem>();
-            Set(tap, "fluidToDispense", water);
-            Set(tap, "dispenseQuantityMLPerSecond", 300f);
-            Set(tap, "pourAngle", 0f);
-            Set(tap, "particleEffect", Stream(spout.transform));
+            JobScene.Set(tap, "fluidToDispense", water);
+            JobScene.Set(tap, "dispenseQuantityMLPerSecond", 300f);
+            JobScene.Set(tap, "pourAngle", 0f);
+            JobScene.Set(tap, "particleEffect", Stream(spout.transform));
             GameObject basinObject = Child(sink.transform, "Basin");
             basinObject.transform.position = new Vector3(0f, 0.9f, 1.2f);
             basinObject.AddComponent<BoxCollider>().size = new Vector3(0.4f, 0.1f, 0.4f);
             basinZone = basinObject.AddComponent<ParticleCollectionZone>();
             basinObject.AddComponent<ParticleImpactZone>();
             basin = basinObject.AddComponent<FluidContainerController>();
-            Set(basin, "particleCollectionZone", basinZone);
+            JobScene.Set(basin, "particleCollectionZone", basinZone);
 
             faucet = sink.AddComponent<FaucetController>();
             waterAudio = Child(sink.transform, "WaterAudio").AddComponent<AudioSourceHelper>();
             drainAudio = Child(sink.transform, "DrainAudio").AddComponent<AudioSourceHelper>();
-            Set(faucet, "waterHinges", new[] { hotHinge, coldHinge });
-            Set(faucet, "dualDirectional", dual);
-            Set(faucet, "waterDispenser", tap);
-            Set(faucet, "waterLorvevelAudioSource", waterAudio);
-            Set(faucet, "handleAudio", new[] { handleClip });
-            Set(faucet, "handlesShuttingOffSound", offClip);
-            Set(faucet, "fluidDrainingSoundSource", drainAudio);
-            Set(faucet, "fluidDrainingLoop", drainLoop);
-            Set(faucet, "fluidDrainingFinish", drainEnd);
-            Set(faucet, "particleCollectionZone", basinZone);
-            Set(faucet, "fluidContainer", basin);
-            Set(faucet, "fluidDrainSpot", basinObject.transform);
+            JobScene.Set(faucet, "waterHinges", new[] { hotHinge, coldHinge });
+            JobScene.Set(faucet, "dualDirectional", dual);
+            JobScene.Set(faucet, "waterDispenser", tap);
+            JobScene.Set(faucet, "waterLorvevelAudioSource", waterAudio);
+            JobScene.Set(faucet, "handleAudio", new[] { handleClip });
+            JobScene.Set(faucet, "handlesShuttingOffSound", offClip);
+            JobScene.Set(faucet, "fluidDrainingSoundSource", drainAudio);
+            JobScene.Set(faucet, "fluidDrainingLoop", drainLoop);
+            JobScene.Set(faucet, "fluidDrainingFinish", drainEnd);
+            JobScene.Set(faucet, "particleCollectionZone", basinZone);
+            JobScene.Set(faucet, "fluidContainer", basin);
+            JobScene.Set(faucet, "fluidDrainSpot", basinObject.transform);
             sink.SetActive(true);
             EngineLoop.RunFrames(2);
         }
@@ -91,9 +90,9 @@ namespace Game.Tests
             handle.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
             handle.AddComponent<GrabbableItem>();
             GrabbableHinge hinge = handle.AddComponent<GrabbableHinge>();
-            Set(hinge, "axis", IndirectGrabbableController.AxisTypes.Z);
-            Set(hinge, "initialLock", dual ? LimitedIndirectGrabbableController.LockingPosition.None : LimitedIndirectGrabbableController.LockingPosition.Upper);
-            Set(hinge, "lowerAngle", dual ? -90f : 0f);
+            JobScene.Set(hinge, "axis", IndirectGrabbableController.AxisTypes.Z);
+            JobScene.Set(hinge, "initialLock", dual ? LimitedIndirectGrabbableController.LockingPosition.None : LimitedIndirectGrabbableController.LockingPosition.Upper);
+            JobScene.Set(hinge, "lowerAngle", dual ? -90f : 0f);
             return hinge;
         }
 
@@ -110,29 +109,6 @@ namespace Game.Tests
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent, false);
             return go;
-        }
-
-        static FieldInfo Field(System.Type type, string field)
-        {
-            for (System.Type t = type; t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    return f;
-                }
-            }
-            throw new System.MissingFieldException(type.Name, field);
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            Field(target.GetType(), field).SetValue(target, value);
-        }
-
-        static object Get(object target, string field)
-        {
-            return Field(target.GetType(), field).GetValue(target);
         }
 
         static bool Playing(AudioClip clip)
@@ -194,7 +170,7 @@ namespace Game.Tests
         public void UnmatchedHandleEventsAreClampedAndDoNoHarm()
         {
             BuildFaucet();
-            System.Action<GrabbableHinge> reset = (System.Action<GrabbableHinge>)Get(hotHinge, "OnHingeReset");
+            System.Action<GrabbableHinge> reset = (System.Action<GrabbableHinge>)JobScene.Get(hotHinge, "OnHingeReset");
             reset(hotHinge);
             reset(hotHinge);
             Assert.False(tap.enabled);
@@ -229,12 +205,12 @@ namespace Game.Tests
             GravityDispensingExplosiveFluid fluid = can.AddComponent<GravityDispensingExplosiveFluid>();
             GameObject explosion = Child(prefabs, "MiniExplosion");
             Child(explosion.transform, "Flash").AddComponent<ParticleSystem>().playOnAwake = false;
-            Set(fluid, "fluidToDispense", water);
-            Set(fluid, "dispenseQuantityMLPerSecond", 200f);
-            Set(fluid, "tipLocation", spout);
-            Set(fluid, "particleEffect", Stream(spout));
-            Set(fluid, "pourMiniExplosionPrefab", explosion);
-            Set(fluid, "acceptableContainersToPourInto", new[] { bowl });
+            JobScene.Set(fluid, "fluidToDispense", water);
+            JobScene.Set(fluid, "dispenseQuantityMLPerSecond", 200f);
+            JobScene.Set(fluid, "tipLocation", spout);
+            JobScene.Set(fluid, "particleEffect", Stream(spout));
+            JobScene.Set(fluid, "pourMiniExplosionPrefab", explosion);
+            JobScene.Set(fluid, "acceptableContainersToPourInto", new[] { bowl });
             can.SetActive(true);
             return fluid;
         }
@@ -244,7 +220,7 @@ namespace Game.Tests
             GameObject bowl = new GameObject("Bowl");
             bowl.transform.position = new Vector3(1f, 0.5f, 0f);
             bowl.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
-            Set(bowl.AddComponent<WorldItem>(), "data", data);
+            JobScene.Set(bowl.AddComponent<WorldItem>(), "data", data);
             ParticleCollectionZone zone = bowl.AddComponent<ParticleCollectionZone>();
             bowl.AddComponent<ParticleImpactZone>();
             return zone;
@@ -252,7 +228,7 @@ namespace Game.Tests
 
         static ParticleSystem Explosion(GravityDispensingExplosiveFluid can)
         {
-            return ((GameObject)Get(can, "pourMiniExplosionPFX")).GetComponentInChildren<ParticleSystem>();
+            return ((GameObject)JobScene.Get(can, "pourMiniExplosionPFX")).GetComponentInChildren<ParticleSystem>();
         }
 
         [Fact]
@@ -287,7 +263,7 @@ namespace Game.Tests
         public void WithNoImpactRecordLeftTheFluidIsDroppedQuietly()
         {
             BuildWorld();
-            Set(FluidImpactParticleManager.Instance, "poolLimit", 1);
+            JobScene.Set(FluidImpactParticleManager.Instance, "poolLimit", 1);
             WorldItemData bowlData = ScriptableObject.CreateInstance<WorldItemData>();
             ParticleCollectionZone bowl = Bowl(bowlData);
             GravityDispensingExplosiveFluid can = Can(bowlData);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using LanlaLin;
 using LanlaLin.Audio;
 using LanlaLin.Brain;
@@ -71,7 +70,7 @@ namespace Game.Tests
             GameObject room = new GameObject("HatchRoom");
             room.SetActive(false);
             GameObject hatchObject = Child(room.transform, "Hatch");
-            Set(hatchObject.AddComponent<WorldItem>(), "data", hatchData);
+            JobScene.Set(hatchObject.AddComponent<WorldItem>(), "data", hatchData);
             hatch = hatchObject.AddComponent<HatchController>();
 
             GameObject lidObject = Child(hatchObject.transform, "Lid");
@@ -80,7 +79,7 @@ namespace Game.Tests
             lidObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
             lidObject.AddComponent<GrabbableItem>();
             lid = lidObject.AddComponent<GrabbableHinge>();
-            Set(lid, "axis", IndirectGrabbableController.AxisTypes.Z);
+            JobScene.Set(lid, "axis", IndirectGrabbableController.AxisTypes.Z);
 
             GameObject chuteObject = Child(hatchObject.transform, "Chute");
             chuteObject.transform.position = new Vector3(0f, 0.5f, 2f);
@@ -101,29 +100,29 @@ namespace Game.Tests
             AudioSourceHelper voice = Child(hatchObject.transform, "Voice").AddComponent<AudioSourceHelper>();
             voice.OnPlayStarted += (source, clip) => played.Add(clip);
 
-            Set(hatch, "itemCollectionZone", chute);
-            Set(hatch, "fluidCollectionZone", fluidZone);
-            Set(hatch, "myWorldItem", hatchObject.GetComponent<WorldItem>());
-            Set(hatch, "hatchHinge", lid);
-            Set(hatch, "throwStartPoint", throwStart);
-            Set(hatch, "throwEndPoint", throwEnd);
-            Set(hatch, "rewardItemDatas", new List<WorldItemData> { rewardData });
-            Set(hatch, "shredLorvevelAudioSource", voice);
-            Set(hatch, "successClips", new[] { successClip });
-            Set(hatch, "receiveClips", new[] { receiveClip });
-            Set(hatch, "rejectClips", new[] { rejectClip });
-            Set(hatch, "acceptClips", new[] { acceptClip });
-            Set(hatch, "initialRequestedItemList", cassetteLayout);
-            Set(hatch, "requestPolaroidParent", cardRack);
-            Set(hatch, "tutorialImage", tutorial);
-            Set(hatch, "cassetteItemLayout", cassetteLayout);
-            Set(hatch, "jobbotItemLayout", jobbotLayout);
+            JobScene.Set(hatch, "itemCollectionZone", chute);
+            JobScene.Set(hatch, "fluidCollectionZone", fluidZone);
+            JobScene.Set(hatch, "myWorldItem", hatchObject.GetComponent<WorldItem>());
+            JobScene.Set(hatch, "hatchHinge", lid);
+            JobScene.Set(hatch, "throwStartPoint", throwStart);
+            JobScene.Set(hatch, "throwEndPoint", throwEnd);
+            JobScene.Set(hatch, "rewardItemDatas", new List<WorldItemData> { rewardData });
+            JobScene.Set(hatch, "shredLorvevelAudioSource", voice);
+            JobScene.Set(hatch, "successClips", new[] { successClip });
+            JobScene.Set(hatch, "receiveClips", new[] { receiveClip });
+            JobScene.Set(hatch, "rejectClips", new[] { rejectClip });
+            JobScene.Set(hatch, "acceptClips", new[] { acceptClip });
+            JobScene.Set(hatch, "initialRequestedItemList", cassetteLayout);
+            JobScene.Set(hatch, "requestPolaroidParent", cardRack);
+            JobScene.Set(hatch, "tutorialImage", tutorial);
+            JobScene.Set(hatch, "cassetteItemLayout", cassetteLayout);
+            JobScene.Set(hatch, "jobbotItemLayout", jobbotLayout);
 
             HatchYouseeksSpawnerController spawnerController = hatchObject.AddComponent<HatchYouseeksSpawnerController>();
             youseeksSpawner = Child(room.transform, "Floor").AddComponent<YouseeksSurfaceSpawner>();
             youseeksSpawner.enabled = false;
-            Set(spawnerController, "hatchHinge", lid);
-            Set(spawnerController, "spawner", youseeksSpawner);
+            JobScene.Set(spawnerController, "hatchHinge", lid);
+            JobScene.Set(spawnerController, "spawner", youseeksSpawner);
             room.SetActive(true);
             EngineLoop.RunSeconds(0.5f);
         }
@@ -134,9 +133,9 @@ namespace Game.Tests
             HatchRequestPolaroid polaroid = card.AddComponent<HatchRequestPolaroid>();
             MeshRenderer image = card.AddComponent<MeshRenderer>();
             image.material = new Material((Shader)null);
-            Set(polaroid, "imageMesh", image);
-            Set(polaroid, "textMesh", Child(card.transform, "Text").AddComponent<TMPro.TextMeshPro>());
-            Set(polaroid, "completedObject", Child(card.transform, "Tick"));
+            JobScene.Set(polaroid, "imageMesh", image);
+            JobScene.Set(polaroid, "textMesh", Child(card.transform, "Text").AddComponent<TMPro.TextMeshPro>());
+            JobScene.Set(polaroid, "completedObject", Child(card.transform, "Tick"));
             return polaroid;
         }
 
@@ -147,7 +146,7 @@ namespace Game.Tests
             item.transform.position = position;
             item.AddComponent<Rigidbody>().isKinematic = true;
             item.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
-            Set(item.AddComponent<WorldItem>(), "data", data);
+            JobScene.Set(item.AddComponent<WorldItem>(), "data", data);
             if (ingredients.Length > 0)
             {
                 item.AddComponent<CombinatedItemController>().AddCombination(null, ingredients[0], ingredients.Length > 1 ? ingredients[1] : null);
@@ -160,20 +159,6 @@ namespace Game.Tests
             GameObject go = new GameObject(name);
             go.transform.SetParent(parent, false);
             return go;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            for (System.Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
         }
 
         // The right hand takes the lid and turns it from one angle to another about its hinge.
@@ -253,9 +238,9 @@ namespace Game.Tests
             GravityDispensingItem tap = spout.AddComponent<GravityDispensingItem>();
             ParticleSystem stream = Child(spout.transform, "Stream").AddComponent<ParticleSystem>();
             stream.gravityModifier = 1f;
-            Set(tap, "fluidToDispense", juice);
-            Set(tap, "pourAngle", 0f);
-            Set(tap, "particleEffect", stream);
+            JobScene.Set(tap, "fluidToDispense", juice);
+            JobScene.Set(tap, "pourAngle", 0f);
+            JobScene.Set(tap, "particleEffect", stream);
             spout.SetActive(true);
 
             EngineLoop.RunSeconds(3f);
@@ -291,8 +276,8 @@ namespace Game.Tests
         {
             BuildHatch();
             HatchItemSubstitute substitute = new HatchItemSubstitute();
-            Set(substitute, "expectedItem", fleeb);
-            Set(substitute, "acceptedSubstitutions", new[] { juice });
+            JobScene.Set(substitute, "expectedItem", fleeb);
+            JobScene.Set(substitute, "acceptedSubstitutions", new[] { juice });
             cassetteLayout.requestedItemList[0].substitutes = new[] { substitute };
             TurnLid(0f, 90f);
 
@@ -316,8 +301,8 @@ namespace Game.Tests
             GameObject brainObject = new GameObject("HatchBrain");
             brainObject.SetActive(false);
             BrainControlledModule_HatchMonster module = brainObject.AddComponent<BrainControlledModule_HatchMonster>();
-            Set(module, "hatch", hatch);
-            Set(module, "hatchGrabbable", lid.Grabbable);
+            JobScene.Set(module, "hatch", hatch);
+            JobScene.Set(module, "hatchGrabbable", lid.Grabbable);
             brainObject.SetActive(true);
             lid.Grabbable.enabled = false;
             int completed = 0;
