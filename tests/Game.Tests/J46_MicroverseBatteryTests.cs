@@ -7,6 +7,7 @@ using LanlaLin.Brain;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Parts;
 
 namespace Game.Tests
 {
@@ -38,14 +39,6 @@ namespace Game.Tests
                 JobScene.Set(c, (string)fields[i], fields[i + 1]);
             }
             return c;
-        }
-
-        static GameObject Part(GameObject parent, string name, Vector3 at)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            go.transform.localPosition = at;
-            return go;
         }
 
         MeshRenderer Lamp(GameObject parent, string name, Vector3 at)

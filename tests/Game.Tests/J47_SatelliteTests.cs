@@ -4,6 +4,7 @@ using LanlaLin;
 using LanlaLin.Brain;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Parts;
 
 namespace Game.Tests
 {
@@ -26,14 +27,6 @@ namespace Game.Tests
         {
             rig = FirstScene.Create();
             events = JobScene.Events();
-        }
-
-        static GameObject Part(GameObject parent, string name, Vector3 at)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            go.transform.localPosition = at;
-            return go;
         }
 
         static GameObject PickupPrefab(string name)

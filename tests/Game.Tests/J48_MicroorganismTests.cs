@@ -5,6 +5,7 @@ using LanlaLin.Audio;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Parts;
 
 namespace Game.Tests
 {
@@ -25,14 +26,6 @@ namespace Game.Tests
         {
             rig = FirstScene.Create();
             events = JobScene.Events();
-        }
-
-        static GameObject Part(GameObject parent, string name, Vector3 at)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            go.transform.localPosition = at;
-            return go;
         }
 
         static T Add<T>(GameObject go, params object[] fields) where T : Component

@@ -4,6 +4,7 @@ using System.Linq;
 using LanlaLin;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Parts;
 
 namespace Game.Tests
 {
@@ -20,14 +21,6 @@ namespace Game.Tests
         {
             rig = FirstScene.Create();
             events = JobScene.Events();
-        }
-
-        static GameObject Part(GameObject parent, string name, Vector3 at)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            go.transform.localPosition = at;
-            return go;
         }
 
         // The box prefab in the left hand: a side prefab (a thin slab on the face its up points at), an anchor

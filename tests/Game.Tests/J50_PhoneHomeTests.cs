@@ -4,6 +4,7 @@ using LanlaLin.Audio;
 using LanlaLin.Brain;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Parts;
 
 namespace Game.Tests
 {
@@ -24,14 +25,6 @@ namespace Game.Tests
         {
             rig = FirstScene.Create();
             events = JobScene.Events();
-        }
-
-        static GameObject Part(GameObject parent, string name, Vector3 at)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            go.transform.localPosition = at;
-            return go;
         }
 
         static AttachablePoint Point(GameObject parent, string name, Vector3 at)

@@ -8,6 +8,7 @@ using LanlaLin.Teleportation;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.Parts;
 
 namespace Game.Tests
 {
@@ -59,14 +60,6 @@ namespace Game.Tests
             }
             go.SetActive(true);
             return zone;
-        }
-
-        static GameObject Part(GameObject parent, string name, Vector3 at)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            go.transform.localPosition = at;
-            return go;
         }
 
         static T Add<T>(GameObject go, params object[] fields) where T : Component
