@@ -26,11 +26,11 @@ namespace LanlaLin
         public override GameObject SpawnPrefab()
         {
             MonoBehaviourPrefabIniter initer = GetComponent<MonoBehaviourPrefabIniter>();
-            GameObject prefabGO = initer.GetPrefab().gameObject;
-            bool prefabActive = prefabGO.activeSelf;
-            prefabGO.SetActive(false);
-            lastSpawnedPrefab = Instantiate(initer.GetPrefab(), transform.position, transform.rotation);
-            prefabGO.SetActive(prefabActive);
+            MonoBehaviour prefab = initer.GetPrefab();
+            bool prefabActive = prefab.gameObject.activeSelf;
+            prefab.gameObject.SetActive(false);
+            lastSpawnedPrefab = Instantiate(prefab, transform.position, transform.rotation);
+            prefab.gameObject.SetActive(prefabActive);
             initer.Init(lastSpawnedPrefab);
             lastSpawnedPrefab.gameObject.SetActive(prefabActive);
             lastSpawnedPrefabGO = lastSpawnedPrefab.gameObject;
