@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using LanlaLin;
 
@@ -16,6 +17,8 @@ public class BlackLight : MonoBehaviour
 
     [SerializeField]
     private GameObject lightEffect;
+
+    private readonly HashSet<BlackLightEquationController> litControllers = new HashSet<BlackLightEquationController>();
     
     void OnEnable ()
     {
@@ -39,6 +42,14 @@ public class BlackLight : MonoBehaviour
     {
         lightEffect.SetActive(false);
         trigger.enabled = false;
+        foreach (BlackLightEquationController lit in litControllers)
+        {
+            if (lit != null)
+            {
+                lit.ToggleState(false);
+            }
+        }
+        litControllers.Clear();
     }
     
     /// <summary>
@@ -51,6 +62,7 @@ public class BlackLight : MonoBehaviour
         if (effected != null)
         {
             effected.ToggleState(true);
+            litControllers.Add(effected);
             LanlaLin.WorldEventsManager.Instance.EventOccurredSingleItem(worldItem.Data, "ACTIVATED");
         }
     }
@@ -64,6 +76,7 @@ public class BlackLight : MonoBehaviour
         if (effected != null)
         {
             effected.ToggleState(false);
+            litControllers.Remove(effected);
         }
     }
 }
