@@ -336,7 +336,7 @@ public partial class BlastShieldProfileController : MonoBehaviour
 
 					if (locationSceneController != null && locationSceneController.IsActivated)
 					{
-						if (locationSceneController.IsDelayedActivationInProgress == false)
+						if (locationSceneController.IsDelayedActivationInProgress)
 						{
 							locationSceneController.OnActivationComplete -= SetPortalTargetOnCompletedActivation;
 							locationSceneController.OnActivationComplete += DeactivateSceneOnCompletedActivation;
