@@ -25,9 +25,8 @@ public class BlowableItem : CustomItem
 	// MonoBehaviour Functions
 	
 	void Update () {
-		// Fires on every frame once endBlowing has passed, also before the first blow, since
-		// endBlowing starts at 0.
-		if (Time.time >= endBlowing) {
+		// Fires once when endBlowing has passed after a blow.
+		if (isBlowing && Time.time >= endBlowing) {
 			isBlowing = false;
 			
 			if (OnEndBlowing != null) {
@@ -37,10 +36,9 @@ public class BlowableItem : CustomItem
 	}
 
 	public void BlowOneFrame() {
+		// Each call extends the end time, so a steady blower keeps one begin/end span.
+		endBlowing = Time.time + endBlowDelay;
 		if (isBlowing == false) {
-			// Further calls don't extend the end time, so under a steady blower a new begin is
-			// raised roughly every 0.1 s.
-			endBlowing = Time.time + endBlowDelay;
 			isBlowing = true;
 
 			if (OnBeginBlowing != null) {

@@ -226,16 +226,20 @@ namespace Game.Tests
             BlowableItem paper = J18SceneData.Item("Paper", new Vector3(0f, 3f, 4f), null, go => go.AddComponent<BlowableItem>()).GetComponent<BlowableItem>();
             int blows = 0;
             paper.OnBeginBlowing += p => blows++;
+            int ends = 0;
+            paper.OnEndBlowing += p => ends++;
             EngineLoop.RunFrames(2);
             Assert.Equal(0, blows);
+            Assert.Equal(0, ends);
 
             paper.transform.position = fan.transform.position;
             EngineLoop.RunSeconds(1f);
-            Assert.InRange(blows, 8, 11);
+            Assert.Equal(1, blows);
             EngineLoop.RunSeconds(0.2f);
             int atRest = blows;
             EngineLoop.RunSeconds(0.7f);
             Assert.Equal(atRest, blows);
+            Assert.Equal(1, ends);
             EngineLoop.RunSeconds(0.5f);
             Assert.True(blows > atRest);
         }
