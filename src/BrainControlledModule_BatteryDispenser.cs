@@ -70,12 +70,12 @@ public class BrainControlledModule_BatteryDispenser : BrainControlledModule
     /// </summary>
     void PerformLock(BatteryDifficulty lockBattery)
     {
-        if (lockBattery >= BatteryDifficulty.Medium)
+        if (lockBattery == BatteryDifficulty.Medium)
         {
             mediumBatteryCover.SetActive(true);
         }
 
-        if (lockBattery == BatteryDifficulty.Hard)
+        if (lockBattery >= BatteryDifficulty.Medium)
         {
             hardBatteryCover.SetActive(true);
         }
