@@ -28,7 +28,9 @@ public class BrainControlledModule_FetchReturnObject : MonoBehaviour
         // Retries every frame until the lookup yields a transform. Update does nothing until then.
         while(transformToCheckDistanceAgainst == null)
         {
-            transformToCheckDistanceAgainst = UniqueObjectManager.Instance.GetObjectByUniqueObjectData(itemToCheckDistanceAgainst).transform;
+            var objectToCheckDistanceAgainst = UniqueObjectManager.Instance.GetObjectByUniqueObjectData(itemToCheckDistanceAgainst);
+            if(objectToCheckDistanceAgainst != null)
+                transformToCheckDistanceAgainst = objectToCheckDistanceAgainst.transform;
             yield return null;
         }
     }
