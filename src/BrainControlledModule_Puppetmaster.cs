@@ -28,10 +28,14 @@ public class BrainControlledModule_Puppetmaster : BrainControlledModule
 
     public void RestorePreviousState(BrainEffectInstance requestingEffect)
     {
-        // When the cached state is off, the weight is left as it is rather than set to 0.
+        // When the cached state is off, the weight is set back to 0.
         if (cachedState)
         {
             puppetmaster.mappingWeight = 1;
+        }
+        else if (puppetmaster != null)
+        {
+            puppetmaster.mappingWeight = 0;
         }
 
         Complete(requestingEffect);
