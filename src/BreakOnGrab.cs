@@ -148,11 +148,12 @@ public class BreakOnGrab : MonoBehaviour {
         for (int i = 0; i < pieces.Length; ++i) {
             // Moving the pieces to the transient root frees them from this object's hierarchy
             // before it is destroyed below.
+            Vector3 outward = piecesRoot.TransformDirection(pieces[i].localPosition);
             pieces[i].parent = transientScene;
 
             Rigidbody rb = pieces[i].GetComponent<Rigidbody>();
             if (rb != null) {
-                rb.AddForceAtPosition(pieces[i].localPosition * breakForce, transform.position);
+                rb.AddForceAtPosition(outward * breakForce, transform.position);
             }
         }
 
