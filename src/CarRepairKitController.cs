@@ -73,7 +73,7 @@ public class CarRepairKitController : MonoBehaviour
 			for (int i = 0; i < collectionZone.ItemsInCollection.Count; i++)
 			{
 				PickupableItem item = collectionZone.ItemsInCollection[i];
-				WorldItem worldItem = collectionZone.ItemsInCollection[i].GetComponent<WorldItem>();
+				WorldItem worldItem = item != null ? item.GetComponent<WorldItem>() : null;
 
 				// Skip missing items and the kit itself
 				if (item == null || item.transform == this.transform)
