@@ -98,6 +98,8 @@ public class ChemistrySetController : MonoBehaviour
     void ItemsAdded(ItemCollectionZone zone, PickupableItem item)
     {
         WorldItem itemData = item.GetComponent<WorldItem>();
+        if (itemData == null)
+            return;
         if (itemData != null && !items.Contains(itemData.Data))
         {
             items.Add(itemData.Data);
@@ -200,13 +202,13 @@ public class ChemistrySetController : MonoBehaviour
         items.Clear();
         totalFluidVolume = 0;
         fluidToDispense = defaultFluid;
+        nozzle.SetFluidToDispense(fluidToDispense);
         combinationRenderer.material.color = Color.white;
         combinationRenderer.material.SetColor("_EmissionColor", Color.white);
         fluidRenderer.material.color = Color.white;
         fluidRenderer.material.SetColor("_EmissionColor", Color.white);
         itemsRenderer.material.color = Color.white;
         itemsRenderer.material.SetColor("_EmissionColor", Color.white);
-        correctCombos.Clear();
         if (OnDrain != null)
             OnDrain();
     }

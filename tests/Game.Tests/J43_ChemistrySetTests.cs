@@ -119,16 +119,17 @@ namespace Game.Tests
             hand.Carry(crystal.transform.position, chemSet.transform.position);
             solids.ResetTrigger("Fill");
             chemSet.Clear();
+            Assert.Same(water, nozzle.FluidToDispense);
             Assert.True(solids.GetBool("Drain"));
             Assert.True(center.GetBool("Drain"));
             Assert.Equal(0f, chemSet.FluidVolume);
             Assert.Equal(Color.white, chemSet.transform.Find("Solids").GetComponent<Renderer>().material.color);
 
             hand.Carry(crystal.transform.position, new Vector3(1f, 1f, 0f));
-            Assert.Same(water, nozzle.FluidToDispense);
+            Assert.Same(potion, nozzle.FluidToDispense);
             hand.Carry(crystal.transform.position, chemSet.transform.position);
             Assert.True(solids.GetBool("Fill"));
-            Assert.Same(water, nozzle.FluidToDispense);
+            Assert.Same(potion, nozzle.FluidToDispense);
         }
 
         GrabbableSlider handle;
