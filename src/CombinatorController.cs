@@ -446,8 +446,11 @@ public class CombinatorController : MonoBehaviour
             {
                 // Reuses a CombinatedItemController already on the result instead of adding a
                 // second one.
-                CombinatedItemController combCon = resultObject.GetComponent<CombinatedItemController>() ??
-                    resultObject.AddComponent<CombinatedItemController>();
+                CombinatedItemController combCon = resultObject.GetComponent<CombinatedItemController>();
+                if (combCon == null)
+                {
+                    combCon = resultObject.AddComponent<CombinatedItemController>();
+                }
 
                 combCon.AddCombination(combinatorResult.outcome, combinatorResult.worldItemPrimary, combinatorResult.worldItemSecondary);
 
