@@ -127,14 +127,14 @@ public class CombinatorDataMatrix : ScriptableObject
                 }
 
                 if ((matchAnythingDataRank1Value < matchAnythingDataRank2Value && !getSecondOption) ||
-                    (getSecondOption && matchAnythingDataRank2Value < matchAnythingDataRank1Value))
+                    (getSecondOption && matchAnythingDataRank1Value != int.MaxValue && (matchAnythingDataRank2Value < matchAnythingDataRank1Value || matchAnythingDataRank2Value == int.MaxValue)))
                 {
                     // The rule's own item becomes primary and the other ingredient becomes
                     // secondary.
                     return new CombinatorResult(matchAnythingDataRank1.data.Outcome, matchAnythingDataRank1.data.WorldItemData1, GetWorldItemDataThatIsNotThis(matchAnythingDataRank1.data.WorldItemData1, worldItemData1, worldItemData2));
                 }
                 else if ((matchAnythingDataRank2Value < matchAnythingDataRank1Value && !getSecondOption) ||
-                    (getSecondOption && matchAnythingDataRank1Value < matchAnythingDataRank2Value))
+                    (getSecondOption && matchAnythingDataRank2Value != int.MaxValue && (matchAnythingDataRank1Value < matchAnythingDataRank2Value || matchAnythingDataRank1Value == int.MaxValue)))
                 {
                     return new CombinatorResult(matchAnythingDataRank2.data.Outcome, matchAnythingDataRank2.data.WorldItemData1, GetWorldItemDataThatIsNotThis(matchAnythingDataRank2.data.WorldItemData1, worldItemData1, worldItemData2));
                 }
