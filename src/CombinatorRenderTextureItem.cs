@@ -33,6 +33,15 @@ public class CombinatorRenderTextureItem : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        if(cachedRenderTexture != null)
+        {
+            Destroy(cachedRenderTexture);
+            cachedRenderTexture = null;
+        }
+    }
+
     IEnumerator SetupInternal(LanlaLin.WorldItemData itemData)
     {
         // Created once at 2048x2048 with no depth buffer, then reused by every later Setup on this
