@@ -114,9 +114,9 @@ public class CombinatorSurfaceTypeSwapHandler : CombinatorCombinationHandler {
 			for(int i = 0; i < fluidContainers.Length; i++){
 				if(typeMatch.transparent){
 					fluidContainers[i].ShowSidesAndBottom(true, true);
+				} else {
+					fluidContainers[i].ShowSidesAndBottom(false, false);
 				}
-
-				fluidContainers[i].ShowSidesAndBottom(false, false);
 			}
 
 			return newObject;
