@@ -45,11 +45,11 @@ public class DeathScene : MonoBehaviour {
     private void OnTeleport(TeleportZone currentZone, TeleportZone previousZone)
     {
 
-		// Leaving is tested first, so a teleport out of the death zone always turns the fog off,
-		// even if the target is also the death zone.
+		// Leaving is tested first, so a teleport out of the death zone turns the fog off,
+		// unless the target is also the death zone.
 		if (previousZone.UniqueObjectData == deathZoneData)
         {
-            SwitchAmbience(false);
+            SwitchAmbience(currentZone.UniqueObjectData == deathZoneData);
         }
         else if (currentZone.UniqueObjectData == deathZoneData)
         {
