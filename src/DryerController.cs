@@ -82,6 +82,8 @@ public class DryerController : MonoBehaviour
 
     private const float DOOR_TIME = 0.5f;
 
+    private bool isShaking;
+
     [SerializeField]
     private float worldItem_HeatedToDegrees = 100;
 
@@ -199,7 +201,7 @@ public class DryerController : MonoBehaviour
         WorldEventsManager.Instance.EventOccurredSingleItem(worldItem.Data, "ACTIVATED");
 
         //	If the door is open dont do the thing
-        if (doorHinge.NormalizedAxisValue == 0)
+        if (doorHinge.NormalizedAxisValue == 0 && !isShaking)
         {
             StartCoroutine(ShakeRoutine());
         }
@@ -246,6 +248,8 @@ public class DryerController : MonoBehaviour
 
     private IEnumerator ShakeRoutine()
     {
+        isShaking = true;
+
         // Disable Door Grabbable -- it can mess with the animation state
         doorHinge.Grabbable.enabled = false;
 
@@ -315,6 +319,8 @@ public class DryerController : MonoBehaviour
         lorvevelAudioSource.Stop();
 
         StopDrying();
+
+        isShaking = false;
     }
 
     private void StopDrying()
