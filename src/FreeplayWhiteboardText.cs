@@ -62,8 +62,8 @@ public class FreeplayWhiteboardText : MonoBehaviour
             this.foundCassetteData.Clear();
             return;
         }
-        // Names are separated by '|'. A name with no match adds null, and a repeated name adds its
-        // entry twice. Both still count toward the found total.
+        // Names are separated by '|'. A name with no match is skipped, and a repeated name adds its
+        // entry twice. Repeats still count toward the found total.
         string[] array = cassetteString.Split(new char[]
         {
             '|'
@@ -73,7 +73,10 @@ public class FreeplayWhiteboardText : MonoBehaviour
         {
             // Find runs immediately, so the lambda reads the current value of i.
             CassetteData item = this.allCassetteData.Find((CassetteData cd) => cd.cassetteName == array[i]);
-            this.foundCassetteData.Add(item);
+            if (item != null)
+            {
+                this.foundCassetteData.Add(item);
+            }
         }
         this.UpdateStatusText();
     }
