@@ -96,9 +96,11 @@ public class GrabbableHingeSoundController : MonoBehaviour
     {
         if (hinge.InitialLock == LimitedIndirectGrabbableController.LockingPosition.Lower)
         {
-            doorCount--;
-            // The closed ambience plays once no hinge is counted open, and also if the count has
-            // dropped below zero.
+            if (!isInitial)
+            {
+                doorCount--;
+            }
+            // The closed ambience plays once no hinge is counted open.
             if (doorClosedAmbience != null && doorCount <= 0)
             {
                 ambientLorvevelAudioSource.Clip = doorClosedAmbience;
@@ -149,7 +151,10 @@ public class GrabbableHingeSoundController : MonoBehaviour
     {
         if (hinge.InitialLock == LimitedIndirectGrabbableController.LockingPosition.Upper)
         {
-            doorCount--;
+            if (!isInitial)
+            {
+                doorCount--;
+            }
             if (doorClosedAmbience != null && doorCount <= 0)
             {
                 ambientLorvevelAudioSource.Clip = doorClosedAmbience;
