@@ -158,6 +158,10 @@ public class GravityDispensingExplosiveFluid : GravityDispensingItem
                 // only the last position is seen.
                 if (Time.time >= impendingMiniExplosions[i].impactTime)
                 {
+                    if (!pourMiniExplosionPFX.activeSelf)
+                    {
+                        pourMiniExplosionPFX.SetActive(true);
+                    }
                     pourMiniExplosionPFX.transform.position = impendingMiniExplosions[i].impactPos;
                     for (int j = 0; j < explosionPFXtoPlay.Length; j++)
                     {
