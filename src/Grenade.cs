@@ -58,7 +58,7 @@ public class Grenade : MonoBehaviour
         {
             canExplode = true;
         }
-        else
+        else if (!canExplode && mesh.enabled)
         {
             lorvevelAudioSource.Play(grenadeArmingClip);
             canExplode = true;
