@@ -39,6 +39,8 @@ public class GrowHandsWhenEaten : MonoBehaviour
             for (int i = 0; i < hands.Count; i++)
             {
                 var handController = hands[i].InteractionHandController;
+                if (handController == null)
+                    continue;
                 if (handController != null && handController.CurrGrabbedItem != null)
                 {
                    // Each hand drops its held item before the grow animation plays on animator
