@@ -212,6 +212,8 @@ public class HandPassingController : MonoBehaviour
             yield return new WaitForSeconds(delayBeforeReenablingAutoGrab);
         }
 
+        // Removed first, so overlapping waits leave a single handler.
+        autoGrabTrigger.OnRigidbodyEnterTrigger -= ItemEnteredAutoGrabTrigger;
         autoGrabTrigger.OnRigidbodyEnterTrigger += ItemEnteredAutoGrabTrigger;
     }
 
