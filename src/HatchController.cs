@@ -252,10 +252,10 @@ public class HatchController : MonoBehaviour
             // by C. The extras {C,D} number 2, within the limit of 2+2, so the item is accepted.
             if (neededList.Count <= 0)
             {
-                recievedList = recievedList.Except(currentRequestedItemList.requestedItemList[i].requiredItemDatas.ToList()).ToList();
+                List<WorldItemData> extraList = recievedList.Except(currentRequestedItemList.requestedItemList[i].requiredItemDatas.ToList()).ToList();
                 // The history may hold up to requiredItemDatas.Length + 2 items beyond the
                 // required ones, substitutes included.
-                if (recievedList.Count <= currentRequestedItemList.requestedItemList[i].requiredItemDatas.Length + 2)
+                if (extraList.Count <= currentRequestedItemList.requestedItemList[i].requiredItemDatas.Length + 2)
                 {
                     SetRequestedItemComplete(currentRequestedItemList.requestedItemList[i]);
                     WorldEventsManager.Instance.EventOccurredItemAppliedToItem(wItem, myWorldItem.Data, "ADDED_TO");
