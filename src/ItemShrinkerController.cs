@@ -150,6 +150,7 @@ public class ItemShrinkerController : MonoBehaviour
 			timeRemaining += Time.deltaTime;
 			yield return null;
 		}
+		go.transform.localScale = initialScale;
 
 
 		destination.Callback();
