@@ -156,12 +156,13 @@ namespace LanlaLin
 
                 if (target != null)
                 {
+                    Transform aimTarget = target;
                     if (target == head && microverseMachine != null && microverseTeleportZone != null && teleportationController.CurrentZone.UniqueObjectData == microverseTeleportZone)
                     {
-                        target = microverseMachineTransform;
+                        aimTarget = microverseMachineTransform;
                     }
 
-                    var targetPos = comp.InverseTransformPoint(target.position);
+                    var targetPos = comp.InverseTransformPoint(aimTarget.position);
 
                     euler = Quaternion.LookRotation(targetPos).eulerAngles;
 
