@@ -392,6 +392,9 @@ namespace LanlaLin.Audio
                 enabled = true;
             }
 
+            // A play still in progress is reported as interrupted and its watcher is stopped.
+            CancelCheckPlayingCoroutineAndCallDelegateIfPlaying();
+
             // A null clip replays whatever clip is already assigned.
             if (clip == null)
             {
