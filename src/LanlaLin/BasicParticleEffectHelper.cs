@@ -7,6 +7,16 @@ namespace LanlaLin
         [SerializeField]
         private ParticleSystem baseParticleSystem;
 
+        private Transform followTarget;
+
+        private void LateUpdate()
+        {
+            if (this.followTarget != null)
+            {
+                this.transform.position = this.followTarget.position;
+            }
+        }
+
         public override void Play()
         {
             InternalPlay(null);
@@ -43,6 +53,11 @@ namespace LanlaLin
 
         private void InternalPlay(Transform follow)
         {
+            this.followTarget = follow;
+            if (follow != null)
+            {
+                this.transform.position = follow.position;
+            }
             this.baseParticleSystem.Play();
             // Stamped when play starts and exposed through LastTimePlayed.
             this.lastTimePlayed = Time.time;
