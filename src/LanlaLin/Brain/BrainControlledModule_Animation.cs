@@ -334,7 +334,10 @@ namespace LanlaLin.Brain
             if (newParent != null)
             {
                 UniqueObject newParentObj = UniqueObjectManager.Instance.GetObjectByUniqueObjectData(newParent);
-                SetParentInternal(transform, newParentObj.transform, zeroOutTransformAfterParenting);
+                if (newParentObj != null)
+                {
+                    SetParentInternal(transform, newParentObj.transform, zeroOutTransformAfterParenting);
+                }
             }
             else
             {
