@@ -139,8 +139,8 @@ namespace LanlaLin.Brain
         }
 
         /// <summary>
-        /// Only fades a source that is already playing. Stop is scheduled when the curve ends, and
-        /// the effect completes at that same time even after an error.
+        /// Only fades a source that is already playing. Stop is scheduled when the applied fade ends, and
+        /// the effect completes at the curve's last key time even after an error.
         /// </summary>
         public void FadeOut(BrainEffectInstance requestingEffect, bool overrideCurveLength = false, float newFadeOutLength = 0)
         {
@@ -153,7 +153,7 @@ namespace LanlaLin.Brain
                         newFadeOutLength = 0;
                     }
                     sourceHelper.ApplyVolumeCurve(fadeOutCuve, newFadeOutLength);
-                    TimeManager.Invoke(sourceHelper.Stop, fadeOutCuve.keys[fadeOutCuve.keys.Length - 1].time);
+                    TimeManager.Invoke(sourceHelper.Stop, newFadeOutLength != 0 ? newFadeOutLength : fadeOutCuve.keys[fadeOutCuve.keys.Length - 1].time);
                 }
                 else
                 {
