@@ -16,6 +16,8 @@ namespace LanlaLin.Brain
         /// </summary>
         BrainEffectInstance currentRequestingEffect = null;
 
+        Coroutine currentTweenRoutine = null;
+
         public void TweenToPositionOfPoint(BrainEffectInstance requestingEffect, UniqueObjectData point, float duration)
         {
             // The request is registered before the lookup, so the not-found branch can still
@@ -25,7 +27,7 @@ namespace LanlaLin.Brain
             var localObject = UniqueObjectManager.Instance.GetObjectByUniqueObjectData(point);
             if (localObject != null)
             {
-                StartCoroutine(MoveRoutine(localObject.transform.position, duration));
+                currentTweenRoutine = StartCoroutine(MoveRoutine(localObject.transform.position, duration));
             }
             else
             {
@@ -47,7 +49,7 @@ namespace LanlaLin.Brain
                 // ends at (2,1,5).
                 finalPos += this.transform.position;
             }
-            StartCoroutine(MoveRoutine(finalPos, duration));
+            currentTweenRoutine = StartCoroutine(MoveRoutine(finalPos, duration));
         }
 
         /// <summary>
@@ -93,7 +95,7 @@ namespace LanlaLin.Brain
                 // The offset here is relative to the current localPosition, in the parent's space.
                 finalPos += this.transform.localPosition;
             }
-            StartCoroutine(MoveLocalRoutine(finalPos, duration));
+            currentTweenRoutine = StartCoroutine(MoveLocalRoutine(finalPos, duration));
         }
 
         IEnumerator MoveLocalRoutine(Vector3 pos, float duration)
@@ -128,7 +130,7 @@ namespace LanlaLin.Brain
             var localObject = UniqueObjectManager.Instance.GetObjectByUniqueObjectData(point);
             if (localObject != null)
             {
-                StartCoroutine(RotateRoutine(localObject.transform.rotation, duration));
+                currentTweenRoutine = StartCoroutine(RotateRoutine(localObject.transform.rotation, duration));
             }
             else
             {
@@ -148,7 +150,7 @@ namespace LanlaLin.Brain
                 // plus 20 gives 370, which Quaternion.Euler treats as 10.
                 finalPos += this.transform.eulerAngles;
             }
-            StartCoroutine(RotateRoutine(Quaternion.Euler(finalPos), duration));
+            currentTweenRoutine = StartCoroutine(RotateRoutine(Quaternion.Euler(finalPos), duration));
         }
         
         IEnumerator RotateRoutine(Quaternion rotation, float duration)
@@ -183,7 +185,7 @@ namespace LanlaLin.Brain
             var localObject = UniqueObjectManager.Instance.GetObjectByUniqueObjectData(point);
             if (localObject != null)
             {
-                StartCoroutine(MoveAndRotateRoutine(localObject.transform.position, localObject.transform.rotation, duration));
+                currentTweenRoutine = StartCoroutine(MoveAndRotateRoutine(localObject.transform.position, localObject.transform.rotation, duration));
             }
             else
             {
@@ -207,7 +209,7 @@ namespace LanlaLin.Brain
                 finalRot += this.transform.eulerAngles;
             }
 
-            StartCoroutine(MoveAndRotateRoutine(finalPos, Quaternion.Euler(finalRot), duration));
+            currentTweenRoutine = StartCoroutine(MoveAndRotateRoutine(finalPos, Quaternion.Euler(finalRot), duration));
         }
 
         IEnumerator MoveAndRotateRoutine(Vector3 pos, Quaternion rot, float duration)
@@ -258,6 +260,11 @@ namespace LanlaLin.Brain
 
         void CheckRequest(BrainEffectInstance requestingEffect)
         {
+            if (currentTweenRoutine != null)
+            {
+                StopCoroutine(currentTweenRoutine);
+                currentTweenRoutine = null;
+            }
             if(currentRequestingEffect != null)
             {
                 Complete(currentRequestingEffect);
