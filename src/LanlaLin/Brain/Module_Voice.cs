@@ -272,7 +272,7 @@ namespace LanlaLin.Brain
                 {
                     StartCoroutine(WaitThenPlayVONonBrain(clip, useRealTimeLipSync, possibleInterrupt.length));
                     // Example: a 1.5 s interrupt and a 4 s line give 1.5 + 0.2 + 4 = 5.7 s.
-                    return possibleInterrupt.length + BUFFER_TIME_AFTER_PLAYING_INTERRUPT + clip.length;
+                    return possibleInterrupt.length + BUFFER_TIME_AFTER_PLAYING_INTERRUPT + (clip != null ? clip.length : 0);
                 }
                 else if (clip != null)
                 {
