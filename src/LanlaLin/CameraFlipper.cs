@@ -33,7 +33,7 @@ namespace LanlaLin
 		{
 			if (enabled)
 			{
-				// The unflipped matrix is saved so OnPostRender can restore it. Without this the
+				// OnPostRender resets the projection to the unflipped one. Without this the
 				// flip would compound every frame.
 				unflippedProjMatrix = cam.projectionMatrix;
 				cam.projectionMatrix *= flipMatrix;
@@ -46,8 +46,9 @@ namespace LanlaLin
 			{
 				if (cam.stereoTargetEye == StereoTargetEyeMask.Both)
 				{
-					// The eyes' view matrices are swapped for either axis.
-					cam.SetStereoViewMatrices(cam.GetStereoViewMatrix(Camera.StereoscopicEye.Right), cam.GetStereoViewMatrix(Camera.StereoscopicEye.Left));
+					// The eyes' view matrices are swapped only for the horizontal mirror built in Awake.
+					if (flipMatrix.m00 < 0)
+						cam.SetStereoViewMatrices(cam.GetStereoViewMatrix(Camera.StereoscopicEye.Right), cam.GetStereoViewMatrix(Camera.StereoscopicEye.Left));
 					cam.SetStereoProjectionMatrices(cam.GetStereoProjectionMatrix(Camera.StereoscopicEye.Left) * flipMatrix, cam.GetStereoProjectionMatrix(Camera.StereoscopicEye.Right) * flipMatrix);
 				}
 				// Mirroring reverses triangle winding, so culling is inverted to keep front faces.
@@ -60,7 +61,7 @@ namespace LanlaLin
 		{
 			if (enabled)
 			{
-				cam.projectionMatrix = unflippedProjMatrix;
+				cam.ResetProjectionMatrix();
 				if (cam.stereoTargetEye == StereoTargetEyeMask.Both)
 				{
 					cam.ResetStereoViewMatrices();
