@@ -77,14 +77,14 @@ namespace LanlaLin
 			// Prefix the newline if this isn't the first time writing.
 			logBuffer += FormatConsoleLine(Time.realtimeSinceStartup.ToString("0000.00"), message, typeColor, lineCount > 0 ? true : false);
 			// Each message counts as one line even if it contains newlines. Trimming then cuts
-			// only up to its first newline.
+			// up to the newline that starts the next message.
 			lineCount++;
 
 			// Throw away any lines after the first max lines.
 			while (lineCount > maxLines)
 			{
 				// Drops the oldest line along with its newline.
-				logBuffer = logBuffer.Substring(logBuffer.IndexOf('\n') + 1);
+				logBuffer = logBuffer.Substring(logBuffer.IndexOf("\n<color=#cdcdcd>") + 1);
 				lineCount--;
 			}
 
@@ -95,7 +95,7 @@ namespace LanlaLin
 		string FormatConsoleLine(string label, string value, string valueColor, bool includeNewLine)
 		{
 			// The newline is prefixed rather than appended, so the buffer never ends in an empty
-			// line and the first '\n' always ends the oldest entry.
+			// line and the '\n' before each label always ends the previous entry.
 			string lineEnd = includeNewLine ? "\n" : string.Empty;
 			return lineEnd + "<color=#cdcdcd>" + label + ":</color> <color=" + valueColor + ">" + value + "</color>";
 		}
