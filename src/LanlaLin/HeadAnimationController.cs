@@ -123,6 +123,7 @@ namespace LanlaLin
 
 			this.SetStaticMode(false);
 
+			this.headAnimator.enabled = true;
 			this.headAnimator.Play(anim);
 
 			if (autoFinish)
