@@ -187,6 +187,8 @@ namespace LanlaLin
 				// touched.
 				for (int i = 0; i < meshFilters.Length; ++i)
 				{
+					if (meshFilters[i] == null || modelOutlineContainers[i] == null)
+						continue;
 					SkinnedMeshRenderer skinnedRenderer = meshFilters[i].gameObject.GetComponent<SkinnedMeshRenderer>();
 					if (skinnedRenderer != null)
 					{
