@@ -27,6 +27,7 @@ namespace LanlaLin
         [SerializeField]
         bool isDoorLocked = false;
         bool lastDoorLockState = false;
+        bool hasAppliedLockState = false;
 
         // Disabled grabbables that are in the lockedDoor structure which will enable when the door is unlocked
         [SerializeField]
@@ -68,7 +69,7 @@ namespace LanlaLin
 
             // A request for the state already applied stops here, so the door hand-off and the
             // contents toggle run only on a real change.
-            if (lastDoorLockState == isLocked)
+            if (hasAppliedLockState && lastDoorLockState == isLocked)
             {
                 return;
             }
@@ -142,6 +143,7 @@ namespace LanlaLin
             isDoorLocked = isLocked;
             // Both fields end up equal, which is what Update polls against.
             lastDoorLockState = isDoorLocked;
+            hasAppliedLockState = true;
         }
 
         void Update()
