@@ -198,7 +198,7 @@ namespace LanlaLin
             switch (button)
             {
                 case (ControllerButton.Trigger):
-                    return OVRInput.Button.PrimaryHandTrigger;
+                    return OVRInput.Button.PrimaryIndexTrigger;
                 case (ControllerButton.InteractCustom):
                     return OVRInput.Button.PrimaryIndexTrigger;
                 case (ControllerButton.GrabCustom):
