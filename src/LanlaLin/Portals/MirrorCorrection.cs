@@ -32,6 +32,13 @@ namespace LanlaLin.Portals
 			}
 		}
 
+		private void OnDestroy ()
+		{
+			if (GlobalStorage.no_instantiate_instance!=null) {
+				SetShouldCorrect( false );
+			}
+		}
+
 		private void Start ()
 		{
 			TeleportZone currZone = GlobalStorage.Instance.TeleportationController.CurrentZone;
@@ -122,6 +129,7 @@ namespace LanlaLin.Portals
 					if (shouldCorrect) {
 						// Runs before each slice camera culls, so the mirror is posed for that
 						// camera's view.
+						cameraEventsListener.OnPreCullEvent -= SliceCamera_OnPreCullEvent;
 						cameraEventsListener.OnPreCullEvent += SliceCamera_OnPreCullEvent;
 					} else {
 						cameraEventsListener.OnPreCullEvent -= SliceCamera_OnPreCullEvent;
@@ -134,6 +142,7 @@ namespace LanlaLin.Portals
 				if (camera != null) {
 					cameraEventsListener = camera.GetComponent<CameraEventsListener>();
 					if (shouldCorrect) {
+						cameraEventsListener.OnPreCullEvent -= SliceCamera_OnPreCullEvent;
 						cameraEventsListener.OnPreCullEvent += SliceCamera_OnPreCullEvent;
 					} else {
 						cameraEventsListener.OnPreCullEvent -= SliceCamera_OnPreCullEvent;
