@@ -94,8 +94,8 @@ namespace LanlaLin.Portals
                         }
 					}
                 }
-                else {
-                    // First entry from no entrance: ignore collisions against the walls of this
+                if (newEntrance != null && (entrance == null || newEntrance != entrance.Target)) {
+                    // Entry from no entrance or an unrelated one: ignore collisions against the walls of this
                     // end and of its target, so the object can pass through the wall opening from
                     // either side.
                     for (var i = 0; i < this.cachedColliders.Count; i++) {
