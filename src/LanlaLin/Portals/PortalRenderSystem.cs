@@ -68,7 +68,7 @@ namespace LanlaLin.Portals
 
             // The camera shifts half the stereo separation along its own X axis. With a separation
             // of 0.064 the left eye moves -0.032 and the right eye +0.032.
-            portalCam.transform.Translate((eyeIndex == LEFT_EYE_INDEX ? -1 : 1) * eyeCam.stereoSeparation / 2, 0, 0, Space.Self);
+            portalCam.transform.Translate((eyeIndex == LEFT_EYE_INDEX ? -1 : 1) * eyeCam.stereoSeparation / 2 * scaleDiff, 0, 0, Space.Self);
 
             // The eye camera's per-eye projection is used so the portal image lines up with what
             // that eye sees.
