@@ -193,10 +193,15 @@ namespace LanlaLin.Portals
         {
         }
 
-        private void Start()
+        private void OnEnable()
         {
             // The restore loop runs for as long as this component's coroutines live.
             StartCoroutine(ResetObjectsNearThresholdOtherSideAsync());
+        }
+
+        private void OnDisable()
+        {
+            StopAllCoroutines();
         }
 
         public void AddObjectNearThresholdThisSide(Transform t)
@@ -251,7 +256,7 @@ namespace LanlaLin.Portals
 
             // Other-side objects are moved after this portal has rendered. They stay moved for the
             // rest of the frame's drawing and are put back at end of frame.
-            if (crossRenderObjectsNearThreshold)
+            if (crossRenderObjectsNearThreshold && !objectsNearThresholdOtherSideMoved)
             {
                 MoveObjectsNearThresholdOtherSide();
                 objectsNearThresholdOtherSideMoved = true;
