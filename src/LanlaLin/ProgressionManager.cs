@@ -187,7 +187,7 @@ namespace LanlaLin
 		{
 			// Only the first instance loads the data and survives scene loads. Any later copy
 			// destroys its own GameObject.
-			if (_instance == null)
+			if (_instance == null || _instance == this)
 			{
 				_instance = this;
 				InitInternal();
