@@ -267,7 +267,7 @@ namespace LanlaLin.SceneManagement
 
         private void Awake()
         {
-            if (this.primarySceneName == null &&
+            if (string.IsNullOrEmpty(this.primarySceneName) &&
                 this.sceneNames != null &&
                 this.sceneNames.Length > 0)
             {
