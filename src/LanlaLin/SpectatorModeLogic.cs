@@ -26,7 +26,7 @@ namespace LanlaLin
         /// </summary>
         OVRInput.Button cycleTargetButtonOculus = OVRInput.Button.PrimaryThumbstick | OVRInput.Button.SecondaryThumbstick;
         InteractionHandController lastCycleTargetHand = null;
-        float lastCycleTargetTime = float.PositiveInfinity;
+        float lastCycleTargetTime = float.NegativeInfinity;
 
         Scene playerScene;
         SpectatorCameraAnchorProvider anchorProvider;
@@ -82,8 +82,8 @@ namespace LanlaLin
         }
 
         /// <summary>
-        /// Creates the camera at most once. It requires TeleportationController.CurrentZone to
-        /// exist for parenting. The field is assigned before FindAndSetTarget, so its own
+        /// Creates the camera at most once. It is parented under TeleportationController.CurrentZone
+        /// when that exists. The field is assigned before FindAndSetTarget, so its own
         /// EnsureSpectatorCameraExists call doesn't instantiate again.
         /// </summary>
         public void EnsureSpectatorCameraExists()
@@ -92,7 +92,9 @@ namespace LanlaLin
             {
                 GameObject spectatorCam = Instantiate(spectatorCamPrefab);
                 spectatorCamController = spectatorCam.GetComponent<SpectatorCameraController>();
-                spectatorCam.transform.SetParent(GlobalStorage.no_instantiate_instance.TeleportationController.CurrentZone.GetTransientSceneRoot());
+                var teleportationController = GlobalStorage.no_instantiate_instance.TeleportationController;
+                if (teleportationController != null && teleportationController.CurrentZone != null)
+                    spectatorCam.transform.SetParent(teleportationController.CurrentZone.GetTransientSceneRoot());
                 if (enabled)
                 {
                     FindAndSetTarget();
