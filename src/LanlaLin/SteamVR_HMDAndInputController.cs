@@ -183,6 +183,7 @@ namespace LanlaLin
                     if (currDeviceRole == ETrackedControllerRole.Invalid)
                     {
                         // device role not assigned yet, so we can't set the handedness
+                        isHandednessCheckComplete = false;
                         return;
                     }
                     else if (currDeviceRole == ETrackedControllerRole.LeftHand)
