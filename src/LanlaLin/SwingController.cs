@@ -62,6 +62,10 @@ namespace LanlaLin
                 grabbableItem.OnGrabbed -= Grabbed;
                 grabbableItem.OnReleased -= Released;
             }
+            // The coroutines are stopped and their flags cleared, so Update restarts them.
+            StopAllCoroutines();
+            isUpdatingVelocity = false;
+            isSoundPlaying = false;
         }
 
         private void Grabbed(GrabbableItem item)
