@@ -352,6 +352,7 @@ namespace LanlaLin.Teleportation
 		{
 			// Waits one frame before showing the marker and starting the tweens.
 			yield return null;
+			if(!isSelected){ yield break; }
 			
 			playerMimic.SetActive(true);
 			teleportMarker.gameObject.SetActive(true);
