@@ -518,13 +518,13 @@ namespace LanlaLin
 
             // Stored values, or defaults of 0.15 smoothing and 60 degrees field of view, are
             // restored into the first-person panel.
-            firstPersonPosSmoothSlider.value = PlayerPrefs.GetFloat("TrailerFirstPersonPosSmooth", 0.15f);
-            firstPersonRotSmoothSlider.value = PlayerPrefs.GetFloat("TrailerFirstPersonRotSmooth", 0.15f);
-            firstPersonFovSlider.value = PlayerPrefs.GetFloat("TrailerFirstPersonFov", 60f);
+            isInFirstPersonView = true;
+
+            SetFirstPersonPositionalSmoothing(PlayerPrefs.GetFloat("TrailerFirstPersonPosSmooth", 0.15f));
+            SetFirstPersonRotationalSmoothing(PlayerPrefs.GetFloat("TrailerFirstPersonRotSmooth", 0.15f));
+            SetFirstPersonFieldOfView(PlayerPrefs.GetFloat("TrailerFirstPersonFov", 60f));
             firstPersonCamPanel.SetActive(true);
             thirdPersonCamPanel.SetActive(false);
-
-            isInFirstPersonView = true;
         }
 
         public void SwitchToThirdPersonView()
@@ -533,15 +533,15 @@ namespace LanlaLin
 
             thirdPersonCamMeshPivot.gameObject.SetActive(true);
 
-            thirdPersonPosSmoothSlider.value = PlayerPrefs.GetFloat("TrailerThirdPersonPosSmooth", 0.15f);
-            thirdPersonRotSmoothSlider.value = PlayerPrefs.GetFloat("TrailerThirdPersonRotSmooth", 0.15f);
-            thirdPersonFovSlider.value = PlayerPrefs.GetFloat("TrailerThirdPersonFov", 60f);
+            isInFirstPersonView = false;
+
+            SetThirdPersonPositionalSmoothing(PlayerPrefs.GetFloat("TrailerThirdPersonPosSmooth", 0.15f));
+            SetThirdPersonRotationalSmoothing(PlayerPrefs.GetFloat("TrailerThirdPersonRotSmooth", 0.15f));
+            SetThirdPersonFieldOfView(PlayerPrefs.GetFloat("TrailerThirdPersonFov", 60f));
             // Speed defaults to 0.5, meaning a full stick moves 0.5 units per second.
-            thirdPersonSpeedSlider.value = PlayerPrefs.GetFloat("TrailerThirdPersonSpeed", 0.5f);
+            SetThirdPersonSpeed(PlayerPrefs.GetFloat("TrailerThirdPersonSpeed", 0.5f));
             thirdPersonCamPanel.SetActive(true);
             firstPersonCamPanel.SetActive(false);
-
-            isInFirstPersonView = false;
         }
 
         /// <summary>
