@@ -133,7 +133,7 @@ namespace LanlaLin
                 {
                     // The blend factor is at least 0.1 per second. For example, at 2 m/s and 60
                     // fps, t is about 0.033.
-                    var direction = Vector3.Slerp(this._wobbler.forward, this._wobbler.position + smoothVelocity,
+                    var direction = Vector3.Slerp(this._wobbler.forward, smoothVelocity.normalized,
                         Time.deltaTime * Mathf.Max(.1f, smoothSpeed * SPEED_ROTATION_RATIO));
                     SetWobblerDirection(direction);
                 }
