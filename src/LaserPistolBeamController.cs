@@ -39,7 +39,7 @@ public class LaserPistolBeamController : DamageInstigator
     private void Awake()
     {
         collidersToIgnore = new Collider[0];
-        // Starts inactive, which also raises OnSetInactive once.
+        // Starts inactive. OnEnable has not run yet, so no OnSetInactive is raised.
         SetState(false);
     }
 
@@ -123,8 +123,9 @@ public class LaserPistolBeamController : DamageInstigator
     private void SetState(bool state)
     {
         SetStateNoSetActive(state);
+        bool wasEnabled = isActiveAndEnabled;
         gameObject.SetActive(state);
-        if (!state && OnSetInactive != null) OnSetInactive(this);
+        if (!state && !wasEnabled && OnSetInactive != null) OnSetInactive(this);
     }
 
     private void SetStateNoSetActive(bool state)
