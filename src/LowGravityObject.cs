@@ -45,9 +45,9 @@ public class LowGravityObject : MonoBehaviour
     {
         if (theRigidbody != null && theRigidbody.isKinematic == false)
         {
-            // Acceleration mode already scales by the step, so the extra fixedDeltaTime shrinks
-            // the effect. Gravity (0,-10,0) at a 0.02 s step gives 0.2 m/s² downward.
-            theRigidbody.AddForce(gravity * Time.fixedDeltaTime, ForceMode.Acceleration);
+            // Acceleration mode already scales by the step, so the vector is passed as is.
+            // Gravity (0,-10,0) gives 10 m/s² downward.
+            theRigidbody.AddForce(gravity, ForceMode.Acceleration);
         }
     }
 

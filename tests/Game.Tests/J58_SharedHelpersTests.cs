@@ -75,7 +75,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ALowGravityBodyFallsSlowlyOnlyWhileFree()
+        public void ALowGravityBodyFallsByItsOwnGravityOnlyWhileFree()
         {
             GameObject feather = J18SceneData.Item("Feather", new Vector3(0f, 5f, 0f));
             feather.SetActive(false);
@@ -89,7 +89,7 @@ namespace Game.Tests
 
             body.isKinematic = false;
             EngineLoop.RunSeconds(1f);
-            Assert.InRange(body.velocity.y, -0.25f, -0.15f);
+            Assert.InRange(body.velocity.y, -10.25f, -9.75f);
         }
 
         static ItemCollectionZone Bin()
