@@ -197,10 +197,10 @@ public class MaterializeHelper {
 			}
 		}
 
-		// Apply the wireframe...
+		// Apply the solid materials...
 		for (int i = 0; i < renderers.Length; i++) {
-			renderers[i].material = wireframeMaterial;
-			renderers[i].material.SetColor(colorPropertyID, finalFrameColor);
+			renderers[i].material = materials[i];
+			renderers[i].material.SetColor(colorPropertyID, originalColors[i]);
 		}
 		// Fade IN the actual material
 		host.StartCoroutine(FadeMeshMultipleColorsBackwards(renderers, originalColors, initialSolidTintColor, solidFadeDuration, colorPropertyID));

@@ -154,7 +154,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(1);
 
             Assert.True(IsPlaying(cleanupClip));
-            Assert.True(IsWireframe(item) && item.GetComponent<Rigidbody>().isKinematic);
+            Assert.True(!IsWireframe(item) && item.GetComponent<Rigidbody>().isKinematic);
             Assert.Equal(new Vector3(0f, -50f, 0f), item.transform.position);
             EngineLoop.RunSeconds(1.9f);
 
