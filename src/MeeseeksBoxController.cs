@@ -425,8 +425,13 @@ public class MeeseeksBoxController : MonoBehaviour {
     // Hands let go and the held side snaps before the sides are destroyed, so no block is left at
     // an odd angle.
     if (grabbedSide != null) {
+      Transform heldSideTransform = grabbedSide.transform;
       grabbedSide.CurrInteractableHand.TryRelease(false, true);
-      SnapSide(grabbedSide.transform);
+      if (grabbedSide != null) {
+        SnapSide(heldSideTransform);
+        DetachBlocksFromSide(heldSideTransform);
+        grabbedSide = null;
+      }
     }
     if (root.IsCurrInHand) {
       root.CurrInteractableHand.TryRelease(false, true);
