@@ -13,19 +13,22 @@ public class MicroorganismScoreManager : MonoBehaviour
     private int latestScore = 0;
     private int totalMegadeaths = 0;
     private float megaDeathMultiplier = 0.0f;
+    private float megadeathRemainder = 0.0f;
 
     [SerializeField]
     private int baseMegadeathsPerSecond = 100;
 
     /// <summary>
     /// megaDeathMultiplier starts at zero, so the counter stays still until a finished round raises
-    /// it. The int cast truncates each frame's share: 100 per second at 1x and 60 fps adds 1, not
-    /// 1.67.
+    /// it. Each frame's share is accumulated, so fractional parts carry over between frames.
     /// </summary>
     private void Update()
     {
         // Increment totalMegadeaths based on time
-        totalMegadeaths += (int)(baseMegadeathsPerSecond * Time.deltaTime * megaDeathMultiplier);
+        megadeathRemainder += baseMegadeathsPerSecond * Time.deltaTime * megaDeathMultiplier;
+        int wholeMegadeaths = (int)megadeathRemainder;
+        totalMegadeaths += wholeMegadeaths;
+        megadeathRemainder -= wholeMegadeaths;
 
         for (int i = 0; i < scoreDisplays.Length; ++i)
         {

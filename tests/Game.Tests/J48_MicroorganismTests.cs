@@ -243,7 +243,7 @@ namespace Game.Tests
             Assert.Equal("3125", best.text);
             int start = int.Parse(megadeaths.text);
             EngineLoop.RunFrames(10);
-            Assert.Equal(start + 30, int.Parse(megadeaths.text));
+            Assert.Equal(start + 33, int.Parse(megadeaths.text));
         }
     }
 }
