@@ -24,6 +24,7 @@ public class MicroverseBatteryController : MonoBehaviour
 
     private float currentChargePercentage;
     private float targetCharge;
+    private Coroutine chargeCoroutine;
 
     public bool IsInfiniteBattery => isInfiniteBattery;
 
@@ -110,13 +111,19 @@ public class MicroverseBatteryController : MonoBehaviour
             return;
         }
 
+        if (chargeCoroutine != null)
+        {
+            StopCoroutine(chargeCoroutine);
+            chargeCoroutine = null;
+        }
+
         if (immediate)
         {
             SetChargePercentage(targetPercent);
         }
         else
         {
-            StartCoroutine(SetChargeAsync(targetPercent));
+            chargeCoroutine = StartCoroutine(SetChargeAsync(targetPercent));
         }        
     }
 
