@@ -455,6 +455,8 @@ using LanlaLin;
             for (int i = 0; i < moduleSlots.Length; i++)
             {
                 moduleSlots[i].DeactivateModule();
+                moduleSlots[i].OnModuleComplete -= ModuleComplete;
+                moduleSlots[i].OnModuleFail -= ModuleFail;
             }
 
             while (activeModules.Count > 0)
