@@ -33,6 +33,11 @@ public class MicroverseMachineModuleController : MonoBehaviour
     {
         isAwaitingAction = true;
 
+        if (countdown != null)
+        {
+            StopCoroutine(countdown);
+        }
+
         countdown = StartCoroutine(CountdownAsync(timer));
         ActivateModule();
     }
