@@ -44,6 +44,9 @@ public class MicroverseMachineModuleSlot : MonoBehaviour
     {
         if(currentModule != null)
         {
+            // Removed first: a module loaded earlier in this same activation is already subscribed.
+            currentModule.OnModuleComplete -= ModuleComplete;
+            currentModule.OnModuleFail -= ModuleFail;
             currentModule.OnModuleComplete += ModuleComplete;
             currentModule.OnModuleFail += ModuleFail;
         }
@@ -149,8 +152,11 @@ public class MicroverseMachineModuleSlot : MonoBehaviour
 
                 emptyModuleObject.SetActive(false);
                 currentModule = module;
-                currentModule.OnModuleComplete += ModuleComplete;
-                currentModule.OnModuleFail += ModuleFail;
+                if(isActiveAndEnabled)
+                {
+                    currentModule.OnModuleComplete += ModuleComplete;
+                    currentModule.OnModuleFail += ModuleFail;
+                }
                 currentModule.gameObject.SetActive(true);
             }
 
