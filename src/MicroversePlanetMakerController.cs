@@ -489,6 +489,10 @@ public class MicroversePlanetMakerController : MonoBehaviour
     {
         progress = Mathf.Clamp01(progress);
 
+        // The stages only build up, so a lower target restarts from a fresh planet.
+        if (progress < terraformingProgress)
+            ResetTerraformingProgress();
+
         // Interrupting a running scrub continues from the current terraformingProgress, not from
         // the old target.
         if (terraformingCoroutine != null)
@@ -511,11 +515,13 @@ public class MicroversePlanetMakerController : MonoBehaviour
             stageIndex = (int)(terraformingProgress * terraformingStages.Length);
 
         float startingProgress = terraformingProgress;
-        while (p < 1)
+        bool reachedTarget = false;
+        while (!reachedTarget)
         {
             // p advances by deltaTime * terraformingScrubRate, so at rate 1 a scrub takes about
             // one second whatever the distance.
-            terraformingProgress = Mathf.Lerp(startingProgress, targetProgress, CommonCurves.Deceleration.Evaluate(p));
+            reachedTarget = p >= 1;
+            terraformingProgress = reachedTarget ? targetProgress : Mathf.Lerp(startingProgress, targetProgress, CommonCurves.Deceleration.Evaluate(p));
 
             // Progress 1 gives index Length, meaning all stages are finished and none is active.
             int newStageIndex = (int)(terraformingProgress * terraformingStages.Length);
