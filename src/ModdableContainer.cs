@@ -127,7 +127,11 @@ public class ModdableContainer : MonoBehaviour
     private IEnumerator VomitItemRoutine(WorldItemData fluidData)
     {
         if (fluidData != printerFluidData)
+        {
             yield return null;
+            vomitObjRoutine = null;
+            yield break;
+        }
         
         // Invoke finds the method by name, so renaming PlayVomitItemSound silently stops this
         // call.
