@@ -129,7 +129,7 @@ public class MusicHeadphonesController : MonoBehaviour
             UnpauseHeadphoneMusic();
             // Waits only for the rest of the song. For example, a 180 s clip paused at 60 s waits
             // 120 s.
-            currSongWaitTime = currSongWaitTime - currSongPauseTime;
+            currSongWaitTime = leftMusicAudioSrc.GetClip().length - currSongPauseTime;
         }
         yield return new WaitForSeconds(currSongWaitTime);
 
@@ -191,7 +191,7 @@ public class MusicHeadphonesController : MonoBehaviour
 
         // Rerolls while the pick equals the clip already loaded, so a refilled list doesn't repeat
         // the last song.
-        while (leftRemainingClips[currSongCounter] == leftMusicAudioSrc.GetClip())
+        while (remainingClips > 1 && leftRemainingClips[currSongCounter] == leftMusicAudioSrc.GetClip())
         {
             currSongCounter = UnityEngine.Random.Range(0, remainingClips);
         }
