@@ -154,7 +154,7 @@ public class NodeManager : MonoBehaviour
         validIndexs.Clear();
 
         // get a random node out of the array that has not been occupied
-        for(int i = 0; i < _nodeGroups[(int)nGroup].nodes.Count - 1; i++) 
+        for(int i = 0; i < _nodeGroups[(int)nGroup].nodes.Count; i++) 
         {
             if(!_nodeGroups[(int)nGroup].nodes[i].isOccupied)
             {
