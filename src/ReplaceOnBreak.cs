@@ -75,6 +75,9 @@ public class ReplaceOnBreak : MonoBehaviour {
 	void OnDisable() {
 		item.OnAttach -= AttachableItem_OnAttach;
 		disableGrab.OnGrabbed -= OnChipGrabbed;
+		if (DeathController.Instance != null) {
+			DeathController.Instance.OnDeath -= OnDeath;
+		}
 
 	}
 
