@@ -137,11 +137,11 @@ public class RickAnimationEventController : MonoBehaviour {
 		//IGNORE SELECT COLLISIONS
 		if(puppetMaster!=null) {
 			// Each puppet muscle ignores every basket collider while the basket is carried. The
-			// drop in LateUpdate restores these collisions.
+			// drop in LateUpdate or the release here restores these collisions.
 			foreach(var muscle in puppetMaster.muscles) {
 				foreach(var mcol in muscle.colliders) {
 					foreach(var col in basketColliders) {
-						PhysicsSafe.IgnoreCollision(mcol, col);
+						PhysicsSafe.IgnoreCollision(mcol, col, !this.holdingLaundry && !didFirstBasketDrop);
 					}
 				}
 			}
