@@ -52,6 +52,11 @@ public class ShrinkMachineTrayController : MonoBehaviour
         // event. AttachedItems must hold at least one item after the refill. A second call with
         // the same data raises no change event.
         DishWasAttached(dishAttachPoint, dishAttachPoint.AttachedItems[0]);
+        // The tray starts closed, so the dish cannot be picked up until it opens.
+        if(currentAttachedDish != null)
+        {
+            currentAttachedDish.enabled = false;
+        }
     }
 
     private void EjectButtonPushed(PushableButton button)
