@@ -45,9 +45,10 @@ public class SpacePetEggWarmingZone : MonoBehaviour {
             egg = obj.GetComponent<SpacePetEggController>();
         }
 
-        if (egg != null) {
+        if (egg != null && obj.gameObject == egg.gameObject) {
             eggInRange = true;
             eggRB = egg.GetComponent<Rigidbody>();
+            if (WarmEggRoutine != null) StopCoroutine(WarmEggRoutine);
             WarmEggRoutine = StartCoroutine(WarmEgg());
         }
     }
