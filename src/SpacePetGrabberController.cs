@@ -146,7 +146,7 @@ public class SpacePetGrabberController : MonoBehaviour {
         if (targetRigidbody != null) {
             // From here on, target is the rigidbody's transform, so the grab point is stored
             // relative to the body that physics moves.
-            target = targetRigidbody.transform;
+            this.target = target = targetRigidbody.transform;
             oldTargetDrag = targetRigidbody.drag;
             oldTargetAngularDrag = targetRigidbody.angularDrag;
             // Higher drag while held damps swinging. The old values are restored in
@@ -198,7 +198,7 @@ public class SpacePetGrabberController : MonoBehaviour {
     }
 
     public void ReleaseTarget() {
-        if (this.target == null) {
+        if (ReferenceEquals(this.target, null)) {
             return;
         }
 
@@ -220,7 +220,7 @@ public class SpacePetGrabberController : MonoBehaviour {
     private Coroutine releaseCoroutine;
     private System.Collections.IEnumerator ReleaseTargetAsync() {
         // Read before target is cleared below.
-        Vector3 lastGrabWorldPos = target.TransformPoint(grabRelPos);
+        Vector3 lastGrabWorldPos = target != null ? target.TransformPoint(grabRelPos) : uvulaTip.position;
 
         // revert target rigidbody
         if (targetRigidbody != null) {
