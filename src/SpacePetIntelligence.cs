@@ -1240,7 +1240,7 @@ public class SpacePetIntelligence : SimpleStateMachine<SpacePetState>
         }
 
         // Food is eaten only from the player's hand or when it is the item the pet is after.
-        if (foodItem.IsGrabbedByPlayer || foodItem == targetItem)
+        if (foodItem.IsGrabbedByPlayer || foodItem == targetStimulus)
         {
             pet.LookAtHorizon();
             pet.Eat();
