@@ -62,14 +62,8 @@ public class SpeakNSpellController : MonoBehaviour
 			if(isDeviceDisabled)
 			{
 				audioHelper.Clip = emptyRoundClip;
+				audioHelper.Play();
 			}
-			else
-			{
-				// Uses the position before SpinRoutine picks the next one. Clips needs at least
-				// numberOfPositions entries.
-				audioHelper.Clip = clips[currentIndex];
-			}
-            audioHelper.Play();
 
             StartCoroutine(SpinRoutine());
             isSpinning = true;
@@ -79,6 +73,7 @@ public class SpeakNSpellController : MonoBehaviour
 	
 	IEnumerator SpinRoutine()
 	{
+		bool playPositionClip = !isDeviceDisabled;
 		int previousIndex = currentIndex;
 		// Rerolls once per frame until the index changes, which requires numberOfPositions of at
 		// least 2.
@@ -86,6 +81,12 @@ public class SpeakNSpellController : MonoBehaviour
 		{
 			currentIndex = Random.Range(0, numberOfPositions);
 			yield return null;
+		}
+		if(playPositionClip)
+		{
+			// Uses the newly picked position. Clips needs at least numberOfPositions entries.
+			audioHelper.Clip = clips[currentIndex];
+			audioHelper.Play();
 		}
 		// Overwrites the inspector value on every spin. With 4 spins and 6 positions, going from 1
 		// to 4 takes 4.5 s and from 4 to 1 takes 3.5 s.

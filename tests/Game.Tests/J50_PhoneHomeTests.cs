@@ -243,7 +243,8 @@ namespace Game.Tests
             Transform spinner = toy.transform.Find("Spinner");
 
             Pull(lever);
-            Assert.Same(letters[0], voice.Clip);
+            AudioClip said = voice.Clip;
+            Assert.NotSame(letters[0], said);
             Assert.True(voice.IsPlaying);
             Assert.Null(rig.Hands[1].InteractionHandController.CurrGrabbedItem);
             EngineLoop.RunSeconds(0.3f);
@@ -256,6 +257,7 @@ namespace Game.Tests
             int slot = Mathf.RoundToInt(spinner.localEulerAngles.z / 120f);
             Assert.NotEqual(0, slot);
             Assert.Equal(slot * 120f, spinner.localEulerAngles.z, 1);
+            Assert.Same(letters[slot], said);
 
             // The machine has disabled the toy: it still spins, to the empty round.
             toy.isDeviceDisabled = true;
