@@ -138,7 +138,8 @@ public class SpinnerSelector : MonoBehaviour
 		// Keeps turning until the x angle is within 3° of a face angle.
 		while(isSpinning)
 		{
-			float curAngle = spinner.localEulerAngles.x;
+			Vector3 fwd = spinner.localRotation * Vector3.forward;
+			float curAngle = Mathf.Repeat(Mathf.Atan2(-fwd.y, fwd.z) * Mathf.Rad2Deg, 360.0f);
 			for(int i = 0; i < faceAngles.Length; i++)
 			{
 				if(curAngle < faceAngles[i] + buffer && curAngle > faceAngles[i] - buffer)
