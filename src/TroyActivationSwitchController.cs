@@ -153,7 +153,7 @@ public class TroyActivationSwitchController : MonoBehaviour
         {
             washer.DoorHinge.TweenToNormalizedAxisValue(1f, closeDoorTime, 0f);
         }
-        while (dryer.DoorHinge.NormalizedAxisValue != 0f && dryer.LintTrapHinge.NormalizedAxisValue != 0f && washer.DoorHinge.NormalizedAxisValue != 1f)
+        while (dryer.DoorHinge.NormalizedAxisValue != 0f || dryer.LintTrapHinge.NormalizedAxisValue != 0f || washer.DoorHinge.NormalizedAxisValue != 1f)
         {
             yield return null;
         }
