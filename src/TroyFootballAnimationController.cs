@@ -35,6 +35,8 @@ public class TroyFootballAnimationController : MonoBehaviour
         ballRB.transform.localPosition = Vector3.zero;
         ballRB.transform.localRotation = Quaternion.identity;
         thrown = true;
+        caught = false;
+        failed = false;
         animToPlay.Play();
         timeStartedPlaying = Time.timeSinceLevelLoad;
 
