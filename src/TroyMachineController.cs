@@ -170,6 +170,7 @@ public class TroyMachineController : MonoBehaviour {
         get { return spinnerLever; }
     }
     private Coroutine spinnerSequence = null;
+    private Coroutine errorSequence = null;
     [SerializeField]
     private TMPro.TextMeshPro messageScreen;
     [SerializeField]
@@ -298,7 +299,9 @@ public class TroyMachineController : MonoBehaviour {
                 // Reached only when no spins remain, which is why the large-machine error branch
                 // falls back to defaultMessage.
                 AudioManager.Instance.Play(errorSound, prizeMachineSoundPosition);
-                StartCoroutine(ShowErrorMessage());
+                if (errorSequence == null) {
+                    errorSequence = StartCoroutine(ShowErrorMessage());
+                }
             }
         }
     }
@@ -424,7 +427,7 @@ public class TroyMachineController : MonoBehaviour {
             messageScreen.color = storedColor;
             messageScreen.UpdateVertexData();
         }
-
+        errorSequence = null;
     }
 
     /// <summary>
@@ -557,7 +560,7 @@ public class TroyMachineController : MonoBehaviour {
                 statusDisplays[displayIndex++].UpdateVertexData();
 
                 // achievements :D
-                if(wasAJailBird) {
+                if(wasAJailBird && displayIndex < statusDisplays.Length) {
                     statusDisplays[displayIndex].text = "ACHIEVEMENT: Jail Bird";
                     statusDisplays[displayIndex++].UpdateVertexData();
                 }
