@@ -71,7 +71,7 @@ public class YouseeksBallController : MonoBehaviour
     private void TriggerEvents_OnEnterTrigger(Collider obj)
     {
         YouseeksSurfaceSpawner s = obj.GetComponent<YouseeksSurfaceSpawner>();
-        if (s != null && s.enabled)
+        if (!hasBeenSpawned && s != null && s.enabled)
         {
             SpawnYouseeks();
         }
