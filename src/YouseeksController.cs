@@ -274,6 +274,7 @@ public class YouseeksController : MonoBehaviour
     /// </summary>
     public void Death()
     {
+        if (isDead) return;
         for (int i = 0; i < youseeksHandControllers.Count; ++i)
         {
             if (youseeksHandControllers[i] != null)
