@@ -226,7 +226,7 @@ public class YouseeksHeadController : MonoBehaviour
     private void PullHeadset()
     {
         // Tracking runs only while the mask-pull rig is active and the headset is held or
-        // returning. Otherwise any looping scream stops.
+        // returning. Otherwise any pull scream stops.
         if (maskPullAnimator.gameObject.activeSelf && (grabbableHeadset.IsCurrInHand || isSnappingBack))
         {
             if (headsetMesh.position != grabbableHeadset.transform.position)
@@ -246,7 +246,7 @@ public class YouseeksHeadController : MonoBehaviour
         }
         else
         {
-            if (isAudioLooping)
+            if (screamCurrentlyPlaying)
             {
                 StopAudio();
             }
@@ -424,6 +424,8 @@ public class YouseeksHeadController : MonoBehaviour
             currentTime += Time.deltaTime;
             yield return null;
         }
+        grabbableHeadset.transform.position = headsetOrigin.position;
+        grabbableHeadset.transform.rotation = headsetOrigin.rotation;
 
         //play spring sound
         Debug.Log("returned to original position");
