@@ -202,7 +202,7 @@ public class GlobalStorage : MonoBehaviour
     {
         // The first instance persists across scenes. Any later duplicate destroys its own
         // GameObject.
-        if (GlobalStorage._instance == null)
+        if (GlobalStorage._instance == null || GlobalStorage._instance == this)
         {
             GlobalStorage._instance = this;
             Object.DontDestroyOnLoad(base.gameObject);

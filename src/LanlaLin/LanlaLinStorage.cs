@@ -140,7 +140,7 @@ namespace LanlaLin
         // The first instance persists across scenes; a later duplicate removes itself.
         private void Awake()
         {
-            if (_instance == null)
+            if (_instance == null || _instance == this)
             {
                 _instance = this;
                 DontDestroyOnLoad(gameObject);

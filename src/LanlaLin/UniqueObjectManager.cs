@@ -33,7 +33,7 @@ namespace LanlaLin
 
         private void Awake()
         {
-            if (instance == null)
+            if (instance == null || instance == this)
             {
                 instance = this;
                 DontDestroyOnLoad(gameObject);
