@@ -148,7 +148,8 @@ namespace LanlaLin
                 // Providers may register after enable or teleport, so the lookup is retried here.
                 if (anchorProvider == null)
                 {
-                    Teleportation.TeleportZone currZone = GlobalStorage.no_instantiate_instance.TeleportationController.CurrentZone;
+                    var teleportationController = GlobalStorage.no_instantiate_instance.TeleportationController;
+                    Teleportation.TeleportZone currZone = teleportationController != null ? teleportationController.CurrentZone : null;
                     if (currZone != null)
                     {
                         anchorProviders.TryGetValue(currZone.gameObject.scene, out anchorProvider);
