@@ -52,7 +52,9 @@ namespace LanlaLin
         {
             if (!canAddNewItems) return;
 
-            StasisFieldItem stasisItem = item.GetComponent<StasisFieldItem>() ?? item.gameObject.AddComponent<StasisFieldItem>();
+            StasisFieldItem stasisItem = item.GetComponent<StasisFieldItem>();
+            if (stasisItem == null)
+                stasisItem = item.gameObject.AddComponent<StasisFieldItem>();
             if (stasisItem != null)
                 stasisItem.ActivateStasis(drag, angularDrag);
 
