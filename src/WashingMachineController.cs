@@ -201,6 +201,8 @@ public class WashingMachineController : MonoBehaviour
 			// if anything is already in the washer, make it all clean instantly
 			for (int i = 0; i < itemCollectionZone.ItemsInCollection.Count; i++)
             {
+				if (itemCollectionZone.ItemsInCollection[i] == null)
+					continue;
 				LaundryItem laundryItem = itemCollectionZone.ItemsInCollection[i].GetComponent<LaundryItem>();
 				if (laundryItem && laundryItem.state != LaundryState.Clean)
 				{
@@ -245,6 +247,8 @@ public class WashingMachineController : MonoBehaviour
 
             for (int i = 0; i < itemCollectionZone.ItemsInCollection.Count; i++)
             {
+                if (itemCollectionZone.ItemsInCollection[i] == null)
+                    continue;
                 WorldEventsManager.Instance.EventOccurredSingleItem(itemCollectionZone.ItemsInCollection[i].InteractableItem.WorldItemData, "WASHED");
                 // Each required item leaves the list once it is washed; when the last one goes,
                 // the shake uses the alternate duration.
@@ -271,6 +275,8 @@ public class WashingMachineController : MonoBehaviour
 
 		for (int i = 0; i < itemCollectionZone.ItemsInCollection.Count; i++)
 		{
+			if (itemCollectionZone.ItemsInCollection[i] == null)
+				continue;
             WorldEventsManager.Instance.EventOccurredSingleItemWithAmount(itemCollectionZone.ItemsInCollection[i].InteractableItem.WorldItemData, "HEATED_TO_DEGREES", worldItem_HeatedToDegrees);
 
 			LaundryItem laundryItem = itemCollectionZone.ItemsInCollection[i].GetComponent<LaundryItem>();
