@@ -167,7 +167,7 @@ namespace LanlaLin.Brain
                 }
 
                 returnTime = optionalVoiceModule.PlayVOWithInterrupt_NonBrainAndGetLength(clip, possibleInterruptClips, !animationStateFound);
-                float waitTimeDifference = returnTime - clip.length;
+                float waitTimeDifference = returnTime - (clip != null ? clip.length : 0);
                 if (returnTime == 0.0f)
                 {
                     waitTimeDifference = 0;
@@ -233,7 +233,7 @@ namespace LanlaLin.Brain
                         }
 
                         float checkAnimLength = animator.GetCurrentAnimatorClipInfo(i)[0].clip.length;
-                        float checkClipLength = clip.length;
+                        float checkClipLength = clip != null ? clip.length : 0;
                         float checkDifference = checkAnimLength - checkClipLength;
                         // The animation may be up to 0.1 s longer than the voice clip without a
                         // warning. For example, 2.05 s against 2.0 s passes, while 2.2 s against
