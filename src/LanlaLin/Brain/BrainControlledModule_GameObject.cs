@@ -35,7 +35,10 @@ namespace LanlaLin.Brain
             if(newParent != null)
             {
                 var uniqueObject = UniqueObjectManager.Instance.GetObjectByUniqueObjectData(newParent);
-                SetParentInternal(this.transform, uniqueObject.transform, zeroOutTransformAfterParenting);
+                if (uniqueObject != null)
+                {
+                    SetParentInternal(this.transform, uniqueObject.transform, zeroOutTransformAfterParenting);
+                }
             }
             else
             {
@@ -52,7 +55,10 @@ namespace LanlaLin.Brain
             {
                 var uniqueObject = UniqueObjectManager.Instance.GetObjectByUniqueObjectData(newParent);
 
-                SetParentInternal(uniqueSelf.transform, uniqueObject.transform, zeroOutTransformAfterParenting);
+                if (uniqueObject != null)
+                {
+                    SetParentInternal(uniqueSelf.transform, uniqueObject.transform, zeroOutTransformAfterParenting);
+                }
             }
             else
             {
