@@ -60,6 +60,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFoundNameNoLongerListedIsDroppedAndTheNextTapeIsSaved()
+        {
+            FirstScene.Create();
+            GlobalStorage.Instance.GameStateData.SetCassettesFound("A|Gone");
+            CassetteData tapeA = Tape("A"), tapeB = Tape("B");
+            FreeplayWhiteboardText board = Whiteboard(tapeA, tapeB);
+            int saves = 0;
+            GameStateController.OnGameSaved += () => saves++;
+
+            board.TapePlayed(tapeB);
+
+            Assert.Equal(1, saves);
+            Assert.Equal("A|B", PlayerPrefs.GetString(Prefix + "CassettesFound"));
+        }
+
+        [Fact]
         public void SerializerWritesSevenPrefixedKeysReadsThemBackAndClearsOnlyThose()
         {
             SaveStateData save = new SaveStateData();

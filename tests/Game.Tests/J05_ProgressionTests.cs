@@ -66,6 +66,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AManagerReachedBeforeItsAwakeStillLoadsTheStageList()
+        {
+            GameObject go = new GameObject("GameState");
+            go.SetActive(false);
+            go.AddComponent<GameStateIniter>();
+            go.AddComponent<ProgressionManager>();
+            go.SetActive(true);
+
+            Assert.NotNull(ProgressionManager.Instance.ProgressionList);
+            ProgressionManager.Instance.SetStage(Stage(2));
+            Assert.Equal(1, ProgressionManager.Instance.CurrentProgressionIndex);
+        }
+
+        [Fact]
         public void AStageBeforeTheSavedOneIsNotSavedButStillBecomesCurrent()
         {
             StartGame();

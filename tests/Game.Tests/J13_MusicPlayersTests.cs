@@ -237,5 +237,20 @@ namespace Game.Tests
             EngineLoop.RunSeconds(1.6f);
             Assert.True(left.IsPlaying && left.Clip != first);
         }
+
+        [Fact]
+        public void MusicHeadphonesWithOneSongPairReplayItWhenItEnds()
+        {
+            AudioSourceHelperLegacy left, right;
+            GameObject headphones = Wearable("Headphones", 0, out left, out right);
+            AudioClip songL = Clip("songA_L", 1f);
+            Set(headphones.AddComponent<MusicHeadphonesController>(), "pickupable", headphones.GetComponent<PickupableItem>(), "attachable", headphones.GetComponent<AttachableItem>(),
+                "leftMusicAudioSrc", left, "rightMusicAudioSrc", right, "spatializedMixer", mixer, "leftSongClips", new[] { songL }, "rightSongClips", new[] { Clip("songA_R", 1f) });
+            headphones.SetActive(true);
+
+            Grab(0);
+            EngineLoop.RunSeconds(1.5f);
+            Assert.True(left.IsPlaying && left.Clip == songL);
+        }
     }
 }

@@ -40,6 +40,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AfterTwoQuickDropsTheNextDropStillHoldsOffAutoGrabForItsDelay()
+        {
+            MasterHMDAndInputController rig = FirstScene.Create();
+            HandController right = rig.Hands[1];
+            int autograbs = 0;
+            right.GetComponent<HandPassingController>().ItemAutograbbed += p => autograbs++;
+            Vector3 at = right.transform.position, other = at + new Vector3(0f, 0.3f, 0f);
+            Item("CupA", at);
+            Item("CupB", other);
+            GrabbableItem passed = Item("CupD", rig.Hands[0].transform.position).GetComponent<GrabbableItem>();
+            void GrabAndDrop(Vector3 cup)
+            {
+                right.transform.position = cup;
+                EngineLoop.RunFrames(2);
+                SetGrabbing(right, true);
+                EngineLoop.RunFrames(3);
+                SetGrabbing(right, false);
+                EngineLoop.RunFrames(3);
+            }
+
+            // Two cups dropped within the delay, then a second later one more just before the other hand passes a cup.
+            GrabAndDrop(at);
+            GrabAndDrop(other);
+            EngineLoop.RunSeconds(1f);
+            Item("CupC", at);
+            GrabAndDrop(at);
+            right.transform.position = other;
+            PassLeftToRight(rig);
+
+            Assert.Equal(0, autograbs);
+            Assert.Equal(passed, rig.Hands[0].InteractionHandController.CurrGrabbedItem);
+        }
+
+        [Fact]
         public void WithoutATriggerOrForAnIgnoredItemNoHandPassingHappens()
         {
             MasterHMDAndInputController rig = FirstScene.Create();

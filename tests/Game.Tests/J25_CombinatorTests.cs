@@ -229,6 +229,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithOneItemRuledTheSecondOptionIsThatItemsRule()
+        {
+            CombinatorOutcomeData small = JobScene.Asset<CombinatorOutcomeData>("Small");
+            CombinatorDataMatrix m = Matrix(new CombinatorMatchPairData[0], Single(lamp, small));
+
+            CombinatorResult second = m.GetCombinatorResult(sock, lamp, true);
+            Assert.Same(small, second.outcome);
+            Assert.Same(lamp, second.worldItemPrimary);
+            Assert.Same(sock, second.worldItemSecondary);
+            Assert.Same(small, m.GetCombinatorResult(lamp, sock, true).outcome);
+            Assert.Null(m.GetCombinatorResult(sock, crystal, true).outcome);
+        }
+
+        [Fact]
         public void WhenTheBestRuleBuildsNothingTheSecondOptionIsTried()
         {
             Build();

@@ -184,6 +184,24 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void RetargetingThePortalElsewhereDeactivatesTheFullyActivatedLocation()
+        {
+            Build();
+            PullLever();
+            EngineLoop.RunSeconds(3f);
+            Assert.True(livingRoom.IsActivated);
+            bathroom.BeginDelayedActivation();
+            EngineLoop.RunFrames(5);
+
+            portal.SetTarget(bathroomPortal);
+            EngineLoop.RunSeconds(2f);
+
+            Assert.Equal("Bathroom", label.text);
+            Assert.False(livingRoom.IsActivated);
+            Assert.True(bathroom.IsActivated);
+        }
+
+        [Fact]
         public void ChangingTheLocationWhenNotAllowedPlaysTheErrorSoundAndBadLocationsAreRefused()
         {
             List<string> errors = JobScene.Logs(LogType.Error);

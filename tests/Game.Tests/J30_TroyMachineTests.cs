@@ -269,6 +269,12 @@ namespace Game.Tests
             machine.UpdateGameScreenData();
             Assert.Equal(new[] { "Student Type: Loser", "Was Cool: No", "1st Job: Janitor", "# of Kids: 0", "ACHIEVEMENT: Jail Bird" }, rows.Select(r => r.text));
 
+            // Jailed with a second job fills all five rows before the achievement.
+            SetVariable("DroppedChild", false);
+            SetVariable("Jailed", true);
+            machine.UpdateGameScreenData();
+            Assert.Equal(new[] { "Student Type: Loser", "Was Cool: No", "1st Job: Janitor", "2nd Job: Mayor", "# of Kids: 0" }, rows.Select(r => r.text));
+
             for (int i = 0; i < 12; i++)
             {
                 machine.SetSpinnerReadyToDispense();

@@ -104,6 +104,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ATimedGrenadeCaughtAndThrownAgainGoesOffOnce()
+        {
+            Start();
+            Vector3 handAt = new Vector3(0.25f, 1.2f, 5f);
+            Grenade grenade = MakeGrenade(true, handAt);
+            Hand(1, handAt, true);
+            Hand(1, handAt, false);
+            EngineLoop.RunSeconds(0.5f);
+            Hand(1, handAt, true);
+            Hand(1, handAt, false);
+
+            EngineLoop.RunSeconds(2.5f);
+            Assert.Single(System.Array.FindAll(Object.FindObjectsOfType<ParticleSystem>(), p => p.name == "Explosion(Clone)"));
+            EngineLoop.RunSeconds(3.5f);
+            Assert.True(grenade == null);
+            Assert.Null(GameObject.Find("Explosion(Clone)"));
+        }
+
+        [Fact]
         public void WeaponHitsPlayTheHitAndBlastLimbsOff()
         {
             GameObject prop = Inactive("Prop");

@@ -295,6 +295,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnItemWithTooManyExtrasForOneCardStillFillsALaterCardSharingItsItems()
+        {
+            BuildHatch();
+            cassetteLayout.requestedItemList[1].requiredItemDatas = new[] { plumbus, fleeb, juice };
+            TurnLid(0f, 90f);
+
+            PickupableItem mixed = Item("Punch", null, chute.transform.position, juice, plumbus, fleeb);
+            CombinatedItemController history = mixed.GetComponent<CombinatedItemController>();
+            history.AddCombination(null, cassette, rewardData);
+            history.AddCombination(null, hatchData, Data("Grumbo"));
+            EngineLoop.RunFrames(3);
+            Assert.False(mixed);
+            Assert.Contains("Juice ADDED_TO Hatch", events);
+            Assert.Contains("Hatch USED", events);
+            EngineLoop.RunSeconds(2.5f);
+            Assert.False(cards[0].transform.Find("Tick").gameObject.activeSelf);
+            Assert.True(cards[1].transform.Find("Tick").gameObject.activeSelf);
+        }
+
+        [Fact]
         public void BrainEffectsSetOrClearTheLayoutThrowItemsAndUnlockTheHatch()
         {
             BuildHatch();

@@ -344,6 +344,33 @@ namespace Game.Tests
             Assert.Equal(new string[0], errors);
         }
 
+        [Fact]
+        public void FoodShakenAndThrownForThePetIsChasedAndEaten()
+        {
+            Adopt();
+            GameObject cheese = Food("Cheese", SpacePetAttitude.Eat, new Vector3(2.5f, 1.2f, 2.5f));
+            cheese.GetComponent<Rigidbody>().drag = 3f;
+            hand.Grab(cheese.transform.position);
+            for (int i = 0; i < 60 && brain.CurrentStateID != SpacePetState.WaitingForItem; i++)
+            {
+                hand.Transform.position = pet.transform.position + Vector3.right * 0.35f + (i % 2 == 0 ? Vector3.up : Vector3.down) * 0.1f;
+                EngineLoop.RunFrames(4);
+            }
+            Assert.Equal(SpacePetState.WaitingForItem, brain.CurrentStateID);
+            for (int i = 0; i < 6; i++)
+            {
+                hand.Transform.position += Vector3.right * 0.1f;
+                EngineLoop.RunFrames(1);
+            }
+            hand.Release();
+            for (int i = 0; i < 900 && cheese; i++)
+            {
+                EngineLoop.RunFrames(1);
+            }
+            Assert.Contains("Cheese FED_TO SpacePet", events);
+            Assert.False(cheese);
+        }
+
         Transform Place(string name, Vector3 at, UniqueObjectData data)
         {
             GameObject go = new GameObject(name);

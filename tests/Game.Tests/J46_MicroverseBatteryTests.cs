@@ -267,6 +267,29 @@ namespace Game.Tests
             Assert.False(cordMount.activeSelf);
         }
 
+        [Fact]
+        public void AModuleLoadedAsTheMachineIsSwitchedBackOnReportsOneCompletionOnce()
+        {
+            WorldItemData otherData = JobScene.Asset<WorldItemData>("OtherBattery");
+            Build(1, Ruleset(batteryData, 1), Ruleset(otherData, 1));
+            MicroverseBatteryController first = Battery(batteryData, 0f);
+            Dock(first);
+            // Another kind is docked while the doors are still closing, then the machine is switched off and on.
+            first.GetComponent<AttachableItem>().Detach();
+            EngineLoop.RunFrames(2);
+            Battery(otherData, 0f).GetComponent<AttachableItem>().AttachTo(dock);
+            GameObject machine = dock.transform.parent.gameObject;
+            machine.SetActive(false);
+            machine.SetActive(true);
+            int completions = 0;
+            slots[0].OnModuleComplete += s => completions++;
+
+            PullCord();
+            PressNextLitButton();
+            EngineLoop.RunFrames(2);
+            Assert.Equal(1, completions);
+        }
+
         [Theory]
         [InlineData(0f, "MICROVERSE_FAILED_A")]
         [InlineData(0.3f, "MICROVERSE_FAILED_B")]

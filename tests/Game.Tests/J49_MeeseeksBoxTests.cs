@@ -219,5 +219,30 @@ namespace Game.Tests
                 Assert.False(b.GetComponent<Rigidbody>().isKinematic);
             });
         }
+
+        [Fact]
+        public void HitHardWhileASideIsHeldTheBoxStillSmashesAndKeepsAllItsBlocks()
+        {
+            Build(3f, null, "Up", false);
+            List<string> exceptions = JobScene.Logs(LogType.Exception);
+            Grabbing(0, true);
+            rig.Hands[1].transform.position = box.transform.position + Vector3.up * 0.08f;
+            EngineLoop.RunFrames(2);
+            Grabbing(1, true);
+            Rigidbody ball = new GameObject("Ball").AddComponent<Rigidbody>();
+            ball.gameObject.AddComponent<SphereCollider>().radius = 0.05f;
+            ball.useGravity = false;
+            ball.transform.position = box.transform.position + new Vector3(0f, 0f, 0.5f);
+            ball.velocity = new Vector3(0f, 0f, -5f);
+            EngineLoop.RunSeconds(0.5f);
+
+            Assert.Empty(exceptions);
+            Assert.True(core.enabled);
+            Assert.Null(box.transform.Find("Sides"));
+            Assert.Null(rig.Hands[1].InteractionHandController.CurrGrabbedItem);
+            Assert.Equal(8, box.transform.Find("Anchors").childCount);
+            Assert.Equal(8, Blocks.Length);
+            Assert.All(Blocks, b => Assert.Null(b.GetComponent<AttachableItem>().CurrentlyAttachedTo));
+        }
     }
 }
