@@ -3,11 +3,8 @@ using LanlaLin;
 using LanlaLin.Audio;
 using UnityEngine;
 
-// Token: 0x020002E3 RID: 739
 public class FrebsMenuController : MonoBehaviour
 {
-    // Token: 0x17000851 RID: 2129
-    // (get) Token: 0x0600177B RID: 6011 RVA: 0x000A1B6F File Offset: 0x0009FF6F
     private Vector3 castDirection
     {
         get
@@ -18,7 +15,6 @@ public class FrebsMenuController : MonoBehaviour
         }
     }
 
-    // Token: 0x0600177C RID: 6012 RVA: 0x000A1B88 File Offset: 0x0009FF88
     private void OnEnable()
     {
         // Built from fFFClips every time the component is enabled.
@@ -30,7 +26,6 @@ public class FrebsMenuController : MonoBehaviour
         this.activeController = this.controller0;
     }
 
-    // Token: 0x0600177D RID: 6013 RVA: 0x000A1BF4 File Offset: 0x0009FFF4
     private IEnumerator Start()
     {
         // The window stays active for 0.1 s after Start before it is hidden.
@@ -39,12 +34,10 @@ public class FrebsMenuController : MonoBehaviour
         yield break;
     }
 
-    // Token: 0x0600177E RID: 6014 RVA: 0x000052B0 File Offset: 0x000034B0
     private void Awake()
     {
     }
 
-    // Token: 0x0600177F RID: 6015 RVA: 0x000A1C10 File Offset: 0x000A0010
     private void Update()
     {
         // While paused, the highlight is hidden and no menu input is read. A press or release that
@@ -136,7 +129,6 @@ public class FrebsMenuController : MonoBehaviour
         }
     }
 
-    // Token: 0x06001780 RID: 6016 RVA: 0x000A1F00 File Offset: 0x000A0300
     private void UpdateSpawnLocationCheck()
     {
         // The menu is placed spawnDistance (0.3 m by default) along the controller's forward axis.
@@ -149,7 +141,6 @@ public class FrebsMenuController : MonoBehaviour
         this.isValidSpawnLocation = !Physics.CapsuleCast(this.castPoint1.position, this.castPoint2.position, this.castRadius, this.castDirection, Vector3.Distance(this.castPoint1.position, this.castPoint2.position), this.castLayer, QueryTriggerInteraction.Ignore);
     }
 
-    // Token: 0x06001781 RID: 6017 RVA: 0x000A1FB0 File Offset: 0x000A03B0
     private IEnumerator DemonHandExtendRoutine()
     {
         this.windowObj.SetActive(true);
@@ -183,7 +174,6 @@ public class FrebsMenuController : MonoBehaviour
         yield break;
     }
 
-    // Token: 0x06001783 RID: 6019 RVA: 0x00005474 File Offset: 0x00003674
     private IEnumerator DelayedFFFLine()
     {
         yield return new WaitForSeconds(2f);
@@ -191,7 +181,6 @@ public class FrebsMenuController : MonoBehaviour
         yield break;
     }
 
-    // Token: 0x06001784 RID: 6020 RVA: 0x000A1FC0 File Offset: 0x000A03C0
     private void Reset()
     {
         // Unity calls Reset in the editor. It fills only the references that are still empty.
@@ -205,7 +194,6 @@ public class FrebsMenuController : MonoBehaviour
         }
     }
 
-    // Token: 0x06001785 RID: 6021 RVA: 0x000A2008 File Offset: 0x000A0408
     private void OnDrawGizmos()
     {
         // The gizmo outlines the cast: a sphere at each end, plus rays from castPoint1 offset by
@@ -220,125 +208,93 @@ public class FrebsMenuController : MonoBehaviour
         Gizmos.DrawRay(this.castPoint1.position + Vector3.down * this.castRadius, this.castDirection);
     }
 
-    // Token: 0x04001609 RID: 5641
     private const string ANIMSTATE_HAND_EXTEND = "DemonHand_Extend";
 
-    // Token: 0x0400160A RID: 5642
     private const string ANIMSTATE_HAND_RETRACT = "DemonHand_Retract";
 
-    // Token: 0x0400160B RID: 5643
     [Header("Highlight")]
     [SerializeField]
     private MeshRenderer highlightMesh;
 
-    // Token: 0x0400160C RID: 5644
     [SerializeField]
     private Material greenHighlight;
 
-    // Token: 0x0400160D RID: 5645
     [SerializeField]
     private Material redHighlight;
 
-    // Token: 0x0400160E RID: 5646
     private bool isValidSpawnLocation;
 
-    // Token: 0x0400160F RID: 5647
     private bool lastFrameIsValidSpawnLocation;
 
-    // Token: 0x04001610 RID: 5648
     [Header("Config")]
     [SerializeField]
     private float spawnDistance = 0.3f;
 
-    // Token: 0x04001611 RID: 5649
     [Header("FF Freb's Window")]
     [SerializeField]
     private GameObject windowObj;
 
-    // Token: 0x04001612 RID: 5650
     [SerializeField]
     private AttachablePoint burritoAttachPoint;
 
-    // Token: 0x04001613 RID: 5651
     [SerializeField]
     private Animator frebsWindowAnimator;
 
-    // Token: 0x04001614 RID: 5652
     [SerializeField]
     private AnimationClip frebsWindowAnimationExtend;
 
-    // Token: 0x04001615 RID: 5653
     [SerializeField]
     private AnimationClip frebsWindowAnimationRetract;
 
-    // Token: 0x04001616 RID: 5654
     [SerializeField]
     [Header("Portal")]
     private ParticleSystem[] portalParticleSystems;
 
-    // Token: 0x04001617 RID: 5655
     [Header("Capsule Cast Settings")]
     [SerializeField]
     private Transform castPoint1;
 
-    // Token: 0x04001618 RID: 5656
     [SerializeField]
     private Transform castPoint2;
 
-    // Token: 0x04001619 RID: 5657
     [SerializeField]
     private LayerMask castLayer;
 
-    // Token: 0x0400161A RID: 5658
     [SerializeField]
     private float castRadius = 0.4f;
 
-    // Token: 0x0400161B RID: 5659
     private KeyCode testKey = KeyCode.B;
 
-    // Token: 0x0400161C RID: 5660
     private TrackedController controller0;
 
-    // Token: 0x0400161D RID: 5661
     private TrackedController controller1;
 
-    // Token: 0x0400161E RID: 5662
     private TrackedController activeController;
 
-    // Token: 0x0400161F RID: 5663
     [SerializeField]
     [Header("Audio")]
     private AudioClip openClip;
 
-    // Token: 0x04001620 RID: 5664
     [SerializeField]
     private AudioClip closeClip;
 
-    // Token: 0x04001621 RID: 5665
     [SerializeField]
     private AudioSourceHelper stingerAudioSourceHelper;
 
-    // Token: 0x04001622 RID: 5666
     [SerializeField]
     private AudioClip musicStinger;
 
-    // Token: 0x04001623 RID: 5667
     [SerializeField]
     private AudioSourceHelper fFFAudioSourceHelper;
 
-    // Token: 0x04001624 RID: 5668
     [SerializeField]
     private AudioClip[] fFFClips;
 
-    // Token: 0x04001625 RID: 5669
     private Coroutine demonHandRoutine;
 
-    // Token: 0x04001626 RID: 5670
     private Coroutine delayedFFFRoutine;
 
-    // Token: 0x04001627 RID: 5671
     private bool menuActive;
 
-    // Token: 0x04001628 RID: 5672
     private ElementSequence<AudioClip> fFFSequence;
 }

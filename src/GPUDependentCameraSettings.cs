@@ -2,10 +2,8 @@ using LanlaLin;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
 
-// Token: 0x02000362 RID: 866
 public class GPUDependentCameraSettings : GPUPerfChecker
 {
-    // Token: 0x06001AE7 RID: 6887 RVA: 0x000AB36C File Offset: 0x000A976C
     protected override void SetupBasedOnPerf(bool isLowPerf)
     {
         // On low performance, bloom is turned off and the render target scale becomes
@@ -21,15 +19,12 @@ public class GPUDependentCameraSettings : GPUPerfChecker
         }
     }
 
-    // Token: 0x040018FF RID: 6399
     [SerializeField]
     private BloomOptimized bloom;
 
-    // Token: 0x04001900 RID: 6400
     [SerializeField]
     private ValveCamera valveCamera;
 
-    // Token: 0x04001901 RID: 6401
     [SerializeField]
     private float renderScaleForLowPerf = 0.857f;
 }

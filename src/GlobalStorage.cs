@@ -5,7 +5,6 @@ using LanlaLin.Teleportation;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-// Token: 0x020003FC RID: 1020
 public class GlobalStorage : MonoBehaviour
 {
     public GameStateData GameStateData { get; private set; }
@@ -65,8 +64,6 @@ public class GlobalStorage : MonoBehaviour
         }
     }
 
-    // Token: 0x170008F6 RID: 2294
-    // (get) Token: 0x06001F5F RID: 8031 RVA: 0x000B76EB File Offset: 0x000B5AEB
     public bool HasPrimarySceneBeenLoaded
     {
         get
@@ -80,8 +77,6 @@ public class GlobalStorage : MonoBehaviour
         this.hasPrimarySceneBeenLoaded = state;
     }
 
-    // Token: 0x170008F7 RID: 2295
-    // (get) Token: 0x06001F61 RID: 8033 RVA: 0x000B76FC File Offset: 0x000B5AFC
     public MultiSceneController MultiSceneController
     {
         get
@@ -90,8 +85,6 @@ public class GlobalStorage : MonoBehaviour
         }
     }
 
-    // Token: 0x170008F8 RID: 2296
-    // (get) Token: 0x06001F62 RID: 8034 RVA: 0x000B7704 File Offset: 0x000B5B04
     public string CurrentLoadSceneName
     {
         get
@@ -100,8 +93,6 @@ public class GlobalStorage : MonoBehaviour
         }
     }
 
-    // Token: 0x170008F9 RID: 2297
-    // (get) Token: 0x06001F63 RID: 8035 RVA: 0x000B770C File Offset: 0x000B5B0C
     public Transform TransientRoot
     {
         get
@@ -110,8 +101,6 @@ public class GlobalStorage : MonoBehaviour
         }
     }
 
-    // Token: 0x170008FA RID: 2298
-    // (get) Token: 0x06001F64 RID: 8036 RVA: 0x000B7714 File Offset: 0x000B5B14
     public static GlobalStorage no_instantiate_instance
     {
         // Returns the current instance or null, without searching the scene or creating anything.
@@ -121,8 +110,6 @@ public class GlobalStorage : MonoBehaviour
         }
     }
 
-    // Token: 0x170008FB RID: 2299
-    // (get) Token: 0x06001F65 RID: 8037 RVA: 0x000B7720 File Offset: 0x000B5B20
     public static GlobalStorage Instance
     {
         get
@@ -149,12 +136,10 @@ public class GlobalStorage : MonoBehaviour
         }
     }
 
-    // Token: 0x06001F66 RID: 8038 RVA: 0x000B77B3 File Offset: 0x000B5BB3
     public void Init()
     {
     }
 
-    // Token: 0x06001F67 RID: 8039 RVA: 0x000B77B8 File Offset: 0x000B5BB8
     public void FadeAndLoadScene(string sceneName, float fadeDuration = 1f)
     {
         // Only one load runs at a time. A second request during a load is logged and dropped.
@@ -174,7 +159,6 @@ public class GlobalStorage : MonoBehaviour
         }));
     }
 
-    // Token: 0x06001F68 RID: 8040 RVA: 0x000B7820 File Offset: 0x000B5C20
     private IEnumerator FadeAndLoadSceneRoutine(string sceneName, float fadeDuration = 1f)
     {
         // For the transition, the player is made invincible and teleporting is disabled and
@@ -197,7 +181,6 @@ public class GlobalStorage : MonoBehaviour
         yield break;
     }
 
-    // Token: 0x06001F69 RID: 8041 RVA: 0x00005ECF File Offset: 0x000040CF
     private void Awake()
     {
         // The first instance persists across scenes. Any later duplicate destroys its own
@@ -216,7 +199,6 @@ public class GlobalStorage : MonoBehaviour
         this.currentLoadSceneName = SceneManager.GetActiveScene().name;
     }
 
-    // Token: 0x06001F6A RID: 8042 RVA: 0x000B783C File Offset: 0x000B5C3C
     private static MultiSceneController LoadMultiSceneController()
     {
         // Loaded from Resources. If the load fails, the error is logged and null is returned.
@@ -235,22 +217,16 @@ public class GlobalStorage : MonoBehaviour
         return multiSceneController2;
     }
 
-    // Token: 0x04001B3A RID: 6970
     public static readonly bool SupportSaving = true;
 
-    // Token: 0x04001B43 RID: 6979
     private bool hasPrimarySceneBeenLoaded;
 
-    // Token: 0x04001B45 RID: 6981
     private MultiSceneController multiSceneController;
 
-    // Token: 0x04001B47 RID: 6983
     private Coroutine currentLoadSceneCoroutine;
 
-    // Token: 0x04001B48 RID: 6984
     private string currentLoadSceneName;
 
-    // Token: 0x04001B49 RID: 6985
     private Transform transientRoot;
 
     private static GlobalStorage _instance;
