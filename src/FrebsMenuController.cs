@@ -57,10 +57,10 @@ public class FrebsMenuController : MonoBehaviour
         {
             this.activeController = this.controller1;
         }
-        bool flag = false;
+        bool testKeyEnabled = false;
         // A press while the menu is open hides the window and stops the hand routine at once. The
         // matching release then runs the close branch, because menuActive is still true.
-        if ((flag && Input.GetKeyDown(this.testKey)) || (this.activeController && this.activeController.GetButtonDown(TrackedController.ControllerButton.Menu)))
+        if ((testKeyEnabled && Input.GetKeyDown(this.testKey)) || (this.activeController && this.activeController.GetButtonDown(TrackedController.ControllerButton.Menu)))
         {
             this.controller0 = LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[0].TrackedController;
             this.controller1 = LanlaLinStorage.Instance.MasterHMDAndInputController.Hands[1].TrackedController;
@@ -79,7 +79,7 @@ public class FrebsMenuController : MonoBehaviour
                 this.highlightMesh.enabled = true;
             }
         }
-        if ((flag && Input.GetKey(this.testKey)) || (this.activeController && this.activeController.GetButton(TrackedController.ControllerButton.Menu)))
+        if ((testKeyEnabled && Input.GetKey(this.testKey)) || (this.activeController && this.activeController.GetButton(TrackedController.ControllerButton.Menu)))
         {
             this.UpdateSpawnLocationCheck();
             // The material is swapped only when validity changes. Both flags start false, so an
@@ -92,7 +92,7 @@ public class FrebsMenuController : MonoBehaviour
         }
         // On release: an open menu closes. Otherwise the placement is checked again and the menu
         // opens only if the capsule is clear.
-        if ((flag && Input.GetKeyUp(this.testKey)) || (this.activeController && this.activeController.GetButtonUp(TrackedController.ControllerButton.Menu)))
+        if ((testKeyEnabled && Input.GetKeyUp(this.testKey)) || (this.activeController && this.activeController.GetButtonUp(TrackedController.ControllerButton.Menu)))
         {
             this.highlightMesh.enabled = false;
             if (this.menuActive)

@@ -56,15 +56,15 @@ public class FreeplayWhiteboardText : MonoBehaviour
         }
         // Names are separated by '|'. A name with no match is skipped, and a repeated name adds its
         // entry twice. Repeats still count toward the found total.
-        string[] array = cassetteString.Split(new char[]
+        string[] cassetteNames = cassetteString.Split(new char[]
         {
             '|'
         });
         this.foundCassetteData.Clear();
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < cassetteNames.Length; i++)
         {
             // Find runs immediately, so the lambda reads the current value of i.
-            CassetteData item = this.allCassetteData.Find((CassetteData cd) => cd.cassetteName == array[i]);
+            CassetteData item = this.allCassetteData.Find((CassetteData cd) => cd.cassetteName == cassetteNames[i]);
             if (item != null)
             {
                 this.foundCassetteData.Add(item);
