@@ -188,6 +188,17 @@ namespace Game.Tests
             return item;
         }
 
+        // Its history holds juice, plumbus and fleeb, then the cassette, the reward, the hatch and Grumbo.
+        PickupableItem FeedWithLongHistory(string name)
+        {
+            PickupableItem item = Item(name, null, chute.transform.position, juice, plumbus, fleeb);
+            CombinatedItemController history = item.GetComponent<CombinatedItemController>();
+            history.AddCombination(null, cassette, rewardData);
+            history.AddCombination(null, hatchData, Data("Grumbo"));
+            EngineLoop.RunFrames(3);
+            return item;
+        }
+
         [Fact]
         public void FeedingEveryRequestedItemTicksTheCardsThrowsTheRewardAndLoadsTheNextLayout()
         {
@@ -281,11 +292,7 @@ namespace Game.Tests
             cassetteLayout.requestedItemList[0].substitutes = new[] { substitute };
             TurnLid(0f, 90f);
 
-            PickupableItem stuffed = Item("Smoothie", null, chute.transform.position, juice, plumbus, fleeb);
-            CombinatedItemController history = stuffed.GetComponent<CombinatedItemController>();
-            history.AddCombination(null, cassette, rewardData);
-            history.AddCombination(null, hatchData, Data("Grumbo"));
-            EngineLoop.RunFrames(3);
+            PickupableItem stuffed = FeedWithLongHistory("Smoothie");
             Assert.False(stuffed.gameObject.activeSelf);
             Assert.DoesNotContain("Hatch USED", events);
 
@@ -301,11 +308,7 @@ namespace Game.Tests
             cassetteLayout.requestedItemList[1].requiredItemDatas = new[] { plumbus, fleeb, juice };
             TurnLid(0f, 90f);
 
-            PickupableItem mixed = Item("Punch", null, chute.transform.position, juice, plumbus, fleeb);
-            CombinatedItemController history = mixed.GetComponent<CombinatedItemController>();
-            history.AddCombination(null, cassette, rewardData);
-            history.AddCombination(null, hatchData, Data("Grumbo"));
-            EngineLoop.RunFrames(3);
+            PickupableItem mixed = FeedWithLongHistory("Punch");
             Assert.False(mixed);
             Assert.Contains("Juice ADDED_TO Hatch", events);
             Assert.Contains("Hatch USED", events);

@@ -291,12 +291,7 @@ namespace Game.Tests
         {
             Adopt();
             hand.Grab(pet.transform.position);
-            for (int i = 0; i < 6; i++)
-            {
-                hand.Transform.position += Vector3.right * 0.1f;
-                EngineLoop.RunFrames(1);
-            }
-            hand.Release();
+            Throw();
             Assert.Equal(SpacePetState.Thrown, brain.CurrentStateID);
             Assert.False(pet.IsHovering);
             EngineLoop.RunSeconds(6.5f);
@@ -316,19 +311,7 @@ namespace Game.Tests
             GameObject toy = Food("Toy", SpacePetAttitude.Eat, new Vector3(2.5f, 1.2f, 2.5f));
             Object.Destroy(toy.GetComponent<SpacePetStimulus>());
             toy.GetComponent<Rigidbody>().drag = 3f;
-            hand.Grab(toy.transform.position);
-            for (int i = 0; i < 60 && brain.CurrentStateID != SpacePetState.WaitingForItem; i++)
-            {
-                hand.Transform.position = pet.transform.position + Vector3.right * 0.35f + (i % 2 == 0 ? Vector3.up : Vector3.down) * 0.1f;
-                EngineLoop.RunFrames(4);
-            }
-            Assert.Equal(SpacePetState.WaitingForItem, brain.CurrentStateID);
-            for (int i = 0; i < 6; i++)
-            {
-                hand.Transform.position += Vector3.right * 0.1f;
-                EngineLoop.RunFrames(1);
-            }
-            hand.Release();
+            ShakeForThePetThenThrow(toy);
             // It may drop the toy on the way and pick it up again.
             for (int i = 0; i < 900 && (brain.CurrentStateID != SpacePetState.ReturningItem || Vector3.Distance(pet.transform.position, rig.Head.transform.position) > 1.2f); i++)
             {
@@ -350,25 +333,36 @@ namespace Game.Tests
             Adopt();
             GameObject cheese = Food("Cheese", SpacePetAttitude.Eat, new Vector3(2.5f, 1.2f, 2.5f));
             cheese.GetComponent<Rigidbody>().drag = 3f;
-            hand.Grab(cheese.transform.position);
-            for (int i = 0; i < 60 && brain.CurrentStateID != SpacePetState.WaitingForItem; i++)
-            {
-                hand.Transform.position = pet.transform.position + Vector3.right * 0.35f + (i % 2 == 0 ? Vector3.up : Vector3.down) * 0.1f;
-                EngineLoop.RunFrames(4);
-            }
-            Assert.Equal(SpacePetState.WaitingForItem, brain.CurrentStateID);
-            for (int i = 0; i < 6; i++)
-            {
-                hand.Transform.position += Vector3.right * 0.1f;
-                EngineLoop.RunFrames(1);
-            }
-            hand.Release();
+            ShakeForThePetThenThrow(cheese);
             for (int i = 0; i < 900 && cheese; i++)
             {
                 EngineLoop.RunFrames(1);
             }
             Assert.Contains("Cheese FED_TO SpacePet", events);
             Assert.False(cheese);
+        }
+
+        // Shaking an item by the pet makes it wait for the throw.
+        void ShakeForThePetThenThrow(GameObject item)
+        {
+            hand.Grab(item.transform.position);
+            for (int i = 0; i < 60 && brain.CurrentStateID != SpacePetState.WaitingForItem; i++)
+            {
+                hand.Transform.position = pet.transform.position + Vector3.right * 0.35f + (i % 2 == 0 ? Vector3.up : Vector3.down) * 0.1f;
+                EngineLoop.RunFrames(4);
+            }
+            Assert.Equal(SpacePetState.WaitingForItem, brain.CurrentStateID);
+            Throw();
+        }
+
+        void Throw()
+        {
+            for (int i = 0; i < 6; i++)
+            {
+                hand.Transform.position += Vector3.right * 0.1f;
+                EngineLoop.RunFrames(1);
+            }
+            hand.Release();
         }
 
         Transform Place(string name, Vector3 at, UniqueObjectData data)
