@@ -114,7 +114,6 @@ public class YouseeksHeadController : MonoBehaviour
     private ElementSequence<AudioClip> screamMedSeq;
     private ElementSequence<AudioClip> screamHiSeq;
     private bool screamCurrentlyPlaying;
-    private bool isAudioLooping;
     private Coroutine updateFaceScream;
     private bool isFirstPassalong = true;
 
@@ -219,8 +218,6 @@ public class YouseeksHeadController : MonoBehaviour
 
         voiceAudioSourceHelper.Loop = true;
         voiceAudioSourceHelper.Play(screamingClip);
-
-        isAudioLooping = true;
     }
 
     private void PullHeadset()
@@ -288,7 +285,6 @@ public class YouseeksHeadController : MonoBehaviour
         voiceAudioSourceHelper.VolumeScale = 1;
         voiceAudioSourceHelper.PitchScale = 1;
         voiceAudioSourceHelper.Loop = false;
-        isAudioLooping = false;
     }
 
     private void ScreamingAudio()

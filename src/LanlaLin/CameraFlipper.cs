@@ -19,7 +19,6 @@ namespace LanlaLin
 
 		private Camera cam;
 		private Matrix4x4 flipMatrix;
-		private Matrix4x4 unflippedProjMatrix;
 
 		#region UNITY_METHODS
 		private void Awake()
@@ -35,7 +34,6 @@ namespace LanlaLin
 			{
 				// OnPostRender resets the projection to the unflipped one. Without this the
 				// flip would compound every frame.
-				unflippedProjMatrix = cam.projectionMatrix;
 				cam.projectionMatrix *= flipMatrix;
 			}
 		}
