@@ -108,14 +108,9 @@ namespace Game.Tests
             hand.rotation = Quaternion.LookRotation(garage.transform.position - hand.position);
         }
 
-        [Fact]
-        public void HoldingTheTrackpadOnAZoneAndReleasingTeleportsThePlayerAndWhatTheyHold()
+        // A cup that the left hand closes on.
+        GameObject GrabCup()
         {
-            StartGame();
-            List<string> zoneEvents = new List<string>();
-            start.PlayerExited += zone => zoneEvents.Add("exited " + zone.name);
-            garage.PlayerEntered += zone => zoneEvents.Add("entered " + zone.name);
-            teleporter.OnWillTeleport += (to, from) => zoneEvents.Add("will " + from.name + ">" + to.name);
             GameObject cup = new GameObject("Cup");
             cup.transform.position = rig.Hands[0].transform.position;
             cup.AddComponent<Rigidbody>().isKinematic = true;
@@ -124,6 +119,18 @@ namespace Game.Tests
             EngineLoop.RunFrames(3);
             rig.Hands[0].GetDebugTrackedController().isGrabbing = true;
             EngineLoop.RunFrames(2);
+            return cup;
+        }
+
+        [Fact]
+        public void HoldingTheTrackpadOnAZoneAndReleasingTeleportsThePlayerAndWhatTheyHold()
+        {
+            StartGame();
+            List<string> zoneEvents = new List<string>();
+            start.PlayerExited += zone => zoneEvents.Add("exited " + zone.name);
+            garage.PlayerEntered += zone => zoneEvents.Add("entered " + zone.name);
+            teleporter.OnWillTeleport += (to, from) => zoneEvents.Add("will " + from.name + ">" + to.name);
+            GameObject cup = GrabCup();
             Assert.Same(start, teleporter.CurrentZone);
             Assert.False(teleporter.IsTeleporting);
             Assert.Same(cup.GetComponent<PickupableItem>(), rig.Hands[0].InteractionHandController.CurrGrabbedItem);
@@ -143,6 +150,26 @@ namespace Game.Tests
             Assert.Equal(cupBefore + new Vector3(4f, 0f, 0f), cup.transform.position);
             Assert.Equal(new[] { "will Start>Garage", "exited Start", "entered Garage" }, zoneEvents);
             Assert.Contains("TELEPORTED", events);
+            Assert.Contains("TELEPORTED_TO GarageZone", events);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void AfterTheZoneUnderThePlayerIsGoneATeleportStillTakesThemAndWhatTheyHold()
+        {
+            StartGame();
+            GameObject cup = GrabCup();
+            Vector3 cupBefore = cup.transform.position;
+            // The start zone's scene is unloaded under the player.
+            UnityEngine.Object.Destroy(start.gameObject);
+            EngineLoop.RunFrames(1);
+            Assert.Null(teleporter.CurrentZone);
+
+            teleporter.Teleport(garage);
+            EngineLoop.RunSeconds(0.3f);
+            Assert.Same(garage, teleporter.CurrentZone);
+            Assert.False(teleporter.IsTeleporting);
+            Assert.Equal(cupBefore + new Vector3(4f, 0f, 0f), cup.transform.position);
             Assert.Contains("TELEPORTED_TO GarageZone", events);
             Assert.Empty(errors);
         }

@@ -407,7 +407,11 @@ namespace LanlaLin.Teleportation
 				WorldEventsManager.Instance.EventOccurredSingleItem(LanlaLinStorage.Instance.MasterHMDAndInputController.Head.WorldItem.Data, "TELEPORTED");
                 if (zone.WorldItemData != null)
                 {
-					WorldEventsManager.Instance.EventOccurredItemAppliedToItem(LanlaLinStorage.Instance.MasterHMDAndInputController.Head.WorldItem.Data, prevZone.WorldItemData, "TELEPORTED_FROM");
+					// With no current zone (it was unregistered), there is nothing to come from.
+					if (prevZone != null)
+					{
+						WorldEventsManager.Instance.EventOccurredItemAppliedToItem(LanlaLinStorage.Instance.MasterHMDAndInputController.Head.WorldItem.Data, prevZone.WorldItemData, "TELEPORTED_FROM");
+					}
 					WorldEventsManager.Instance.EventOccurredItemAppliedToItem(LanlaLinStorage.Instance.MasterHMDAndInputController.Head.WorldItem.Data, zone.WorldItemData, "TELEPORTED_TO");
 				}
             }
@@ -428,6 +432,9 @@ namespace LanlaLin.Teleportation
             if (handIndex < hmd.Hands.Count)
             {
 				InteractionHandController interactionHand = hmd.Hands[handIndex].InteractionHandController;
+				// A hand whose zone was unregistered stands at the world origin, as SnapHandOrigin
+				// places it, so a held item is carried from world space.
+				Transform handZoneTransform = currentHandZones[handIndex] != null ? currentHandZones[handIndex].transform : null;
 				// If a hand is holding an item, we intervene to manually teleport what they are holding
 				if (interactionHand.IsGrabbableCurrInHand)
 				{
@@ -443,7 +450,7 @@ namespace LanlaLin.Teleportation
 						{
 							// Keeps the item's pose relative to the hand zone. It is reparented
 							// under the destination's transient root so it stays with that scene.
-							MimicTransform.Mimic(interactionHand.CurrGrabbedItem.transform, currentHandZones[handIndex].transform, interactionHand.CurrGrabbedItem.transform, zone.transform);
+							MimicTransform.Mimic(interactionHand.CurrGrabbedItem.transform, handZoneTransform, interactionHand.CurrGrabbedItem.transform, zone.transform);
 
 							interactionHand.CurrGrabbedItem.transform.SetParent(zone.GetTransientSceneRoot(), true);
 							if (registerEvent)
@@ -463,7 +470,7 @@ namespace LanlaLin.Teleportation
 						}
 						if (connectedRigidbody != null && connectedPickupableItem != null)
 						{
-							MimicTransform.Mimic(connectedPickupableItem.transform, currentHandZones[handIndex].transform, connectedPickupableItem.transform, zone.transform);
+							MimicTransform.Mimic(connectedPickupableItem.transform, handZoneTransform, connectedPickupableItem.transform, zone.transform);
 							connectedPickupableItem.transform.SetParent(zone.GetTransientSceneRoot(), true);
 							if (registerEvent)
 							{
