@@ -277,8 +277,9 @@ public class SmartWatchController : MonoBehaviour {
     }
 
     /// <summary>
-    /// StopAllCoroutines does not null the coroutine fields. IsInCall therefore still reads true
-    /// after a disable mid-call, and OnEnable relies on that to run LeaveCall as cleanup.
+    /// StopAllCoroutines does not null the call's coroutine field. IsInCall therefore still reads
+    /// true after a disable mid-call, and OnEnable relies on that to run LeaveCall as cleanup. The
+    /// join and leave fields are cleared, and a ring that is cut off rings again once enabled.
     /// </summary>
     private void OnDisable() {
         // special case for HangarFarBottom MoA sequence
@@ -289,7 +290,13 @@ public class SmartWatchController : MonoBehaviour {
             disabledWhileInCall = false;
         }
 
+        if (_notificationCoroutine != null) {
+            _notificationCoroutine = null;
+            _shouldNotify = true;
+        }
         StopAllCoroutines();
+        _joinCallCoroutine = null;
+        _leaveCallCoroutine = null;
 
         // Item impl.
         _attachable.OnAttach -= OnAttachedToWrist;
@@ -501,8 +508,12 @@ public class SmartWatchController : MonoBehaviour {
         int numVibrations = 0;
         // Caller name is the part of the first important clip's name after its last underscore;
         // "Greeting_Pilot" gives "Pilot". With no underscore, LastIndexOf returns -1 and the whole
-        // name is used. This requires at least one important clip and call data set beforehand.
-        caller = _nextCallState.Data.ImportantClips[0].name.Substring(_nextCallState.Data.ImportantClips[0].name.LastIndexOf('_') + 1);
+        // name is used. It comes from the call that answering would play: the queued one, else the
+        // live one. With neither (a ring pending for a new watch), the last caller's name stays.
+        CallState ringingCall = _nextCallState ?? _callState;
+        if (ringingCall != null) {
+            caller = ringingCall.Data.ImportantClips[0].name.Substring(ringingCall.Data.ImportantClips[0].name.LastIndexOf('_') + 1);
+        }
         callerText.text = incomingCallText + "\n" + caller;
         callerText.renderer.enabled = true;
         eyeIndicator.enabled = true;

@@ -156,6 +156,40 @@ namespace Game.Tests
             EngineLoop.RunSeconds(1.5f);
             Assert.Equal(new[] { "JOINED_CALL", "LEFT_CALL" }, events);
             Assert.False(hologram.activeSelf || watch.IsInCall);
+
+            // Rung again for the call it already holds, the watch names that caller.
+            callerText.text = "";
+            Run("NotifyIncoming");
+            EngineLoop.RunSeconds(0.5f);
+            Assert.True(JobScene.IsPlaying(ring));
+            Assert.Equal("INCOMING CALL:\nRick", callerText.text);
+        }
+
+        [Fact]
+        public void AWatchSwitchedOffWhileRingingOrJoiningRingsAndAnswersOnceBackOn()
+        {
+            Build();
+            Run("AttachSmartWatchToHand");
+            Run("SetCallData", Call(hello));
+            Run("NotifyIncoming");
+            EngineLoop.RunSeconds(0.5f);
+            watch.gameObject.SetActive(false);
+            EngineLoop.RunFrames(2);
+            watch.gameObject.SetActive(true);
+            // The first ring has ended by now; this is the second of the rings started again.
+            EngineLoop.RunSeconds(3.5f);
+            Assert.True(JobScene.IsPlaying(ring));
+
+            // Switched off halfway through the hologram's growth, the call is answered again by the look.
+            LookAtWatch(true);
+            EngineLoop.RunSeconds(1.6f);
+            Assert.False(watch.IsInCall);
+            watch.gameObject.SetActive(false);
+            EngineLoop.RunFrames(2);
+            watch.gameObject.SetActive(true);
+            EngineLoop.RunSeconds(1f);
+            Assert.True(watch.IsInCall);
+            Assert.Equal(new[] { "JOINED_CALL" }, events);
         }
 
         [Fact]
