@@ -5,7 +5,7 @@ using LanlaLin.Brain;
 
 /// <summary>
 /// Not a brain module. It raises the fetch event while the tracked item is farther than
-/// distancetToFetch from this object.
+/// distancetToFetch from the looked-up reference object.
 /// </summary>
 public class BrainControlledModule_FetchReturnObject : MonoBehaviour
 {
@@ -39,8 +39,7 @@ public class BrainControlledModule_FetchReturnObject : MonoBehaviour
     {
 	    if(trackedItem && trackedItemData && blueprintFetchEvent && transformToCheckDistanceAgainst)
         {
-            // Distance is measured from this object. The looked-up transform only gates the check.
-            if(Vector3.Distance(transform.position, trackedItem.transform.position) > distancetToFetch)
+            if(Vector3.Distance(transformToCheckDistanceAgainst.position, trackedItem.transform.position) > distancetToFetch)
             {
                 // The event is raised on every frame the item stays out of range.
                 WorldEventsManager.Instance.EventOccurredSingleItem(trackedItemData, blueprintFetchEvent.name);

@@ -92,24 +92,24 @@ class SpacePetManager : MonoBehaviour
                 .IndexOf(objPickupable.CurrInteractableHand.HandController);
 
             sceneRoot = GlobalStorage.Instance.TeleportationController
-                .CurrentHandZones[handIndex].GetTransientSceneRoot();
+                .CurrentHandZones[handIndex].GetSceneRoot();
         }
         else
         {
             // Check what scene the given object is in
 
             sceneRoot = obj.GetSceneRoot();
+        }
 
-            // Look for the environment that is also in that scene
+        // Look for the environment that is also in that scene
 
-            for(int i = 0; i < environments.Count; ++i)
+        for(int i = 0; i < environments.Count; ++i)
+        {
+            // The first registered environment with a matching scene root wins. Null is
+            // returned when none matches.
+            if(environments[i].GetSceneRoot() == sceneRoot)
             {
-                // The first registered environment with a matching scene root wins. Null is
-                // returned when none matches.
-                if(environments[i].GetSceneRoot() == sceneRoot)
-                {
-                    return environments[i];
-                }
+                return environments[i];
             }
         }
 

@@ -434,9 +434,18 @@ namespace Game.Tests
             Adopt();
             SpacePetPointOfInterest lamp = new GameObject("Lamp").AddComponent<SpacePetPointOfInterest>();
             lamp.transform.position = new Vector3(-1.5f, 1.5f, 1f);
-            SpacePetPointOfInterest shelf = new GameObject("Shelf").AddComponent<SpacePetPointOfInterest>();
+            // The shelf's point of interest is on a toy that the player holds when it is destroyed.
+            GameObject toy = Inactive("Shelf");
+            toy.transform.position = new Vector3(3f, 1f, 0f);
+            SpacePetPointOfInterest shelf = toy.AddComponent<SpacePetPointOfInterest>();
+            toy.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+            toy.AddComponent<Rigidbody>().useGravity = false;
+            toy.AddComponent<PickupableItem>();
+            toy.SetActive(true);
             EngineLoop.RunFrames(1);
             Assert.Equal(2, garage.PointsOfInterest.Count);
+            hand.Grab(toy.transform.position);
+            Assert.True(toy.GetComponent<PickupableItem>().IsCurrInHand);
             Object.Destroy(shelf.gameObject);
             EngineLoop.RunFrames(1);
             Assert.Equal(new[] { lamp }, garage.PointsOfInterest);
@@ -523,6 +532,8 @@ namespace Game.Tests
             Place("Blueprint", Vector3.zero, blueprintData);
             GameObject stick = Food("Stick", SpacePetAttitude.Eat, new Vector3(0.5f, 0f, 0f));
             GameObject go = Inactive("FetchReturn");
+            // The distance counts from the blueprint, not from where the fetch object stands.
+            go.transform.position = new Vector3(-5f, 0f, 0f);
             BrainControlledModule_FetchReturnObject fetch = go.AddComponent<BrainControlledModule_FetchReturnObject>();
             SetAll(fetch, "trackedItem", stick.GetComponent<PickupableItem>(), "trackedItemData", stick.GetComponent<WorldItem>().Data,
                 "blueprintFetchEvent", Asset<WorldEventData>("STICK_FETCHED"), "distancetToFetch", 1f, "itemToCheckDistanceAgainst", blueprintData);
