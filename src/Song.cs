@@ -94,6 +94,9 @@ public class Song
                 yield return new WaitForSeconds(CurrentSection.sectionVariations[currentVar].length);
             }
 
+            // The finished section's transitionToNext leads into the section that follows it.
+            SongSection finishedSection = CurrentSection;
+
             // After the last section it wraps to 0, so the song keeps cycling.
             if (currentSectionIndex == _songSections.Length - 1)
             {
@@ -104,15 +107,13 @@ public class Song
                 currentSectionIndex = currentSectionIndex + 1;
             }
 
-            // The index has already moved on, so this plays the transitionToNext of the section
-            // just entered.
-            if (CurrentSection.transitionToNext != null)
+            if (finishedSection.transitionToNext != null)
             {
-                leftSpeaker.SetClip(CurrentSection.transitionToNext);
-                rightSpeaker.SetClip(CurrentSection.transitionToNext);
+                leftSpeaker.SetClip(finishedSection.transitionToNext);
+                rightSpeaker.SetClip(finishedSection.transitionToNext);
                 SpeakerPlay(leftSpeaker, rightSpeaker);
 
-                yield return new WaitForSeconds(CurrentSection.transitionToNext.length);
+                yield return new WaitForSeconds(finishedSection.transitionToNext.length);
             }
 
         }

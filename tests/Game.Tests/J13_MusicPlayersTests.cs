@@ -180,6 +180,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EachSectionLeadsIntoTheNextThroughItsOwnTransition()
+        {
+            AudioSourceHelperLegacy left = new GameObject("L").AddComponent<AudioSourceHelperLegacy>();
+            AudioSourceHelperLegacy right = new GameObject("R").AddComponent<AudioSourceHelperLegacy>();
+            Song song = MakeSong(new[] { Clip("a1", 1f), Clip("a2", 1f) }, new[] { Clip("b1", 1f), Clip("b2", 1f) });
+            Set(song.SongSections[0], "_transitionToNext", Clip("aToB", 1f));
+            Set(song.SongSections[1], "_transitionToNext", Clip("bToA", 1f));
+            List<string> played = new List<string>();
+            left.OnPlayStarted += (source, clip) => played.Add(clip.name);
+            new GameObject("Player").AddComponent<SpeakerMusicController>().StartCoroutine(song.StartSong(left, right));
+            EngineLoop.RunSeconds(30f);
+
+            List<int> transitions = Enumerable.Range(1, played.Count - 2).Where(i => played[i].Contains("To")).ToList();
+            Assert.NotEmpty(transitions);
+            Assert.All(transitions, i => Assert.Equal(played[i][0], played[i - 1][0]));
+            Assert.All(transitions, i => Assert.Equal(char.ToLower(played[i][3]), played[i + 1][0]));
+        }
+
+        [Fact]
         public void GogglesStartOnceThenPauseInTheWorldAndResumeFilteredForTheHeadset()
         {
             AudioSourceHelperLegacy speaker, unused;
