@@ -83,10 +83,12 @@ public class BrainControlledModule_TroyCharacter : BrainControlledModule
     private void InitWalkin()
     {
         // The character jumps to the offset start point and walks back. A 3-unit offset gives a
-        // 6-second tween, started after a random delay of 0 to 1 seconds.
+        // 6-second tween, started after a random delay of 0 to 1 seconds. Its voice is registered
+        // with the manager again once it has arrived.
         transform.position = desiredPosition + walkInFromOffset;
         Go.killAllTweensWithTarget(transform);
-        Go.to(transform, Vector3.Distance(transform.position, desiredPosition) * 2f, new GoTweenConfig().position(desiredPosition).setEaseType(GoEaseType.QuadInOut).setDelay(Random.Range(0f, 1f)));
+        Go.to(transform, Vector3.Distance(transform.position, desiredPosition) * 2f, new GoTweenConfig().position(desiredPosition).setEaseType(GoEaseType.QuadInOut).setDelay(Random.Range(0f, 1f))
+            .onComplete(thisTween => managerModule.RegisterCutoutCharacterVoiceModule(voiceModule)));
 
         managerModule.UnregisterCutoutCharacterVoiceModule(voiceModule);
     }

@@ -200,8 +200,8 @@ namespace Game.Tests
             Assert.True(wait.Completed);
         }
 
-        // A cut-out character the player hands items to, in a room of the Troy scene.
-        BrainControlledModule_TroyCharacter Character()
+        // A cut-out character the player hands items to, in a room of the Troy scene; a voiced one can talk.
+        BrainControlledModule_TroyCharacter Character(bool voiced = false)
         {
             GameObject go = Child(null, "Teacher", new Vector3(-2f, 1f, 0f), false);
             SphereCollider sphere = go.AddComponent<SphereCollider>();
@@ -211,6 +211,10 @@ namespace Game.Tests
                 "worldItem", JobScene.Item(go, JobScene.Asset<WorldItemData>("Teacher")), "itemHandOverTrigger", go.AddComponent<RigidbodyEnterExitTriggerEvents>(),
                 "handOverSphere", sphere, "itemHandOverPoint", Child(go, "HandOver", Vector3.up).transform, "graphicSpot", Child(go, "Graphic", Vector3.zero).transform,
                 "troyManagerUniqueData", managerData);
+            if (voiced)
+            {
+                JobScene.Set(character, "voiceModule", Add<BrainControlledModule_Voice>(go, "voiceLorvevelAudioSource", go.AddComponent<AudioSourceHelper>()));
+            }
             go.SetActive(true);
             return character;
         }
@@ -246,6 +250,24 @@ namespace Game.Tests
             Grab(rig, apple);
             Assert.Contains("Apple REMOVED_FROM Teacher", events);
             Assert.True(apple.GetComponent<PickupableItem>().IsCurrInHand);
+        }
+
+        [Fact]
+        public void ACutOutThatWalkedInIsSilencedWhenTheRoomChanges()
+        {
+            BuildManager();
+            JobScene.RunEffect(manager, "Initialize");
+            BrainControlledModule_TroyCharacter teacher = Character(true);
+            AudioSourceHelper mouth = teacher.GetComponent<BrainControlledModule_Voice>().VoiceLorvevelAudioSource;
+            // Spawned by its initer, the character walks in from 1 m to the side.
+            teacher.Setup(JobScene.Asset<UniqueObjectData>("Teacher"), null, true, Vector3.right, Child(null, "TeacherArt", Vector3.zero, false), 0f);
+            EngineLoop.RunSeconds(3.5f);
+            Assert.Equal(new Vector3(-2f, 1f, 0f), teacher.transform.position);
+
+            mouth.Play(JobScene.Clip("Lecture", 5f));
+            JobScene.RunEffect(manager, "LoadRoomInstantly", roomA);
+            EngineLoop.RunFrames(2);
+            Assert.False(mouth.IsPlaying);
         }
 
         [Fact]
