@@ -43,10 +43,9 @@ public class EngineBatteryController : EnginePartController
 			if (controller.CurrentChargePercentage >= 1f)
 			{
 				// Stops a second charged battery from sending another ACTIVATED event and closing
-				// the drawer again.
+				// the drawer again. CompleteEnginePart sends the one ACTIVATED event.
 				if (!IsComplete)
 				{
-					WorldEventsManager.Instance.EventOccurredSingleItem(PartWorldItem.Data, "ACTIVATED");
 					CompleteEnginePart();
 					// CloseDrawer reads AttachedItems[0], so it must run while the battery is
 					// still attached.

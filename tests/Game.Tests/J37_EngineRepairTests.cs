@@ -317,6 +317,7 @@ namespace Game.Tests
 
             Place(Battery(1f), batteryPoint);
             Assert.True(battery.IsComplete);
+            Assert.Single(events, e => e == "BatteryBox ACTIVATED");
             EngineLoop.RunSeconds(1.1f);
             Assert.Equal(1f, drawer.NormalizedAxisValue);
         }
