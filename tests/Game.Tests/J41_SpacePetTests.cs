@@ -434,7 +434,8 @@ namespace Game.Tests
             Adopt();
             SpacePetPointOfInterest lamp = new GameObject("Lamp").AddComponent<SpacePetPointOfInterest>();
             lamp.transform.position = new Vector3(-1.5f, 1.5f, 1f);
-            // The shelf's point of interest is on a toy that the player holds when it is destroyed.
+            // The shelf's point of interest is on a toy that the player holds when it is destroyed. It comes before
+            // the pickup (unlike Pickup's), so its OnDestroy runs before the pickup's lets go of the hand.
             GameObject toy = Inactive("Shelf");
             toy.transform.position = new Vector3(3f, 1f, 0f);
             SpacePetPointOfInterest shelf = toy.AddComponent<SpacePetPointOfInterest>();
